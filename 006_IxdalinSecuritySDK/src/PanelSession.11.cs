@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Ixdalin.Security.Sdk._Internal;
+using Ixdalin.Security.Sdk._Internal.Commands.Replies;
+using Ixdalin.Security.Sdk._Internal.Dtos;
+using Ixdalin.Security.Sdk._Internal.Functions;
+using Ixdalin.Security.Sdk._Internal.Interfaces;
+using Ixdalin.Security.Sdk._Internal.Messages;
+using Ixdalin.Security.Sdk._Internal.Operations;
+using Ixdalin.Security.Sdk.Dtos;
+using Ixdalin.Security.Sdk.Interfaces;
+using Ixdalin.Security.Sdk.Messages;
+using Reactive.EventAggregator;
+using ServiceStack.Common;
+using ServiceStack.Text;
+
+namespace Ixdalin.Security.Sdk
+{
+    internal partial class PanelSession : IPanelSession
+    {
+        /// <summary>
+        /// Reads all door states for this transaction and publishes a changed, added or removed
+        /// event per door. A failed read publishes one OperationFailedEvent and leaves the tracker
+        /// unchanged.
+        /// </summary>
+        private async Task UpdateDoorStates(string transactionId)
+        {
+            var retrieveDoorStatesFunction = new RetrieveDoorStatesFunction
+            {
+                TransactionId = transactionId,
+            };
+
+            var handler = _functionHandlerFactory.CreateNewRetrieveDoorStatesFunctionHandler();
+            
+            Log.Info((object)string.Format("<{0}> - Executing UpdateDoorStatusFunction", _sessionId));
+            var reply = await handler.HandleAsync(retrieveDoorStatesFunction).ConfigureAwait(false);
+
+            // If the session was cancelled while the read was in flight, the reply is dropped
+            // without logging, publishing a failure or touching the tracker.
+            if (this._cancellationToken.IsCancellationRequested)
+            {
+                return;
+            }
+
+            var actionResult = reply.Command.ActionResult;
+            // Any action result other than 255 counts as a failed read, including a null result,
+            // which the check also treats as failure.
+            if (actionResult != (ActionResults)255)
+            {
+                Log.Error((object)string.Format("<{0}> - UpdateDoorStates failed: {1}", (object)this._sessionId, (object)reply.Command.ActionResult));
+                // A null result is published as the enum's default value, so subscribers get a
+                // value, not null.
+                this._messageBus.Publish(new OperationFailedEvent("UpdateDoorStates", this._sessionId, actionResult.GetValueOrDefault(), reply.ToString(), ""));
+                return;
+            }
+            else
+            {
+                Log.Info((object)string.Format("{0}: <{1}> - Retrieved door states {2}", transactionId, (object)this._sessionId, (object)string.Join(",", reply.NewDoorStates.Select(x=> x.DoorNumber))));
+                // The tracker compares these states with what it holds from the previous read, so
+                // every successful read feeds the next comparison.
+                var changeSet = _tracker.DetermineChangedDoorStates(reply.NewDoorStates);
+
+                // Each set of events is published in parallel, so subscribers may get events in
+                // any order within a set and must tolerate concurrent calls. The three sets still
+                // run one after another: all changes, then all additions, then all removals.
+                Parallel.ForEach<DoorStateChange>((IEnumerable<DoorStateChange>)changeSet.ChangedDoorStates, (Action<DoorStateChange>)(change => _messageBus.Publish(new DoorStateChangedEvent(_sessionId, change.DoorNumber, change.PreviousDoorState, change.NewDoorState))));
+                Parallel.ForEach(changeSet.NewDoors, (Action<DoorState>) (newDoor => _messageBus.Publish(new DoorAddedEvent(_sessionId, newDoor.DoorNumber, newDoor.DoorMode))));
+                Parallel.ForEach(changeSet.RemovedDoorNumbers, (Action<int>) (doorNumber => _messageBus.Publish(new DoorRemovedEvent(_sessionId, doorNumber))));
+            }
+        }
+
+        /// <summary>
+        /// As an async void handler, this returns to its caller at the first await, and the caller
+        /// cannot wait for the arm operation to finish.
+        /// </summary>
+        private async void OperationOnAreaAsync(ArmAreasCommand armAreasCommand)
+        {
+            Log.Info((object)string.Format("Instance {0}: <{1}> - Set Areas {2} to {3}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)armAreasCommand.AreaNumbers), (object)armAreasCommand.AreaCommand));
+            // The tracking id is carried into the operation so results can be matched to the
+            // request that started it.
+            var trackingId = ((ITrackablePanelCommand)armAreasCommand).TrackingId;
+            var operation = new AreaOperation()
+            {
+                AreaCommand = armAreasCommand.AreaCommand,
+                AreaNumberList = armAreasCommand.AreaNumbers,
+                TryForceIfFails = armAreasCommand.TryForceIfFails,
+                TrackingId = trackingId
+            };
+            // The same "RegisterForEvents" label is passed for the area, door and output
+            // operations alike.
+            await this.ProcessArmOperationAsync(operation, "RegisterForEvents").ConfigureAwait(false);
+        }
+
+        private async void OperationOnDoorAsync(SetDoorModeCommand setDoorModeCommand)
+        {
+            Log.Info((object)string.Format("Instance {0}: <{1}> - Set Door {2} to {3}", (object)this.InstanceId, (object)this._sessionId, (object)setDoorModeCommand.DoorNumber, (object)setDoorModeCommand.DoorCommand));
+            var operation = new DoorOperation()
+            {
+                DoorCommand = setDoorModeCommand.DoorCommand,
+                DoorNumber = setDoorModeCommand.DoorNumber
+            };
+
+            await this.ProcessDoorOperationAsync(operation, "RegisterForEvents").ConfigureAwait(false);
+        }
+
+        private async void OperationOnOutputAsync(ControlOutputCommand commandData)
+        {
+            Log.Info((object)string.Format("Instance {0}: <{1}> - Set Output {2} to {3}", (object)this.InstanceId, (object)this._sessionId, (object)commandData.OutputNumber, (object)commandData.OutputCommand));
+            var operation = new OutputOperation()
+            {
+                OutputCommand = commandData.OutputCommand,
+                OutputNumber = commandData.OutputNumber
+            };
+
+            await this.ProcessOutputOperationAsync(operation, "RegisterForEvents").ConfigureAwait(false);
+        }
+
+        private async void OperationOnPointsAsync(BypassPointsCommand bypassPointsCommand)
+        {
+            Log.Info((object)string.Format("Instance {0}: <{1}> - Bypass Points {2}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)bypassPointsCommand.PointNumbers)));
+            await this.BypassPointsAsync(bypassPointsCommand.PointNumbers).ConfigureAwait(false);
+        }
+
+        private async void OperationOnPointsAsync(UnbypassPointsCommand unbypassPointsCommand)
+        {
+            Log.Info((object)string.Format("Instance {0}: <{1}> - Unbypass Points {2}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)unbypassPointsCommand.PointNumbers)));
+            await this.UnbypassPointsAsync(unbypassPointsCommand.PointNumbers).ConfigureAwait(false);
+        }
+
+        private async void OperationOnBellsAsync(SilenceBellsCommand silenceBellsCommand)
+        {
+            Log.Info((object)string.Format("Instance {0}: <{1}> - Silence Bells in Areas {2}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)silenceBellsCommand.AreaNumbers)));
+            await this.SilenceBellsAsync(silenceBellsCommand.AreaNumbers).ConfigureAwait(false);
+        }
+
+        private async void OperationOnBellsAsync(ActivateBellsCommand activateBellsCommand)
+        {
+            Log.Info((object)string.Format("Instance {0}: <{1}> - Activate Bells in Areas {2}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)activateBellsCommand.AreaNumbers)));
+            await this.ActivateBellsAsync(activateBellsCommand.AreaNumbers).ConfigureAwait(false);
+        }
+   
+        private async void OperationOnSensorsAsync(ResetSensorsCommand resetSensorsCommand)
+        {
+            Log.Info((object)string.Format("Instance {0}: <{1}> - Reset Sensors in Areas {2}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)resetSensorsCommand.AreaNumbers)));
+            await this.ResetSensorsAsync(resetSensorsCommand.AreaNumbers).ConfigureAwait(false);
+        }
+
+        private async void OperationOnReportAsync(SendReportCommand sendReportCommand)
+        {
+            Log.Info((object)string.Format("Instance {0}: <{1}> - SendReport {2}", (object)this.InstanceId, (object)this._sessionId, (object)sendReportCommand.DiagnosticReport));
+            await this.SendReportAsync(sendReportCommand.DiagnosticReport).ConfigureAwait(false);
+        }
+
+        private async void RetrievePanelTimeAsync()
+        {
+            Log.Info((object)string.Format("Instance {0}: <{1}> - Get Panel Time", (object)this.InstanceId, (object)this._sessionId));
+            // The bus and session id are read before the await, so the event carries the values in
+            // place when the request began.
+            var message = this._messageBus;
+            var sessionId = this._sessionId;
+            var panelTime = await this.GetPanelTimeAsync().ConfigureAwait(false);
+            // The event is published only after the time read finishes, so subscribers must not
+            // expect it in step with the request.
+            message.Publish(new PanelTimeEvent(sessionId, panelTime));
+        }
+
+        private async void SettingPanelTimeAsync()
+        {
+            Log.Info((object)string.Format("Instance {0}: <{1}> - Set Panel Time", (object)this.InstanceId, (object)this._sessionId));
+            await this.SetPanelTimeAsync().ConfigureAwait(false);
+        }
+    }
+}

@@ -1,0 +1,169 @@
+namespace Ixdalin.Security.Sdk
+{
+    using System;
+    using System.Collections.Concurrent;
+    using System.Linq;
+    using System.Reactive.Linq;
+    using System.Threading.Tasks;
+    using Autofac;
+    using Ixdalin.Cryptography.Interfaces;
+    using Ixdalin.Security.Sdk._Internal;
+    using Ixdalin.Security.Sdk._Internal.Operations;
+    using Ixdalin.Security.Sdk._Internal.Responses;
+    using Ixdalin.Security.Sdk.Dtos;
+    using Ixdalin.Security.Sdk.Enumerations;
+    using Ixdalin.Security.Sdk.Interfaces;
+    using Ixdalin.Security.Sdk.Messages;
+    using Configuration;
+    using Contracts.Entities;
+    using Contracts.Responses;
+    using global::Reactive.EventAggregator;
+    using Interfaces;
+    using Events = Ixdalin.Security.Sdk.Events;
+
+    internal partial class PanelSession : IPanelSession
+    {
+        /// <summary>
+        /// Forwards the configuration-changed event to an async void handler, so the event source
+        /// does not wait for the work to finish.
+        /// </summary>
+        private void RaiseConfigurationChangedWhisper(object sender, ConfigurationChangedEventArgs args)
+        {
+            this.ConfigurationChangedWhisper();
+        }
+
+        /// <summary>
+        /// Async void, so callers cannot await it. An exception rethrown here is not returned to
+        /// the event raiser.
+        /// </summary>
+        private async void ConfigurationChangedWhisper()
+        {
+            try
+            {
+                Log.Info($"Instance {InstanceId}: <{_sessionId}> - Configuration changed");
+                // Subscriptions are renewed first, so the checks below run against the renewed
+                // subscriptions.
+                await _operationHandlerFactory.CreateNewCycleSubscriptionsOperationHandler()
+                    .HandleAsync(new CycleSubscriptionsOperation { SessionId = _sessionId })
+                    .ConfigureAwait(false);
+
+                // User changes are checked only when the client requested them and the panel
+                // supports user management.
+                if (
+                    _requestedEvents.Any(x => x.PanelEvent == PanelEvents.UserChanges) &&
+                    _features.SupportsUserManagement)
+                {
+                    await CheckForUserChangesAsync().ConfigureAwait(false);
+                }
+
+                if (_requestedEvents.Any(x => x.PanelEvent == PanelEvents.AuthorityMaps))
+                {
+                    await CheckForAuthorityLevelChangesAsync().ConfigureAwait(false);
+                }
+
+                if (_requestedEvents.Any(x => x.PanelEvent == PanelEvents.AreaAndPointStateChanges))
+                {
+                    await CheckForAreaChanges().ConfigureAwait(false);
+                }
+            }
+            catch (TaskCanceledException exception)
+            {
+                Log.Info($"<{_sessionId}> - ConfigurationChangedWhisper {exception.Message}");
+            }
+            catch (ObjectDisposedException exception)
+            {
+                Log.Info($"<{_sessionId}> - ConfigurationChangedWhisper {exception.Message}");
+            }
+            catch (Exception exception)
+            {
+                Log.Error($"<{_sessionId}> - ConfigurationChangedWhisper", exception);
+                // Any other failure is logged and then rethrown from the async void method.
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// The command handlers below are async void, so the caller gets no completion signal and
+        /// no exception from the awaited call.
+        /// </summary>
+        private async void AddPanelUserCommand(AddPanelUserCommand command)
+        {
+            Log.Info($"Instance {InstanceId}: <{_sessionId}> - Add Panel User");
+            await AddPanelUserAsync(command).ConfigureAwait(false);
+        }
+
+        private async void UpdatePanelUserCommand(UpdatePanelUserCommand command)
+        {
+            Log.Info($"Instance {InstanceId}: <{_sessionId}> - Update Panel User");
+            await UpdatePanelUserAsync(command).ConfigureAwait(false);
+        }
+
+        private async void DeletePanelUserCommand(DeletePanelUserCommand command)
+        {
+            Log.Info($"Instance {InstanceId}: <{_sessionId}> - Delete Panel User");
+            await DeletePanelUserAsync(command).ConfigureAwait(false);
+        }
+
+        private async void GetPanelUserCommand(GetPanelUserCommand command)
+        {
+            Log.Info($"Instance {InstanceId}: <{_sessionId}> - Get Panel User");
+            await GetPanelUserAsync(command).ConfigureAwait(false);
+        }
+
+        private async void RefreshUsers(RefreshUserNamesCommand command)
+        {
+            Log.Info($"Instance {InstanceId}: RefreshUserNamesCommand");
+
+            // StartNew with an async lambda returns a Task<Task>. Awaiting it waits only until the
+            // lambda's first await, not until the user check completes. Exceptions from the inner
+            // task are not observed here.
+            await Task.Factory
+                .StartNew(async () => { await CheckForUserChangesAsync().ConfigureAwait(false); },
+                    _cancellationToken).ConfigureAwait(false);
+        }
+
+        private async Task CheckForUserChangesAsync()
+        {
+            // Shared by the configuration-change path and the refresh command, so a user check can
+            // run from either.
+            await _operationHandlerFactory.CreateCheckUsersOperationHandler().HandleAsync(
+                    new CheckUsersOperation {SessionId = _sessionId})
+                .ConfigureAwait(false);
+        }
+
+        private async void RefreshOutputText(RefreshOutputTextCommand command)
+        {
+            Log.Info($"Instance {InstanceId}: RefreshOutputTextCommand");
+
+            // As with the user refresh, only the outer task of StartNew is awaited.
+            await Task.Factory
+                .StartNew(async () => { await CheckOutputText().ConfigureAwait(false); },
+                    _cancellationToken)
+                .ConfigureAwait(false);
+        }
+
+        private async void RefreshDoorText(RefreshDoorTextCommand command)
+        {
+            Log.Info($"Instance {InstanceId}: RefreshDoorTextCommand");
+
+            await Task.Factory
+                .StartNew(async () =>
+                    {
+                        await CheckDoorText().ConfigureAwait(false);
+                    },
+                    _cancellationToken)
+                .ConfigureAwait(false);
+        }
+
+        private async void CheckForCameraMetadataCommand(CheckForCameraMetadataCommand command)
+        {
+            // Passes -1 to CheckCameraMetadata. The inner task is not awaited, as in the other
+            // refresh handlers.
+            await Task.Factory
+                .StartNew(async () => { await CheckCameraMetadata(-1).ConfigureAwait(false); },
+                    _cancellationToken)
+                .ConfigureAwait(false);
+        }
+    }
+
+}

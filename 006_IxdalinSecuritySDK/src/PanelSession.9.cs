@@ -1,0 +1,270 @@
+namespace Ixdalin.Security.Sdk
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Threading.Tasks;
+
+    using Ixdalin.FeatureBits;
+    using Ixdalin.Security.Sdk._Internal;
+    using Ixdalin.Security.Sdk._Internal.Functions;
+    using Ixdalin.Security.Sdk._Internal.Interfaces;
+    using Ixdalin.Security.Sdk.Dtos;
+    using Ixdalin.Security.Sdk.Enumerations;
+    using Ixdalin.Security.Sdk.Exceptions;
+    using Ixdalin.Security.Sdk.Interfaces;
+    using Ixdalin.Security.Sdk.Messages;
+
+    using ErrorEvent = Ixdalin.Security.Sdk.Messages.ErrorEvent;
+
+    /// <summary>
+    ///     The panel session.
+    /// </summary>
+    internal partial class PanelSession : IPanelSession
+    {
+        /// <summary>
+        ///     Updates the point states.
+        ///     Retrieves the current point states first and then raises the events for the changes
+        /// </summary>
+        /// <param name="transactionId">
+        ///     The transaction id.
+        /// </param>
+        /// <returns>
+        ///     The <see cref="Task" />.
+        /// </returns>
+        public async Task UpdatePointStatesAsync(string transactionId)
+        {
+            RetrievePointStatesFunction function = new RetrievePointStatesFunction { TransactionId = transactionId };
+
+            IFunctionHandler<RetrievePointStatesFunction, _Internal.Commands.Replies.PointStatesReply> handler =
+                _functionHandlerFactory.CreateNewRetrievePointStatesFunctionHandler();
+
+            Log.Info($"[{transactionId}]: <{_sessionId}> - Executing RetrievePointStatesFunction");
+            var reply = await handler.HandleAsync(function).ConfigureAwait(false);
+
+            // A reply that arrives after cancellation is dropped. No events are published and the
+            // tracker is not consulted.
+            if (_cancellationToken.IsCancellationRequested)
+            {
+                return;
+            }
+
+            if (reply.Command.ActionResult != ActionResults.Success)
+            {
+                Log.Error($"[{transactionId}]: <{_sessionId}> - UpdatePointStates failed: {reply.Command.ActionResult}");
+                // ActionResult may be null; GetValueOrDefault then reports the enum's default
+                // value.
+                _messageBus.Publish(new OperationFailedEvent(
+                    "UpdatePointStates",
+                    _sessionId,
+                    reply.Command.ActionResult.GetValueOrDefault(),
+                    reply.ToString(),
+                    ""));
+            }
+            else
+            {
+                Log.Info($"[{transactionId}]: <{_sessionId}> - Retrieved point states {string.Join(", ", reply.NewPointStates.Select(x => x.Number))}");
+
+                // The tracker compares the new states against what it already holds. The changeset
+                // holds only the differences, not the full list.
+                PointStatesChangeset changeset = _tracker.DetermineChangedPointStates(reply.NewPointStates);
+
+                Log.Info($"[{transactionId}]: <{_sessionId}> - Point state changes - Added: {string.Join(",", changeset.NewPoints.Select(x => x.Number))}," +
+                         $" Removed:{string.Join(",", changeset.RemovedPointNumbers)},  Changed:{string.Join(",", changeset.ChangedPointStates.Select(x => x.Number))}");
+
+                // Just raise the 'changed' events
+                foreach (var pointStateChange in changeset.ChangedPointStates)
+                {
+                    Log.Info($"[{transactionId}]: Raising PointStateChanged: {pointStateChange}");
+                    _messageBus.Publish(new PointStateChangedEvent(
+                                            _sessionId,
+                                            pointStateChange.Number,
+                                            pointStateChange.PreviousPointFaultState,
+                                            pointStateChange.PreviousPointStatus,
+                                            pointStateChange.NewPointFaultState,
+                                            pointStateChange.NewPointStatus));
+                }
+
+                // For new added points, raise the 'added' event
+                foreach (var newPoint in changeset.NewPoints)
+                {
+                    _messageBus.Publish(new PointAddedEvent(_sessionId, newPoint.Number, newPoint.PointFaultState, newPoint.PointStatus));
+                }
+
+                // For removed point numbers, raise 'removed' event
+                foreach (var pointNumber in changeset.RemovedPointNumbers)
+                {
+                    _messageBus.Publish(new PointRemovedEvent(_sessionId, pointNumber));
+                }
+            }
+        }
+
+        /// <summary>
+        ///     The monitor output states.
+        /// </summary>
+        /// <param name="pollingInterval">
+        ///     The polling interval.
+        /// </param>
+        /// <returns>
+        ///     The <see cref="Task" />.
+        /// </returns>
+        public async Task MonitorPointStatesAsync(TimeSpan pollingInterval)
+        {
+            IPanelCharacteristicsService panelCharacteristicsService = await _panelCharacteristicsServiceFactory.Make();
+
+            Log.Info($"MonitorOutputStatesAsync - Polling Interval: {pollingInterval}");
+
+            while (!_cancellationToken.IsCancellationRequested)
+            {
+                try
+                {
+                    // StartNew with an async lambda yields a Task<Task>, so this await completes
+                    // once the lambda reaches its first await. The point-state and text updates
+                    // then keep running alongside the delay, and their exceptions do not reach the
+                    // catch blocks below.
+                    await Task.Factory.StartNew(
+                        async () => 
+                        {
+                            await UpdatePointStatesAsync("mps");
+                            await UpdatePointTextAsync();
+                        });
+
+                    await Task.Delay(pollingInterval, _cancellationToken).ConfigureAwait(false);
+                }
+                catch (OperationCanceledException)
+                {
+                    Log.Info($"<{_sessionId}> - Cancel occurred while monitoring outputs");
+                }
+                catch (Exception e)
+                {
+                    Log.Error($"<{_sessionId}> - MonitorOutputStates", e);
+                }
+            }
+
+            Log.Info($"<{_sessionId}> - MonitorOutStates canceled");
+        }
+
+        private async Task UpdateOutputTextAsync()
+        {
+            try
+            {
+                Log.Info($"<{_sessionId}> - Checking output text");
+                // Text is compared against the cached profile output text for the configured
+                // output numbers. CRCs are used only if the panel feature reports support.
+                EntitiesNeedingTextUpdateFunction f = new EntitiesNeedingTextUpdateFunction(EntityTextTypes.Output)
+                {
+                    CachedEntityTextList = this.SessionInfo.ProfileMetadata.OutputText,
+                    ConfiguredItems = _tracker.GetConfiguredOutputNumbers(),
+                    CrcsSupported = _features.SupportsOutputTextCrcs,
+                    Language = Languages.English_USA
+                };
+
+                await UpdateEntityTextAsync(f).ConfigureAwait(false);
+            }
+            catch (OperationCanceledException)
+            {
+                Log.Info($"<{_sessionId}> - Cancel occurred while updating output text");
+            }
+        }
+
+        /// <summary>
+        ///     Monitors the area states and, every so often, the area text.
+        /// </summary>
+        /// <param name="pollingInterval">
+        ///     The polling interval.
+        /// </param>
+        /// <param name="metadataRetrievalFactor">
+        ///     The number of polling cycles per area text check.
+        /// </param>
+        /// <returns>
+        ///     The <see cref="Task" />.
+        /// </returns>
+        public async Task MonitorAreaStatesAsync(TimeSpan pollingInterval, int metadataRetrievalFactor)
+        {
+            Log.Info($"<{_sessionId}> - MonitorAreaStates - Polling Interval: {pollingInterval}; metadata factor: {metadataRetrievalFactor}");
+
+            int transactionNumber = 0;
+
+            while (true)
+            {
+                Log.Info($"<{_sessionId}> - Area transaction number: {transactionNumber}");
+
+                // Checked at the top of each pass because the loop condition is always true. This
+                // is the only way out of the loop.
+                if (_cancellationToken.IsCancellationRequested)
+                {
+                    break;
+                }
+
+                try
+                {
+                    int count;
+
+                    if (!_features.SupportsPies)
+                    {
+                        // Post-increment means the first transaction id is "as0". The counter
+                        // advances only when this branch runs.
+                        await UpdateAreaStatesAsync($"as{transactionNumber++}", nameof(MonitorAreaStatesAsync)).ConfigureAwait(false);
+                        Log.Info($"<{_sessionId}> - MonitorAreaStates Current area states retrieved");
+                    }
+
+                    // Copied into a local so the lambda uses this cycle's value rather than a
+                    // later one.
+                    count = transactionNumber;
+
+                    // As with point monitoring, the await only covers the start of the lambda, so
+                    // the text update can overlap the delay and the next cycle. Passing the token
+                    // makes the outer task cancel if the token is already set before the lambda
+                    // starts; that cancellation is caught below.
+                    await Task.Factory.StartNew(
+                        async () =>
+                        {
+                            // Area text is checked only on cycles where count %
+                            // metadataRetrievalFactor == 1. With a factor of 3 that is counts 1,
+                            // 4, 7 and so on. A factor of 0 or 1 checks on every cycle. When
+                            // SupportsPies is set, transactionNumber never advances, so count
+                            // stays 0 and any factor above 1 never matches.
+                            if (metadataRetrievalFactor > 1 && count % metadataRetrievalFactor != 1)
+                            {
+                                return;
+                            }
+
+                            Log.Info($"<{_sessionId}> - Checking area text");
+
+                            try
+                            {
+                                // Same check as for outputs, but against the cached area text and
+                                // configured area numbers.
+                                EntitiesNeedingTextUpdateFunction f = new EntitiesNeedingTextUpdateFunction(EntityTextTypes.Area)
+                                {
+                                    CachedEntityTextList = this.SessionInfo.ProfileMetadata.AreaText,
+                                    ConfiguredItems = _tracker.GetConfiguredAreaNumbers(),
+                                    CrcsSupported = _features.SupportsAreaTextCrcs,
+                                    Language = Languages.English_USA
+                                };
+
+                                await UpdateEntityTextAsync(f).ConfigureAwait(false);
+                            }
+                            catch (OperationCanceledException)
+                            {
+                                Log.Info($"<{_sessionId}> - Cancel occurred while updating output text");
+                            }
+                        },
+                        _cancellationToken).ConfigureAwait(false);
+
+                    await Task.Delay(pollingInterval, _cancellationToken).ConfigureAwait(false);
+                }
+                catch (OperationCanceledException)
+                {
+                    Log.Info($"<{_sessionId}> - Cancel occurred while monitoring areas");
+                }
+                catch (Exception e)
+                {
+                    Log.Error($"<{_sessionId}> - MonitorAreaStates", e);
+                }
+            }
+
+            Log.Info($"<{_sessionId}> - MonitorAreaStates canceled");
+        }
+    }
+}

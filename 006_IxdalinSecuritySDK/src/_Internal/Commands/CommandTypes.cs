@@ -1,0 +1,27 @@
+namespace Ixdalin.Security.Sdk._Internal.Commands {
+    /// <summary>
+    /// The 9-series API SDK identifies three command types - Standard, Event, and Batch.  This enum
+    /// is internally used by the API SDK to label a command as standard, event, or batch.
+    /// </summary>
+    internal enum CommandTypes {
+        /// <summary>
+        /// Identifies the command as standard.  Sent only by the client.
+        /// </summary>
+        Standard = 0x01,
+
+        /// <summary>
+        /// Identifies the command as event.  Sent only by the panel.
+        /// </summary>
+        Event = 0x02,
+
+        /// <summary>
+        /// Identifies the command as batch.  Sent only by the panel.
+        /// </summary>
+        Batch = 0x03,
+
+        /// <summary>
+        /// Identifies the command as extended.  Sent only by the panel.
+        /// </summary>
+        Extended = 0x04,
+    }
+}

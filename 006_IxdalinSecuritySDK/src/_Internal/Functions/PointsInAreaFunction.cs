@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using Ixdalin.Security.Sdk._Internal.Commands.Replies;
+using Ixdalin.Security.Sdk._Internal.Interfaces;
+
+namespace Ixdalin.Security.Sdk._Internal.Functions
+{
+    /// <summary>
+    /// Input for counting points per area; both lists may be left null, as nothing here initialises
+    /// them.
+    /// </summary>
+    internal class PointsInAreaFunction : IFunction<PointsInAreasReply>
+    {
+        public List<int> ConfiguredAreaNumbers { get; set; }
+        public List<int> ConfiguredPointNumbers { get; set; }
+    }
+}

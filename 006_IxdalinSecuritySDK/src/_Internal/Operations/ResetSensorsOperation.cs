@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Ixdalin.Security.Sdk._Internal.Commands;
+using Ixdalin.Security.Sdk._Internal.Interfaces;
+using Ixdalin.Security.Sdk.Exceptions;
+using Ixdalin.Security.Sdk.Interfaces;
+using ServiceStack.Logging;
+
+namespace Ixdalin.Security.Sdk._Internal.Operations
+{
+    /// <summary>
+    /// Request to reset sensors in the listed areas.
+    /// </summary>
+    internal class ResetSensorsOperation
+    {
+        public List<int> AreaNumberList { get; set; }
+
+        /// <summary>
+        /// Equality goes through GetHashCode, so it follows the rule set there.
+        /// </summary>
+        protected bool Equals(ResetSensorsOperation other)
+        {
+            return GetHashCode() == other.GetHashCode();
+        }
+
+
+        public override bool Equals(object obj)
+        {
+            if (ReferenceEquals(null, obj))
+                return false;
+            if (ReferenceEquals(this, obj))
+                return true;
+            if (obj.GetType() != GetType())
+                return false;
+            return Equals((ResetSensorsOperation)obj);
+        }
+
+        /// <summary>
+        /// List&lt;int&gt; does not override GetHashCode, so this value belongs to the list
+        /// instance, not to its contents. Two operations holding different lists with the same
+        /// areas get different codes. A null list gives 0, so two operations that both have null
+        /// lists are equal.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            if (AreaNumberList == null)
+                return 0;
+            return AreaNumberList.GetHashCode();
+        }
+    }
+
+    /// <summary>
+    /// Builds one reset command for all the listed areas, queues it and waits for the panel's
+    /// reply.
+    /// </summary>
+    internal class ResetSensorsOperationHandler : IOperationHandler<ResetSensorsOperation>
+    {
+        private readonly ICommandFactory _commandFactory;
+        private readonly IRequestQueue<ICommand> _requestQueue;
+        private readonly ICancellationTokenFactory _cancellationTokenFactory;
+        private readonly IReplyQueueFactory _replyQueueFactory;
+
+        public ResetSensorsOperationHandler(ICommandFactory commandFactory, IRequestQueue<ICommand> requestQueue,
+                                            ICancellationTokenFactory cancellationTokenFactory, IReplyQueueFactory replyQueueFactory)
+        {
+            _commandFactory = commandFactory;
+            _requestQueue = requestQueue;
+            _cancellationTokenFactory = cancellationTokenFactory;
+            _replyQueueFactory = replyQueueFactory;
+        }
+
+        public async Task HandleAsync(ResetSensorsOperation operation)
+        {
+
+            IReplyQueue<ICommand> replyQueue = _replyQueueFactory.GetReplyQueue();
+            // The list is passed on as it is. This code does no null or empty check.
+            var cmd = _commandFactory.MakeResetSensorsCommand(operation.AreaNumberList);
+            
+            Log.Info($"<{cmd.SessionId}> Handle ResetSensorsOperation with ReplyQueue [{replyQueue.QueueNumber}]");
+            
+            // Set before sending so the panel's reply is delivered to this queue.
+            cmd.ReplyQueue = replyQueue;
+
+            await _requestQueue.SendAsync(cmd, _cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
+
+            ICommand result = await cmd.ReplyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
+
+            // A reply with no result throws a plain Exception, not OperationFailedException.
+            if (!result.ActionResult.HasValue)
+                throw new System.Exception($"<{cmd.SessionId}> ActionResult not set.");
+
+            if (result.ActionResult.Value != ActionResults.Successful)
+                throw new OperationFailedException(result.ActionResult.Value, $"<{cmd.SessionId}> {operation}");
+        }
+
+        private static readonly ILog Log = LogManager.GetLogger(typeof(ResetSensorsOperationHandler));
+    }
+}

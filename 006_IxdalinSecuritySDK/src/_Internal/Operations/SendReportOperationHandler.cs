@@ -1,0 +1,57 @@
+using System;
+using System.Threading.Tasks;
+using Ixdalin.Security.Sdk._Internal.Commands;
+using Ixdalin.Security.Sdk._Internal.Interfaces;
+using Ixdalin.Security.Sdk.Exceptions;
+using ServiceStack.Logging;
+
+namespace Ixdalin.Security.Sdk._Internal.Operations
+{
+	/// <summary>
+	/// Sends a diagnostic report to the panel and completes only when the panel answers with
+	/// SuccessNoStatus; any other answer becomes an exception.
+	/// </summary>
+	internal class SendReportOperationHandler : IOperationHandler<SendReportOperation> {
+		private static readonly ILog Log = LogManager.GetLogger(typeof(SendReportOperationHandler).FullName);
+		private readonly ICommandFactory _commandFactory;
+		private readonly IRequestQueue<ICommand> _requestQueue;
+		private readonly ICancellationTokenFactory _cancellationTokenFactory;
+		private readonly IReplyQueueFactory _replyQueueFactory;
+
+		public SendReportOperationHandler(ICommandFactory commandFactory, IRequestQueue<ICommand> requestQueue, 
+			ICancellationTokenFactory cancellationTokenFactory, IReplyQueueFactory replyQueueFactory) {
+			_commandFactory = commandFactory;
+			_requestQueue = requestQueue;
+			_cancellationTokenFactory = cancellationTokenFactory;
+			_replyQueueFactory = replyQueueFactory;
+		}
+
+		public async Task HandleAsync(SendReportOperation operation)
+		{
+            // The reply queue is obtained before the command is built so its number can go into
+            // the log line and be attached to the command before it is queued.
+            var replyQueue = _replyQueueFactory.GetReplyQueue();
+
+			var command = _commandFactory.MakeSendReportCommand(operation.DiagnosticReport);
+
+			Log.Info($"<{command.SessionId}> Handle SendReportOperation with ReplyQueue [{replyQueue.QueueNumber}]");
+
+			// Must be set before SendAsync, because the reply is read from this same queue once
+			// the command is sent.
+			command.ReplyQueue = replyQueue;
+			await _requestQueue.SendAsync(command, _cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
+
+			var response = await command.ReplyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
+
+			// A reply with no ActionResult is treated as an error, not as success.
+			if(response.ActionResult == null) {
+				throw new Exception($"<{command.SessionId}> ActionResult not set.");
+			}
+			// Only SuccessNoStatus counts as success; every other result is raised with the
+			// session id and the request text.
+			if(response.ActionResult != Sdk.Interfaces.ActionResults.SuccessNoStatus) {
+				throw new OperationFailedException((Sdk.Interfaces.ActionResults)response.ActionResult, $"<{command.SessionId}> {operation}");
+			}
+		}
+	}
+}

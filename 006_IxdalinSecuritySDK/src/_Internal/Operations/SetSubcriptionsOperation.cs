@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using System.Linq;
+using Ixdalin.Security.Sdk.Dtos;
+
+namespace Ixdalin.Security.Sdk._Internal.Operations
+{
+    /// <summary>
+    /// Request to subscribe to panel events. Equality compares the requested events in order, so
+    /// the same events in a different order are not equal.
+    /// </summary>
+    public class SetSubcriptionsOperation {
+        public SetSubcriptionsOperation(List<RequestedEvent> requestedEvents) {
+			RequestedEvents = requestedEvents;
+		}
+		
+		public List<RequestedEvent> RequestedEvents { get; }
+
+		public override string ToString()
+		{
+		    // Lists only the PanelEvent of each requested event, for log and exception text.
+		    return $"RequestedEvents: {string.Join(",", RequestedEvents.Select(x => x.PanelEvent))}";
+		}
+
+        protected bool Equals(SetSubcriptionsOperation other) => RequestedEvents.SequenceEqual(other.RequestedEvents);
+
+        public override bool Equals(object obj) {
+            if (ReferenceEquals(null, obj))
+                return false;
+            if (ReferenceEquals(this, obj))
+                return true;
+            if (obj.GetType() != GetType())
+                return false;
+            return Equals((SetSubcriptionsOperation) obj);
+        }
+
+        public override int GetHashCode() => RequestedEvents?.GetHashCode() ?? 0;
+
+		public static bool operator ==(SetSubcriptionsOperation left, SetSubcriptionsOperation right) {
+            return Equals(left, right);
+        }
+
+        public static bool operator !=(SetSubcriptionsOperation left, SetSubcriptionsOperation right) {
+            return !Equals(left, right);
+        }
+
+    }
+}
