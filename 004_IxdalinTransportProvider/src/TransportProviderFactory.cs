@@ -18,11 +18,11 @@ namespace Ixdalin.TransportProvider
 
             switch (transportType)
             {
-                case TransportTypes.TcpTls:
+                case TransportTypes.Network:
                     NetworkInfo networkInfo = connectData.NetworkInfo;
                     return new TcpTlsTransportProvider(networkInfo.PanelIpAddress, networkInfo.PanelPort, networkInfo.TimeoutSeconds);
                 // OverrideUri becomes the base address of the cloud service.
-                case TransportTypes.Cbs:
+                case TransportTypes.IntrusionCloud:
                     CloudInfo cloudInfo = connectData.CloudInfo;
                     return new CbsTransportProvider(cloudInfo.PanelCloudId, cloudInfo.PanelCloudToken, cloudInfo.OverrideUri);
                 default:
@@ -38,15 +38,15 @@ namespace Ixdalin.TransportProvider
             var isAllowed = false;
             switch (transportType)
             {
-                case TransportTypes.Cbs:
+                case TransportTypes.IntrusionCloud:
                     isAllowed = connectData.CloudInfo.Allowed;
                     break;
-                case TransportTypes.TcpTls:
+                case TransportTypes.Network:
                     isAllowed = connectData.NetworkInfo.Allowed;
                     break;
                 // Wyless may be allowed here, but Make has no provider for it and reports it
                 // unsupported.
-                case TransportTypes.Wyless:
+                case TransportTypes.Cell:
                     isAllowed = connectData.WylessInfo.Allowed;
                     break;
             }
