@@ -176,6 +176,9 @@ namespace Ixdalin.TransportProvider
                     throw new ConnectionTimeoutException($"Tls authentication timeout after {stopwatch.Elapsed} seconds");
                 }
 
+                // A refused certificate or failed handshake faults the task: rethrow it here.
+                await handshakeTask.ConfigureAwait(false);
+
                 Log.Info("After AuthenticateAsClient");
 
             }
