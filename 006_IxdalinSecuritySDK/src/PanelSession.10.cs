@@ -15,7 +15,6 @@ using Ixdalin.Security.Sdk.Dtos;
 using Ixdalin.Security.Sdk.Enumerations;
 using Ixdalin.Security.Sdk.Interfaces;
 using Ixdalin.Security.Sdk.Messages;
-using Ixdalin.Security.Sdk.Transports;
 using Newtonsoft.Json;
 using ServiceStack;
 using Ixdalin.FeatureBits;
@@ -147,7 +146,7 @@ namespace Ixdalin.Security.Sdk
                     // The returned state replaces the known one, so the next poll diffs against
                     // it; if the call throws, the previous state is kept and compared again next
                     // time.
-                    currentlyKnownPanelState = await UpdatePanelStateAsync(currentlyKnownPanelState, $"ps{integer++}", "MonitorPanelStatesAsync").ConfigureAwait(false);
+                    currentlyKnownPanelState = await ChangePanelState($"ps{integer++}", currentlyKnownPanelState).ConfigureAwait(false);
                     Log.Info($"<{_sessionId}> - Current panel states retrieved");
                     // Passing the token lets cancellation end the wait at once; the resulting
                     // OperationCanceledException is caught below and the loop condition then ends
@@ -182,13 +181,13 @@ namespace Ixdalin.Security.Sdk
                 try
                 {
                     // StartNew with an async lambda yields a Task<Task>; awaiting it waits only
-                    // until the lambda reaches its first await, not for UpdateDoorStateAsync to
+                    // until the lambda reaches its first await, not for UpdateDoorStates to
                     // finish, and exceptions thrown after that point never reach the catch below.
                     await Task.Factory.StartNew(async () =>
                     {
                         // integer is captured by the lambda and incremented inside it, giving
                         // transaction ids ds0, ds1, and so on across polls.
-                        await UpdateDoorStateAsync("ds" + integer++, "MonitorDoorStatesAsync").ConfigureAwait(false);
+                        await UpdateDoorStates("ds" + integer++).ConfigureAwait(false);
                     }, _cancellationToken).ConfigureAwait(false);
                     await Task.Delay(pollingInterval, _cancellationToken).ConfigureAwait(false);
                 }

@@ -14,8 +14,6 @@ using Ixdalin.Security.Sdk.Dtos;
 using Ixdalin.Security.Sdk.Interfaces;
 using Ixdalin.Security.Sdk.Messages;
 using Reactive.EventAggregator;
-using ServiceStack.Common;
-using ServiceStack.Text;
 
 namespace Ixdalin.Security.Sdk
 {
@@ -89,9 +87,7 @@ namespace Ixdalin.Security.Sdk
                 TryForceIfFails = armAreasCommand.TryForceIfFails,
                 TrackingId = trackingId
             };
-            // The same "RegisterForEvents" label is passed for the area, door and output
-            // operations alike.
-            await this.ProcessArmOperationAsync(operation, "RegisterForEvents").ConfigureAwait(false);
+            await this.ProcessAreaAsync(operation).ConfigureAwait(false);
         }
 
         private async void OperationOnDoorAsync(SetDoorModeCommand setDoorModeCommand)
@@ -103,7 +99,7 @@ namespace Ixdalin.Security.Sdk
                 DoorNumber = setDoorModeCommand.DoorNumber
             };
 
-            await this.ProcessDoorOperationAsync(operation, "RegisterForEvents").ConfigureAwait(false);
+            await this.ProcessDoorAsync(operation).ConfigureAwait(false);
         }
 
         private async void OperationOnOutputAsync(ControlOutputCommand commandData)
@@ -115,7 +111,7 @@ namespace Ixdalin.Security.Sdk
                 OutputNumber = commandData.OutputNumber
             };
 
-            await this.ProcessOutputOperationAsync(operation, "RegisterForEvents").ConfigureAwait(false);
+            await this.ProcessOutputAsync(operation, "RegisterForEvents").ConfigureAwait(false);
         }
 
         private async void OperationOnPointsAsync(BypassPointsCommand bypassPointsCommand)
@@ -127,7 +123,7 @@ namespace Ixdalin.Security.Sdk
         private async void OperationOnPointsAsync(UnbypassPointsCommand unbypassPointsCommand)
         {
             Log.Info((object)string.Format("Instance {0}: <{1}> - Unbypass Points {2}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)unbypassPointsCommand.PointNumbers)));
-            await this.UnbypassPointsAsync(unbypassPointsCommand.PointNumbers).ConfigureAwait(false);
+            await this.UnbypassPoints(unbypassPointsCommand.PointNumbers).ConfigureAwait(false);
         }
 
         private async void OperationOnBellsAsync(SilenceBellsCommand silenceBellsCommand)
@@ -146,6 +142,12 @@ namespace Ixdalin.Security.Sdk
         {
             Log.Info((object)string.Format("Instance {0}: <{1}> - Reset Sensors in Areas {2}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)resetSensorsCommand.AreaNumbers)));
             await this.ResetSensorsAsync(resetSensorsCommand.AreaNumbers).ConfigureAwait(false);
+        }
+
+        private async void OperationOnWatchModeAsync(SetWatchModeStateCommand setWatchModeStateCommand)
+        {
+            Log.Info((object)string.Format("Instance {0}: <{1}> - Set Watch Mode in Areas {2} to {3}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)setWatchModeStateCommand.AreaNumbers), (object)setWatchModeStateCommand.WatchModeState));
+            await this.SetWatchModeStateAsync(setWatchModeStateCommand.AreaNumbers, setWatchModeStateCommand.WatchModeState).ConfigureAwait(false);
         }
 
         private async void OperationOnReportAsync(SendReportCommand sendReportCommand)

@@ -9,29 +9,16 @@ namespace Ixdalin.Security.Sdk
     using Ixdalin.Cryptography.Interfaces;
     using Ixdalin.Security.Sdk._Internal;
     using Ixdalin.Security.Sdk._Internal.Operations;
-    using Ixdalin.Security.Sdk._Internal.Responses;
     using Ixdalin.Security.Sdk.Dtos;
     using Ixdalin.Security.Sdk.Enumerations;
     using Ixdalin.Security.Sdk.Interfaces;
     using Ixdalin.Security.Sdk.Messages;
-    using Configuration;
-    using Contracts.Entities;
-    using Contracts.Responses;
+    using Ixdalin.Security.SDK.Messages;
     using global::Reactive.EventAggregator;
     using Interfaces;
-    using Events = Ixdalin.Security.Sdk.Events;
 
     internal partial class PanelSession : IPanelSession
     {
-        /// <summary>
-        /// Forwards the configuration-changed event to an async void handler, so the event source
-        /// does not wait for the work to finish.
-        /// </summary>
-        private void RaiseConfigurationChangedWhisper(object sender, ConfigurationChangedEventArgs args)
-        {
-            this.ConfigurationChangedWhisper();
-        }
-
         /// <summary>
         /// Async void, so callers cannot await it. An exception rethrown here is not returned to
         /// the event raiser.
@@ -58,12 +45,12 @@ namespace Ixdalin.Security.Sdk
 
                 if (_requestedEvents.Any(x => x.PanelEvent == PanelEvents.AuthorityMaps))
                 {
-                    await CheckForAuthorityLevelChangesAsync().ConfigureAwait(false);
+                    await MonitorAuthorityLevelsAsync().ConfigureAwait(false);
                 }
 
                 if (_requestedEvents.Any(x => x.PanelEvent == PanelEvents.AreaAndPointStateChanges))
                 {
-                    await CheckForAreaChanges().ConfigureAwait(false);
+                    await CheckForConfiguredAreaChangesAsync().ConfigureAwait(false);
                 }
             }
             catch (TaskCanceledException exception)
@@ -126,9 +113,7 @@ namespace Ixdalin.Security.Sdk
         {
             // Shared by the configuration-change path and the refresh command, so a user check can
             // run from either.
-            await _operationHandlerFactory.CreateCheckUsersOperationHandler().HandleAsync(
-                    new CheckUsersOperation {SessionId = _sessionId})
-                .ConfigureAwait(false);
+            await CheckForConfiguredPanelUserChangesAsync().ConfigureAwait(false);
         }
 
         private async void RefreshOutputText(RefreshOutputTextCommand command)
@@ -137,7 +122,7 @@ namespace Ixdalin.Security.Sdk
 
             // As with the user refresh, only the outer task of StartNew is awaited.
             await Task.Factory
-                .StartNew(async () => { await CheckOutputText().ConfigureAwait(false); },
+                .StartNew(async () => { await UpdateOutputTextAsync().ConfigureAwait(false); },
                     _cancellationToken)
                 .ConfigureAwait(false);
         }
@@ -149,13 +134,13 @@ namespace Ixdalin.Security.Sdk
             await Task.Factory
                 .StartNew(async () =>
                     {
-                        await CheckDoorText().ConfigureAwait(false);
+                        await HandleDoorTextUpdate().ConfigureAwait(false);
                     },
                     _cancellationToken)
                 .ConfigureAwait(false);
         }
 
-        private async void CheckForCameraMetadataCommand(CheckForCameraMetadataCommand command)
+        private async void CheckForCameraMetadataCommand(RefreshCameraMetadataCommand command)
         {
             // Passes -1 to CheckCameraMetadata. The inner task is not awaited, as in the other
             // refresh handlers.

@@ -15,7 +15,6 @@ using ServiceStack.Logging;
 using Ixdalin.Cryptography.Interfaces;
 using Ixdalin.FeatureBits;
 using static System.String;
-using Ixdalin.Security.Sdk.Extensions;
 using PointState = Ixdalin.Security.Sdk._Internal.Dtos.PointState;
 
 namespace Ixdalin.Security.Sdk
@@ -62,7 +61,7 @@ namespace Ixdalin.Security.Sdk
                 // The operation name is built from the entity text type, so subscribers see the
                 // area text type in it rather than a fixed name.
                 _messageBus.Publish(new OperationFailedEvent($"RetrieveConfigured{function.EntityTextType}",
-                    _sessionId, reply.Command.ActionResult.GetValueOrDefault(), reply.ToString()));
+                    _sessionId, reply.Command.ActionResult.GetValueOrDefault(), reply.ToString(), ""));
                 return;
             }
 
@@ -143,7 +142,7 @@ namespace Ixdalin.Security.Sdk
             if (reply.Command.ActionResult != ActionResults.OK)
             {
                 Log.Error($"<{_sessionId}> - RetrieveConfiguredUsersFunction failed: {reply.Command.ActionResult}");
-                _messageBus.Publish(new OperationFailedEvent("UpdatePanelUsers", _sessionId, reply.Command.ActionResult.GetValueOrDefault(), reply.ToString()));
+                _messageBus.Publish(new OperationFailedEvent("UpdatePanelUsers", _sessionId, reply.Command.ActionResult.GetValueOrDefault(), reply.ToString(), ""));
                 return;
             }
 

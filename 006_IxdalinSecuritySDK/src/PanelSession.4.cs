@@ -3,36 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixdalin.FeatureBits;
-using Ixdalin.Security.Sdk.Commands;
 using Ixdalin.Security.Sdk.Dtos;
 using Ixdalin.Security.Sdk.Enumerations;
-using Ixdalin.Security.Sdk.Factories;
-using Ixdalin.Security.Sdk.Functions;
-using Ixdalin.Security.Sdk.Functions.ArmingFunctions;
-using Ixdalin.Security.Sdk.Functions.DirectCommands;
-using Ixdalin.Security.Sdk.Functions.DoorFunctions;
-using Ixdalin.Security.Sdk.Functions.UserTableFunctions;
 using Ixdalin.Security.Sdk.Interfaces;
 using Ixdalin.Security.Sdk.Messages;
 using Ixdalin.Security.SDK.Messages;
 using Ixdalin.Security.Sdk._Internal.Dtos;
 using Ixdalin.Security.Sdk._Internal.Functions;
 using Ixdalin.Security.Sdk._Internal.Functions.ConnectSequenceFunctions;
-using Ixdalin.Security.Sdk.Dtos.UserTable;
-using Ixdalin.Security.Sdk.Tracking;
 using Ixdalin.Security.Sdk._Internal.Commands.Replies;
 using Ixdalin.Security.Sdk._Internal.Interfaces;
-using Ixdalin.Security.Sdk._Internal.Functions.DepositFunctions;
-using Ixdalin.Security.Sdk._Internal.Functions.StatusFunctions;
-using Ixdalin.Security.Sdk._Internal.Functions.TranslationFunctions;
-using Ixdalin.Security.SDK.Functions.DepositFunctions;
-using Ixdalin.Security.SDK.Functions.StatusFunctions;
-using Ixdalin.Security.Sdk.Dtos.Functions;
 using Ixdalin.Core.Enumerations;
-using Ixdalin.Core.Exceptions;
 using System.Threading;
-using Ixdalin.Security.Sdk.Dtos.StatusFunctions;
-using Ixdalin.Security.Sdk.Dtos.Replies;
 
 namespace Ixdalin.Security.Sdk
 {
@@ -92,7 +74,7 @@ namespace Ixdalin.Security.Sdk
             return authorityLevel;
         }
 
-        private async Task<SessionConnected> ConnectAsync(List<RequestedEvent> requestedEvents, CancellationToken cancellationToken)
+        public async Task<SessionConnected> ConnectAsync(List<RequestedEvent> requestedEvents, CancellationToken cancellationToken)
         {
             _requestedEvents = requestedEvents;
 
@@ -229,63 +211,11 @@ namespace Ixdalin.Security.Sdk
             };
         }
 
-        private async Task<ActionResults> ConnectTransportAsync()
+        public async Task<ActionResults> ConnectTransportAsync()
         {
             var connectTask = _transport.ConnectAsync(_cancellationTokenFactory).ConfigureAwait(false);
 
             return await connectTask;
-        }
-
-        private async Task StartEventsAsync(List<RequestedEvent> registerEvents)
-        {
-            // Any previous heartbeat monitoring is stopped before subscriptions are set up and the
-            // panel time poll is scheduled.
-            _heartbeatMonitor.AbortMonitoringHeartbeat();
-
-            await SetSubscriptionsAsync(registerEvents);
-
-            // The heartbeat interval is given in milliseconds, so a value of 30000 gives a 30
-            // second poll.
-            await ScheduleGetPanelTimeAsync(TimeSpan.FromMilliseconds(SessionInfo.HeartbeatIntervalMilliseconds));
-
-        }
-
-        private async Task SetSubscriptionsAsync(List<RequestedEvent> registerEvents)
-        {
-            // A null list means no status monitoring; the panel time poll is still scheduled.
-            if (registerEvents == null) return;
-
-            // Subscriptions are started one after another in list order; a duplicate entry starts
-            // that monitor again.
-            foreach (var request in registerEvents)
-            {
-                // Event types without a case here are ignored.
-                switch (request.EventType)
-                {
-                    case RequestedEventType.Points:
-                        // Points and Panel use IntervalInSeconds, while Cameras, Doors and Outputs
-                        // use MetadataRetrievalSeconds.
-                        await MonitorPointStatesAsync(TimeSpan.FromSeconds(request.IntervalInSeconds));
-
-                        break;
-                    case RequestedEventType.Cameras:
-                        await MonitorCamerasAsync(TimeSpan.FromSeconds(request.MetadataRetrievalSeconds));
-
-                        break;
-                    case RequestedEventType.Doors:
-                        await MonitorDoorStatesAsync(TimeSpan.FromSeconds(request.MetadataRetrievalSeconds));
-
-                        break;
-                    case RequestedEventType.Outputs:
-                        await MonitorOutputStatesAsync(TimeSpan.FromSeconds(request.MetadataRetrievalSeconds));
-
-                        break;
-                    case RequestedEventType.Panel:
-                        await MonitorPanelStatesAsync(TimeSpan.FromSeconds(request.IntervalInSeconds), CalculateMetadataRetrievalFactor(request));
-
-                        break;
-                }
-            }
         }
     }
 }

@@ -16,11 +16,6 @@ using Ixdalin.Security.Sdk.Dtos;
 using Ixdalin.Security.Sdk.Enumerations;
 using Ixdalin.Security.Sdk.Interfaces;
 using Ixdalin.Security.Sdk.Messages;
-using Ixdalin.Security.Sdk.Services;
-using CameraState = Ixdalin.Security.Sdk._Internal.Enumerations.CameraState;
-using DoorState = Ixdalin.Security.Sdk._Internal.Enumerations.DoorState;
-using OutputState = Ixdalin.Security.Sdk._Internal.Enumerations.OutputState;
-using PointState = Ixdalin.Security.Sdk._Internal.Enumerations.PointState;
 
 namespace Ixdalin.Security.Sdk
 {
@@ -39,7 +34,7 @@ namespace Ixdalin.Security.Sdk
                 // Task.Factory.StartNew with an async method returns the outer task, so each await
                 // here only waits until the monitor has started, not until it finishes. The loops
                 // keep running in the background until the token is cancelled.
-                await Task.Factory.StartNew(MonitorForChanges,
+                await Task.Factory.StartNew(FetchChangedPointsInArea,
                     _cancellationToken).ConfigureAwait(false);
                 // A duplicate PanelEvent in the list starts a second monitor of the same kind.
                 // Event types that have no case here are logged and skipped.
@@ -51,7 +46,7 @@ namespace Ixdalin.Security.Sdk
                         case PanelEvents.AreaAndPointStateChanges:
 
                             Log.Info($"<{_sessionId}> - Starting MonitorPointStates");
-                            await Task.Factory.StartNew(MonitorPointStates,
+                            await Task.Factory.StartNew(() => MonitorPointStatesAsync(TimeSpan.FromSeconds(request.IntervalInSeconds)),
                                 _cancellationToken).ConfigureAwait(false);
                             break;
                         case PanelEvents.CameraStateChanges:
@@ -62,21 +57,21 @@ namespace Ixdalin.Security.Sdk
                             // The lambda captures the foreach variable, and C# 5 and later give
                             // each iteration its own copy, so every monitor receives its own
                             // request.
-                            await Task.Factory.StartNew(() => MonitorCameraStates(request),
+                            await Task.Factory.StartNew(() => MonitorCamerasAsync(TimeSpan.FromSeconds(request.MetadataRetrievalSeconds)),
                                 _cancellationToken).ConfigureAwait(false);
                             break;
                         case PanelEvents.DoorStateChanges:
                             if (request.MetadataRetrievalSeconds == 0) break;
-                            await Task.Factory.StartNew(() => MonitorDoorStates(request),
+                            await Task.Factory.StartNew(() => MonitorDoors(TimeSpan.FromSeconds(request.MetadataRetrievalSeconds)),
                                 _cancellationToken).ConfigureAwait(false);
                             break;
                         case PanelEvents.OutputStateChanges:
                             if (request.MetadataRetrievalSeconds == 0) break;
-                            await Task.Factory.StartNew(() => MonitorOutputStates(request),
+                            await Task.Factory.StartNew(() => MonitorOutputStatesAsync(TimeSpan.FromSeconds(request.MetadataRetrievalSeconds)),
                                 _cancellationToken).ConfigureAwait(false);
                             break;
                         case PanelEvents.PanelStateChanges:
-                            await Task.Factory.StartNew(() => MonitorPanelState(request),
+                            await Task.Factory.StartNew(() => MonitorPanelStates(TimeSpan.FromSeconds(request.IntervalInSeconds)),
                                 _cancellationToken).ConfigureAwait(false);
                             break;
                     }
@@ -85,7 +80,7 @@ namespace Ixdalin.Security.Sdk
                 
                 
                 Log.Info($"<{_sessionId}> - Starting Keep alive");
-                await Task.Factory.StartNew(KeepSessionAlive,
+                await Task.Factory.StartNew(() => ScheduleGetPanelTime(TimeSpan.FromMilliseconds(SessionInfo.HeartbeatIntervalMilliseconds)),
                         _cancellationToken).ConfigureAwait(false);
                 Log.Info($"<{_sessionId}> - StartEvents completed");
             }
@@ -101,7 +96,7 @@ namespace Ixdalin.Security.Sdk
         /// Each call builds a new characteristics service from the factory and replaces the stored
         /// one, so callers holding an earlier instance keep the old one.
         /// </summary>
-        public async Task<IPanelCharacteristicsService> GetPanelCharacteristicsAsync()
+        public async Task<IPanelCharacteristicsService> GetPanelCharacteristicsServiceAsync()
         {
             try
             {
@@ -131,7 +126,7 @@ namespace Ixdalin.Security.Sdk
             {
                 if (reply.Command.ActionResult != null)
                     _messageBus.Publish(new OperationFailedEvent("FetchChangedPointsInArea", _sessionId,
-                        reply.Command.ActionResult.Value, reply.Command.CommandDescription));
+                        reply.Command.ActionResult.Value, reply.Command.CommandDescription, ""));
                 else
                 {
                     _messageBus.Publish(new SdkErrorEvent(_sessionId, "No ActionResult set",
@@ -142,10 +137,10 @@ namespace Ixdalin.Security.Sdk
             {
                 Log.Info($"<{_sessionId}> - Checking for points in area changes");
 
-                // Areas are handled concurrently, so ProcessOneFetchedArea must tolerate parallel
+                // Areas are handled concurrently, so OnAreaForPointDetermined must tolerate parallel
                 // calls on shared session state. Nothing here sets the order in which areas are
                 // processed.
-                Parallel.ForEach(reply.PointAreaList, ProcessOneFetchedArea);
+                Parallel.ForEach(reply.PointAreaList, OnAreaForPointDetermined);
             }
         }
 
@@ -165,7 +160,7 @@ namespace Ixdalin.Security.Sdk
                 {
                     if (cameraAddressReply.Command.ActionResult != null)
                         _messageBus.Publish(new OperationFailedEvent("FetchChangedCameraAddresses", _sessionId,
-                            cameraAddressReply.Command.ActionResult.Value, cameraAddressReply.Command.CommandDescription));
+                            cameraAddressReply.Command.ActionResult.Value, cameraAddressReply.Command.CommandDescription, ""));
                     else
                     {
                         _messageBus.Publish(new SdkErrorEvent(_sessionId, "No ActionResult set",

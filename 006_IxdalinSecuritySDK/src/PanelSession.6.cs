@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Ixdalin.Security.SDK.Enumerations;
 using Ixdalin.Security.Sdk.Dtos;
 using Ixdalin.Security.Sdk.Exceptions;
 using Ixdalin.Security.Sdk.Interfaces;
 using Ixdalin.Security.Sdk.Messages;
-using Ixdalin.Security.Sdk.Utilities;
 
 using Ixdalin.Security.Sdk._Internal.Commands;
 using Ixdalin.Security.Sdk._Internal.Commands.Replies;
@@ -37,7 +35,7 @@ namespace Ixdalin.Security.Sdk
             // Any result other than Success counts as a rejection, not just explicit error values.
             if (validationResult.ActionResult != ActionResults.Success)
             {
-                _messageBus.Publish(new OperationFailedEvent(messageTypeName, _sessionId, validationResult.ActionResult));
+                _messageBus.Publish(new OperationFailedEvent(messageTypeName, _sessionId, validationResult.ActionResult, "", ""));
                 return;
             }
 
@@ -87,7 +85,7 @@ namespace Ixdalin.Security.Sdk
 
             if (validationResult.ActionResult != ActionResults.Success)
             {
-                _messageBus.Publish(new OperationFailedEvent(messageTypeName, _sessionId, validationResult.ActionResult));
+                _messageBus.Publish(new OperationFailedEvent(messageTypeName, _sessionId, validationResult.ActionResult, "", ""));
                 return;
             }
             var updateUserOperation = new UpdatePanelUserOperation
@@ -185,30 +183,6 @@ namespace Ixdalin.Security.Sdk
         };
 
             _messageBus.Publish(panelUserInfoEvent);
-        }
-
-        public async Task SetTimeAsync(Time time)
-        {
-            // The log uses the command type name, while a failure is published under
-            // "SetPanelTime".
-            const string commandName = nameof(SetTimeCommand);
-
-            Log.Info($"<{_sessionId}> - {commandName}; Time = '{time}'");
-
-            var setTimeOperation = new SetTimeOperation(time);
-            try
-            {
-                var operationHandler = _operationHandlerFactory.CreateNewSetTimeOperationHandler();
-                await operationHandler.HandleAsync(setTimeOperation).ConfigureAwait(false);
-            }
-            catch (OperationFailedException e)
-            {
-                _messageBus.Publish(new OperationFailedEvent("SetPanelTime", _sessionId, e.ActionResult, setTimeOperation.ToString(), e.Message));
-            }
-            catch (Exception e)
-            {
-                _messageBus.Publish(new SdkErrorEvent(_sessionId, setTimeOperation.ToString(), e));
-            }
         }
 
         /// <summary>
@@ -327,7 +301,7 @@ namespace Ixdalin.Security.Sdk
                             // The cast is possible because the null case has just been excluded.
                             // Other failures are published per entity, and the loop carries on
                             // with the next one.
-                            _messageBus.Publish(new OperationFailedEvent("UpdateEntityText", _sessionId, (ActionResults)entityTextReply.Command.ActionResult, entityTextFunction.ToString()));
+                            _messageBus.Publish(new OperationFailedEvent("UpdateEntityText", _sessionId, (ActionResults)entityTextReply.Command.ActionResult, entityTextFunction.ToString(), ""));
                         }
                         else
                         {

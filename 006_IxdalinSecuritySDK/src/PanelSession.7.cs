@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Ixdalin.Security.Sdk.Exceptions;
 using Ixdalin.Security.Sdk.Enumerations;
-using Ixdalin.Security.Sdk.Implementation.Services;
 using Ixdalin.Security.Sdk._Internal.Interfaces;
 using Ixdalin.Security.Sdk.Interfaces;
 using Ixdalin.Security.Sdk.Messages;
@@ -156,6 +155,33 @@ namespace Ixdalin.Security.Sdk
             catch (OperationFailedException ex)
             {
                 _messageBus.Publish(new OperationFailedEvent("ActivateBells", _sessionId, ex.ActionResult,
+                    operation.ToString(), ex.Message));
+            }
+            catch (Exception ex)
+            {
+                _messageBus.Publish(new SdkErrorEvent(_sessionId, operation.ToString(), ex));
+            }
+        }
+        #endregion
+
+        #region SetWatchModeStateAsync
+
+        public async Task SetWatchModeStateAsync(List<int> areaNumberList, WatchModeStates watchModeState)
+        {
+            var operation = new SetWatchModeStateOperation { AreaNumberList = areaNumberList, WatchModeState = watchModeState };
+            var handler = _operationHandlerFactory.CreateNewSetWatchModeStateOperationHandler();
+
+            try
+            {
+                await handler.HandleAsync(operation).ConfigureAwait(false);
+            }
+            catch (OperationCanceledException)
+            {
+                Log.Info($"<{_sessionId}> - Cancel occurred during operation: {operation}");
+            }
+            catch (OperationFailedException ex)
+            {
+                _messageBus.Publish(new OperationFailedEvent("SetWatchModeState", _sessionId, ex.ActionResult,
                     operation.ToString(), ex.Message));
             }
             catch (Exception ex)

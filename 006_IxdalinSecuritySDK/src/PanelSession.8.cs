@@ -15,25 +15,17 @@ namespace Ixdalin.Security.Sdk
     using Ixdalin.Security.Sdk._Internal.Functions;
     using Ixdalin.Security.Sdk._Internal.Interfaces;
     using Ixdalin.Security.Sdk._Internal.Operations;
-    using Ixdalin.Security.Sdk.Commands;
     using Ixdalin.Security.Sdk.Dtos;
     using Ixdalin.Security.Sdk.Enumerations;
     using Ixdalin.Security.Sdk.Exceptions;
     using Ixdalin.Security.Sdk.Interfaces;
     using Ixdalin.Security.Sdk.Messages;
-    using Ixdalin.Security.SDK.Enumerations;
     using log4net;
     using NodaTime;
-    using AreaTracker = _Internal.Common.AreaTracker;
     using CameraStatesReply = _Internal.Commands.Replies.CameraStatesReply;
-    using CameraTracker = _Internal.Common.CameraTracker;
     using GetTimeFunction = _Internal.Functions.GetTimeFunction;
-    using PointTracker = _Internal.Common.PointTracker;
-    using RelayTracker = _Internal.Common.RelayTracker;
     using RetrieveCameraStatesFunction = _Internal.Functions.RetrieveCameraStatesFunction;
-    using RetrieveCameraStatesFunctionHandler = _Internal.FunctionHandlers.RetrieveCameraStatesFunctionHandler;
     using UnbypassPointsOperation = _Internal.Operations.UnbypassPointsOperation;
-    using XbusObjectsEvent = _Internal.Messages.XbusObjectsEvent;
 
     internal partial class PanelSession : IPanelSession
     {
@@ -67,8 +59,7 @@ namespace Ixdalin.Security.Sdk
                         // keeps the "pointN" ids consecutive across successful and failed polls.
                         await this
                             .UpdatePointStatesAsync(
-                                $"point{transactionNumber++}",
-                                nameof(MonitorPointStatesAsync)
+                                $"point{transactionNumber++}"
                             )
                             .ConfigureAwait(false);
                         Log
@@ -237,7 +228,7 @@ namespace Ixdalin.Security.Sdk
             await instance.UpdateEntityTextAsync(func).ConfigureAwait(false);
 
             Log.Info($"<{this._sessionId}> - Starting camera address retrieval");
-            await instance.FetchChangedCameraAddressesAsync()
+            await instance.FetchChangedCameraAddresses()
                           .ConfigureAwait(false);
 
             Log.Info($"CheckCameraMetadata finished");

@@ -15,7 +15,6 @@ namespace Ixdalin.Security.Sdk
     using Ixdalin.Security.Sdk.Interfaces;
     using Ixdalin.Security.Sdk.Messages;
 
-    using ErrorEvent = Ixdalin.Security.Sdk.Messages.ErrorEvent;
 
     /// <summary>
     ///     The panel session.
@@ -108,7 +107,7 @@ namespace Ixdalin.Security.Sdk
         /// <returns>
         ///     The <see cref="Task" />.
         /// </returns>
-        public async Task MonitorPointStatesAsync(TimeSpan pollingInterval)
+        public async Task MonitorOutputStatesAsync(TimeSpan pollingInterval)
         {
             IPanelCharacteristicsService panelCharacteristicsService = await _panelCharacteristicsServiceFactory.Make();
 
@@ -126,7 +125,7 @@ namespace Ixdalin.Security.Sdk
                         async () => 
                         {
                             await UpdatePointStatesAsync("mps");
-                            await UpdatePointTextAsync();
+                            await UpdateOutputTextAsync();
                         });
 
                     await Task.Delay(pollingInterval, _cancellationToken).ConfigureAwait(false);
@@ -204,7 +203,7 @@ namespace Ixdalin.Security.Sdk
                     {
                         // Post-increment means the first transaction id is "as0". The counter
                         // advances only when this branch runs.
-                        await UpdateAreaStatesAsync($"as{transactionNumber++}", nameof(MonitorAreaStatesAsync)).ConfigureAwait(false);
+                        await UpdateAreaStates($"as{transactionNumber++}").ConfigureAwait(false);
                         Log.Info($"<{_sessionId}> - MonitorAreaStates Current area states retrieved");
                     }
 

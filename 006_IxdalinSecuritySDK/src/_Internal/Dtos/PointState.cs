@@ -23,7 +23,7 @@ namespace Ixdalin.Security.Sdk._Internal.Dtos
                 if (PointFaultState != PointFaultStates.Bypassed)
                 {
                     // Any status other than Normal counts as Faulted.
-                    PointFaultState = _pointStatus == PointStatuses.Normal ? PointFaultStates.Ok : PointFaultStates.Faulted;
+                    PointFaultState = _pointStatus == PointStatuses.Normal ? PointFaultStates.Normal : PointFaultStates.Faulted;
                 }
             }
         }

@@ -154,11 +154,13 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
         }
 
         /// <summary>
-        /// Every call builds a BatchNoUserConnectSequenceFunctionHandler from the same four shared
-        /// dependencies.
+        /// Builds the batch connect sequence when the panel supports batch commands, else the one
+        /// that reads the configured items one command at a time.
         /// </summary>
         public IFunctionHandler<ConnectSequenceFunction, ConnectedInfo> CreateNewConnectSequenceFunctionHandler(Features features, Mode2ConnectionUsers mode2ConnectionUsers)
         {
+            if (!features.SupportsBatchCommands)
+                return new NoUserConnectSequenceFunctionHandler(_commandFactory, _requestQueue, _cancellationTokenFactory, _replyQueueFactory);
             return new BatchNoUserConnectSequenceFunctionHandler(
                 _commandFactory,
                 _requestQueue,

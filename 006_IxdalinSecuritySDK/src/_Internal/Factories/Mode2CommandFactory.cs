@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Ixdalin.Core;
@@ -20,6 +21,7 @@ using Ixdalin.Security.Sdk.Exceptions;
 using Ixdalin.Security.Sdk.Interfaces;
 using Ixdalin.Security.Sdk.Messages;
 using ServiceStack.Logging;
+using User = Ixdalin.Security.Sdk._Internal.Dtos.User;
 
 namespace Ixdalin.Security.Sdk._Internal.Factories
 {
@@ -46,6 +48,24 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
         /// those commands are built or their replies decoded.
         /// </summary>
         public Features Features { get; set; }
+
+        /// <summary>
+        /// The configured-item builders of the batch are in the order areas, cameras, doors,
+        /// outputs, points, each a standard frame without its leading 0x01.
+        /// </summary>
+        public Mode2CommandFactory(ISessionInfoProvider sessionInfoProvider, IMessageBus messageBus)
+        {
+            _sessionId = sessionInfoProvider.SessionInfo.Id;
+            messageBus.GetEvent<FeaturesEvent>().Where(MatchesSessionId).Subscribe(OnFeaturesEvent);
+            _batchConfigureItemCommands = new List<Func<IEnumerable<byte>>>
+            {
+                () => MakeConfiguredAreasCommand().CommandBytes.Skip(1),
+                () => MakeConfiguredCamerasCommand().CommandBytes.Skip(1),
+                () => MakeConfiguredDoorsCommand().CommandBytes.Skip(1),
+                () => MakeConfiguredOutputsCommand().CommandBytes.Skip(1),
+                () => MakeConfiguredPointsCommand().CommandBytes.Skip(1)
+            };
+        }
 
         private bool MatchesSessionId(FeaturesEvent x)
         {
@@ -801,6 +821,28 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
         }
         #endregion _0527_AreaCommands
 
+        #region _052A_AreaWatchMode
+        /// <summary>
+        /// Laid out as the area arm frame: 0x01, length, 0x2A, the watch mode state, then the
+        /// area bytes.
+        /// </summary>
+        public ICommand MakeSetWatchModeStateCommand(WatchModeStates watchModeState, List<int> areaNumbers)
+        {
+            var command = new Command(string.Format("Watch mode {0} Areas {1}", watchModeState, string.Join(",", areaNumbers)), CommandTypes.Standard, _sessionId);
+
+            var areaBytes = areaNumbers.ToByteArray();
+            command.CommandBytes = new byte[4 + areaBytes.Length];
+            command.CommandBytes[0] = 0x01;
+            command.CommandBytes[1] = (byte)(command.CommandBytes.Length - 2);
+            command.CommandBytes[2] = 0x2A;
+            command.CommandBytes[3] = (byte)watchModeState;
+            areaBytes.CopyTo(command.CommandBytes, 4);
+
+            command.DecodeReply += () => Task.FromResult<object>(new CommandReply(command));
+            return command;
+        }
+        #endregion _052A_AreaWatchMode
+
         #region _0519_SilenceBells
         public ICommand MakeSilenceBellsCommand(List<int> areaNumberList)
         {
@@ -1178,6 +1220,29 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             return command;
         }
         #endregion _0532_OutputState
+
+        #region _0531_OutputStates
+        /// <summary>
+        /// The reply is a bitmap of the outputs that are on, output 1 in the top bit of the first
+        /// byte; one state is returned for each configured output.
+        /// </summary>
+        public ICommand MakeOutputStatesCommand(BitArray configuredOutputs)
+        {
+            var command = new Command("Output states", CommandTypes.Standard, _sessionId)
+            {
+                CommandBytes = new byte[] { 0x01, 0x01, 0x31 }
+            };
+
+            command.DecodeReply = () =>
+            {
+                var outputsOn = command.ReplyData.ToReverseBitArray();
+                return Task.FromResult<object>(configuredOutputs.PositiveIndexes(1)
+                    .Select(number => new OutputState(number, number <= outputsOn.Length && outputsOn[number - 1])).ToList());
+            };
+
+            return command;
+        }
+        #endregion _0531_OutputStates
 
         #region _0540_ConfiguredUsers
         // Request_ConfiguredUsers

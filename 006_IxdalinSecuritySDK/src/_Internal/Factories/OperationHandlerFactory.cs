@@ -60,6 +60,12 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                 _replyQueueFactory);
         }
 
+        public IOperationHandler<SetWatchModeStateOperation> CreateNewSetWatchModeStateOperationHandler()
+        {
+            return new SetWatchModeStateOperationHandler(_commandFactory, _requestQueue, _cancellationTokenFactory,
+                _replyQueueFactory);
+        }
+
         public IOperationHandler<DoorOperation> CreateNewDoorOperationHandler()
         {
             return new DoorOperationHandler(_commandFactory, _requestQueue, _cancellationTokenFactory,

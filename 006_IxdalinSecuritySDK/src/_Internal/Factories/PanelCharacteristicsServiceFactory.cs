@@ -116,7 +116,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                 }
                 // Any other version on the format 2 path fails the connection instead of guessing
                 // the capabilities.
-                throw new ConnectionFailedException(ActionResults.UnsupportedProtocolVersion,string.Format("The earliest automation protocol version supported is 5.46. This panel has version {0}",whatAreYouReply.AutomationProtocolVersion));
+                throw new ConnectionFailedException(ActionResults.UnsupportedPanelVersion,string.Format("The earliest automation protocol version supported is 5.46. This panel has version {0}",whatAreYouReply.AutomationProtocolVersion));
 
             }
             // Reached only when all three identification formats fail.

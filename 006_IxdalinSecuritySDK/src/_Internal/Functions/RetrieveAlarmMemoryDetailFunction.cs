@@ -12,7 +12,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
 {
     using System.Threading.Tasks;
 
-    public class RetrieveAlarmMemoryDetailFunction:IFunction<AlarmMemoryDetailReply>
+    internal class RetrieveAlarmMemoryDetailFunction:IFunction<AlarmMemoryDetailReply>
     {
         public AlarmTypes AlarmType { get; set; }
         public string TransactionId { get; set; }

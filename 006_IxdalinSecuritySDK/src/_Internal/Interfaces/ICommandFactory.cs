@@ -9,6 +9,7 @@ using Ixdalin.Security.Sdk.Interfaces;
 using Ixdalin.Security.Sdk._Internal.Commands;
 using Ixdalin.Security.Sdk._Internal.Dtos;
 using Ixdalin.Security.Sdk._Internal.Operations;
+using User = Ixdalin.Security.Sdk._Internal.Dtos.User;
 
 namespace Ixdalin.Security.Sdk._Internal.Interfaces {
     /// <summary>
@@ -59,6 +60,7 @@ namespace Ixdalin.Security.Sdk._Internal.Interfaces {
         /// to their results.
         /// </summary>
         ITrackableCommand MakeAreaArmCommand(AreaCommands areaCommand, List<int> areaNumbers);
+        ICommand MakeSetWatchModeStateCommand(WatchModeStates watchModeState, List<int> areaNumbers);
         ICommand MakeSilenceBellsCommand(List<int> areaNumberList);
         ICommand MakeSendReportCommand(DiagnosticReports diagnosticReport);
         ICommand MakeResetSensorsCommand(List<int> areaNumberList);
@@ -76,6 +78,10 @@ namespace Ixdalin.Security.Sdk._Internal.Interfaces {
         ICommand MakeOutputCrcsCommand(Languages language);
         ICommand MakeOutputTextCommand(int outputNumber, Languages language);
         ICommand MakeSetOutputStateCommand(OutputCommands outputCommand, int outputNumber);
+        /// <summary>
+        /// The BitArray holds one bit for each configured output.
+        /// </summary>
+        ICommand MakeOutputStatesCommand(BitArray configuredOutputs);
         ICommand MakeConfiguredPanelUsersCommand();
         /// <summary>
         /// Names are requested from startingNumber onward, so a caller can walk through users in

@@ -26,7 +26,7 @@ namespace Ixdalin.Security.Sdk._Internal.Interfaces {
         /// The features and user type are fixed when the handler is made, because the connect steps
         /// depend on them.
         /// </summary>
-        IFunctionHandler<ConnectSequenceFunctions.ConnectSequenceFunction, ConnectedInfo> CreateNewConnectSequenceFunctionHandler(
+        IFunctionHandler<Functions.ConnectSequenceFunctions.ConnectSequenceFunction, ConnectedInfo> CreateNewConnectSequenceFunctionHandler(
             Features features, Mode2ConnectionUsers mode2ConnectionUsers);
 
         IFunctionHandler<RetrieveConfiguredEntitiesFunction, ConfiguredItemsReply> CreateNewRetrieveConfiguredEntityFunctionHandler();

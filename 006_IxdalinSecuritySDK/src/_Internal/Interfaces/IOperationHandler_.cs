@@ -9,6 +9,7 @@ namespace Ixdalin.Security.Sdk._Internal.Interfaces {
     internal interface IOperationHandlerFactory {
         IOperationHandler<CycleSubscriptionsOperation> CreateNewCycleSubscriptionsOperationHandler();
         IOperationHandler<AreaOperation> CreateNewAreaOperationHandler();
+        IOperationHandler<SetWatchModeStateOperation> CreateNewSetWatchModeStateOperationHandler();
         IOperationHandler<DoorOperation> CreateNewDoorOperationHandler();
         IOperationHandler<OutputOperation> CreateNewOutputOperationHandler();
         IOperationHandler<BypassPointsOperation> CreateNewBypassPointsOperationHandler();

@@ -81,7 +81,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
                 throw new Exception($"<{bypassPointsCommand.SessionId}> ActionResult not set.");
 
             // all return values has to be 0xFF == 255, which means OK
-            if (reply.ActionResult.Value != 255)
+            if (reply.ActionResult.Value != Sdk.Interfaces.ActionResults.Success)
             {
                 throw new OperationFailedException(reply.ActionResult.Value, $"<{bypassPointsCommand.SessionId}> BypassPoints");
             }

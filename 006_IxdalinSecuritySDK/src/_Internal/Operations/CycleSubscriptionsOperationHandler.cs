@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Ixdalin.FeatureBits;
 using Ixdalin.Security.Sdk._Internal.AutoMapping;
 using Ixdalin.Security.Sdk._Internal.Commands;
-using Ixdalin.Security.Sdk._Internal.Commands.Creators;
 using Ixdalin.Security.Sdk._Internal.Commands.Replies;
 using Ixdalin.Security.Sdk._Internal.Interfaces;
 using Ixdalin.Security.Sdk.Messages;

@@ -23,7 +23,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 
         public uint Rfid { get; set; }
 
-        public Enumerations.IdCardTypes IdCardType { get; set; }
+        public Sdk.Enumerations.IdCardTypes IdCardType { get; set; }
 
         public uint SiteCode { get; set; }
 

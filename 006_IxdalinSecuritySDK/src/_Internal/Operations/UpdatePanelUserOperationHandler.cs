@@ -1,12 +1,12 @@
 using System;
 using System.Threading.Tasks;
 using Ixdalin.Security.Sdk._Internal.Commands;
-using Ixdalin.Security.Sdk._Internal.Commands.WriteGroup;
 using Ixdalin.Security.Sdk._Internal.Dtos;
 using Ixdalin.Security.Sdk._Internal.Interfaces;
 using Ixdalin.Security.Sdk.Exceptions;
 using Ixdalin.Security.Sdk.Interfaces;
 using ServiceStack.Logging;
+using User = Ixdalin.Security.Sdk._Internal.Dtos.User;
 
 namespace Ixdalin.Security.Sdk._Internal.Operations
 {

@@ -12,7 +12,6 @@ using Ixdalin.Security.Sdk.Enumerations;
 using Ixdalin.Security.Sdk.Messages;
 using ServiceStack.Logging;
 using Ixdalin.Security.Sdk._Internal.AutoMapping;
-using Ixdalin.Security.Enumerations;
 
 namespace Ixdalin.Security.Sdk._Internal.Services
 {
@@ -70,7 +69,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                         // The group is dropped unless the session asked for this event kind. The
                         // log line above is still written for a dropped group. Every numbered
                         // branch except 3 and 12 applies this same filter.
-                        if (_requestedEvents.All(x => x.PanelEvent != PanelEvents.AlarmMemoryChanges)) break;
+                        if (_requestedEvents.All(x => x.PanelEvent != PanelEvents.AreaAndPointStateChanges)) break;
                         var functionHandler = _functionHandlerFactory.CreateNewRetrieveAlarmMemoryDetailFunctionHandler();
                         var areaAlarms = new List<AreaAlarm>();
                         var alarmTypes = new List<AlarmTypes>();
@@ -182,7 +181,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                         break;
                     case 4:
                         Log.Info($"<{_sessionId}> - Processing PIE 4 (Area Arm state changes");
-                        if (_requestedEvents.All(x => x.PanelEvent != PanelEvents.AreaArmStateChanges)) break;
+                        if (_requestedEvents.All(x => x.PanelEvent != PanelEvents.AreaAndPointStateChanges)) break;
                         foreach (var entry in pieReply.Entries)
                         {
                             // The arming state is cast straight from byte 2, so the panel's byte
@@ -191,7 +190,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                             var state = (AreaArmingStates)entry[2];
                             Log.Info($"<{_sessionId}> - Setting area {areaNumber} arm state {state}");
 
-                            if(!_requestedEvents.All(x => x.PanelEvent != PanelEvents.AreaArmStateChanges))
+                            if(!_requestedEvents.All(x => x.PanelEvent != PanelEvents.AreaAndPointStateChanges))
                             {
                                 // The try sits around each entry so that one entry the tracker
                                 // rejects is logged and the rest of the group is still processed.
@@ -226,7 +225,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                         break;
                     case 5:
                         Log.Info($"<{_sessionId}> - Processing PIE 5 (Area Ready state changes");
-                        if (_requestedEvents.All(x => x.PanelEvent != PanelEvents.AreaReadyStateChanges)) break;
+                        if (_requestedEvents.All(x => x.PanelEvent != PanelEvents.AreaAndPointStateChanges)) break;
                         foreach (var entry in pieReply.Entries)
                         {
                             var areaNumber = entry[0] * 256 + entry[1];
@@ -299,7 +298,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                         break;
                     case 7:
                         Log.Info($"<{_sessionId}> - Processing PIE 7 (Point state changes");
-                        if (_requestedEvents.All(x => x.PanelEvent != PanelEvents.PointStateChanges)) break;
+                        if (_requestedEvents.All(x => x.PanelEvent != PanelEvents.AreaAndPointStateChanges)) break;
                         foreach (var entry in pieReply.Entries)
                         {
                             var pointNumber = entry[0] * 256 + entry[1];

@@ -57,7 +57,7 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
             // down is enough as long as the event cannot fire during construction.
             _transportProvider.ConnectionLost += () =>
             {
-                _messageBus.Publish(new ConnectionLostWhisper(_sessionId, "Aggregate Panel Listener Exception", ActionResults.None));
+                _messageBus.Publish(new ConnectionLostWhisper(_sessionId, "Aggregate Panel Listener Exception", ActionResults.None, null));
             };
             _requestQueue = requestQueue;
             _sessionLog = sessionLog;
@@ -244,7 +244,7 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
                             Log.Error($"<{_sessionId}>", aggregateException);
                             // The published whisper carries the original aggregate, including any
                             // dropped ObjectDisposedException parts.
-                            _messageBus.Publish(new ConnectionLostWhisper(_sessionId, "Aggregate Panel Listener Exception", ActionResults.None, innerException: ex));
+                            _messageBus.Publish(new ConnectionLostWhisper(_sessionId, "Aggregate Panel Listener Exception", ActionResults.None, exception: ex));
                             // Rethrowing ends this listener task; because StartNew wraps an async
                             // delegate, only the outer task is awaited, so the exception surfaces
                             // on the inner task and not in ConnectAsync.
@@ -291,7 +291,7 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
                         if (command.ReplyQueue == null)
                         {
                             Log.Error($"[{command.TransactionId}]: <{_sessionId}> - Panel Listener Exception: Cannot process command without a reply queue; {command}");
-                            _messageBus.Publish(new SdkErrorEvent(_sessionId, "Panel Listener Exception: Cannot process command without a reply queue"));
+                            _messageBus.Publish(new SdkErrorEvent(_sessionId, "Panel Listener Exception: Cannot process command without a reply queue", null));
                             throw new InvalidOperationException("Cannot process command without a reply queue");
                         }
 

@@ -6,10 +6,8 @@ using System.Threading.Tasks;
 using Ixdalin.Security.Sdk._Internal.Commands;
 using Ixdalin.Security.Sdk._Internal.Commands.Replies;
 using Ixdalin.Security.Sdk._Internal.Dtos;
-using Ixdalin.Security.Sdk._Internal.Exceptions;
 using Ixdalin.Security.Sdk._Internal.Interfaces;
 using Ixdalin.Security.Sdk.Exceptions;
-using Ixdalin.Security.Sdk.Exceptions.SdkException;
 using Ixdalin.Security.Sdk.Interfaces;
 using ServiceStack.Logging;
 

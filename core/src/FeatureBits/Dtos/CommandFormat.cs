@@ -1,0 +1,7 @@
+namespace Ixdalin.FeatureBits.Dtos
+{
+    public class CommandFormat
+    {
+        public int FormatNumber { get; set; }
+    }
+}

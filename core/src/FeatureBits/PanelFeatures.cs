@@ -1,0 +1,6 @@
+namespace Ixdalin.FeatureBits
+{
+    public class PanelFeatures
+    {
+    }
+}
