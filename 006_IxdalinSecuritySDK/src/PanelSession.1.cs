@@ -157,7 +157,7 @@ namespace Ixdalin.Security.Sdk
                 Task terminateTask = _operationHandlerFactory.CreateNewTerminateSessionOperationHandler().HandleAsync(new TerminateSessionOperation());
                 Task timeoutTask = Task.Delay(TimeSpan.FromSeconds(0.5));
                 // The terminate request is raced against a half-second timer.
-                Task.WhenAny(terminateTask, timeoutTask);
+                Task.WhenAny(terminateTask, timeoutTask).Wait();
                 Log.Info($"<{_sessionId}> - Terminate complete");
             }
             catch (Exception ex)

@@ -16,6 +16,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixdalin.Core;
+using Ixdalin.Core.Enumerations;
 
 namespace Ixdalin.StandIns
 {
@@ -25,7 +26,11 @@ namespace Ixdalin.StandIns
         public const byte Ack = 0xFC, Nak = 0xFD, Data = 0xFE;
 
         // NAK reasons (the panel's codes in ActionResults).
-        public const byte InvalidLengthSize = 0x02, InvalidCommand = 0x03, UnsupportedFormatVersion = 0x0E;
+        public const byte InvalidLengthSize = 0x02, InvalidCommand = 0x03, UnsupportedFormatVersion = 0x0E,
+            ProtocolLoginFailed = 0xF3;
+
+        // Login results in a data reply (the SDK's login decoder: 0x00 access granted).
+        public const byte AccessGranted = 0x00;
 
         private readonly Dictionary<byte, Func<byte[], byte[]>> _standardCommands;
         private readonly Dictionary<byte, Func<byte[], byte[]>> _extendedCommands;
@@ -38,6 +43,14 @@ namespace Ixdalin.StandIns
             _standardCommands = new Dictionary<byte, Func<byte[], byte[]>>
             {
                 [0x01] = WhatAreYou,
+                [0x05] = TerminateSession,
+                [0x06] = Login,
+                [0x12] = PanelTime,
+                [0x24] = data => ConfiguredItems(State.Areas.Select(x => x.Number)),
+                [0x2B] = data => ConfiguredItems(State.Doors.Select(x => x.Number)),
+                [0x30] = data => ConfiguredItems(State.Outputs.Select(x => x.Number)),
+                [0x35] = data => ConfiguredItems(State.Points.Select(x => x.Number)),
+                [0x56] = data => ConfiguredItems(State.Cameras.Select(x => x.Number)),
             };
             _extendedCommands = new Dictionary<byte, Func<byte[], byte[]>>();
         }
@@ -79,12 +92,14 @@ namespace Ixdalin.StandIns
             return MakeFrame(Batch, new[] { Data, count }.Concat(replies).ToArray());
         }
 
-        private static byte[] Dispatch(Dictionary<byte, Func<byte[], byte[]>> commands, byte[] codeAndData)
+        private byte[] Dispatch(Dictionary<byte, Func<byte[], byte[]>> commands, byte[] codeAndData)
         {
             if (codeAndData.Length == 0)
             {
                 return NakBody(InvalidLengthSize);
             }
+
+            State.ReceivedCommands.Add(codeAndData[0]);
 
             return commands.TryGetValue(codeAndData[0], out var handler)
                 ? handler(codeAndData.Skip(1).ToArray())
@@ -93,23 +108,129 @@ namespace Ixdalin.StandIns
 
         #region Commands
         /// <summary>
-        /// Format 2: product, the RPS, automation and execute protocol versions, busy flags.
+        /// 01 02 01 format. Format 2: the panel info (product, the RPS, automation and execute
+        /// protocol versions, busy flags). Format 7: five sections, each a length byte then its
+        /// bytes: panel info, command bits, protocol bits, feature bits, PIE bits.
         /// </summary>
         private byte[] WhatAreYou(byte[] data)
         {
-            if (data.Length != 1 || data[0] != 0x02)
+            if (data.Length != 1 || !State.WhatAreYouFormats.Contains(data[0]))
             {
                 return NakBody(UnsupportedFormatVersion);
             }
 
-            return new[] { Data, (byte)State.Product }
+            switch (data[0])
+            {
+                case 2:
+                    return new[] { Data }.Concat(PanelInfo()).ToArray();
+                case 7:
+                    return new[] { Data }
+                        .Concat(Section(PanelInfo()))
+                        .Concat(Section(CommandBits()))
+                        .Concat(Section(new byte[0])) // protocol bits: the SDK reads none
+                        .Concat(Section(Bits(State.Features.Select(x => (int)x))))
+                        .Concat(Section(Bits(State.Pies.Select(x => (int)x))))
+                        .ToArray();
+                default:
+                    return NakBody(UnsupportedFormatVersion);
+            }
+        }
+
+        /// <summary>
+        /// 01 01 05: ends the session; answered with an ACK.
+        /// </summary>
+        private byte[] TerminateSession(byte[] data)
+        {
+            State.SessionTerminated = true;
+            State.LoggedInAs = null;
+            return new[] { Ack };
+        }
+
+        /// <summary>
+        /// 01 len 06 user passcode... 00 (the SDK ends the passcode with one 0x00). The right
+        /// passcode gets a data reply 0x00 (access granted); a wrong one a NAK with
+        /// ProtocolLoginFailed.
+        /// </summary>
+        private byte[] Login(byte[] data)
+        {
+            if (data.Length < 1)
+            {
+                return NakBody(InvalidLengthSize);
+            }
+
+            var passcode = data.Skip(1).TakeWhile(b => b != 0x00);
+            if (!passcode.SequenceEqual(State.Passcode.Select(c => (byte)c)))
+            {
+                State.RefusedLogins++;
+                return NakBody(ProtocolLoginFailed);
+            }
+
+            State.LoggedInAs = (Mode2ConnectionUsers)data[0];
+            return new[] { Data, AccessGranted };
+        }
+
+        /// <summary>
+        /// 01 01 12: the panel's clock as month, day, year - 2000, hour, minute.
+        /// </summary>
+        private byte[] PanelTime(byte[] data)
+        {
+            var now = State.Clock;
+            return new[] { Data, (byte)now.Month, (byte)now.Day, (byte)(now.Year - 2000), (byte)now.Hour, (byte)now.Minute };
+        }
+
+        /// <summary>
+        /// 01 01 code: a bitmap of the configured item numbers, item n at bit n-1 (see Bits).
+        /// </summary>
+        private static byte[] ConfiguredItems(IEnumerable<int> numbers) =>
+            new[] { Data }.Concat(Bits(numbers.Select(n => n - 1))).ToArray();
+        #endregion Commands
+
+        /// <summary>
+        /// Product, three versions, busy flags: the 14 bytes of WhatAreYou format 2.
+        /// </summary>
+        private byte[] PanelInfo()
+        {
+            var busy = (State.BusyWithRps ? 0x01 : 0) | (State.BusyWithAutomation ? 0x02 : 0) | (State.BusyWithApplication ? 0x04 : 0);
+            return new[] { (byte)State.Product }
                 .Concat(VersionBytes(State.RpsProtocolVersion))
                 .Concat(VersionBytes(State.AutomationProtocolVersion))
                 .Concat(VersionBytes(State.ExecuteProtocolVersion))
-                .Concat(new byte[] { 0x00 })
+                .Concat(new[] { (byte)busy })
                 .ToArray();
         }
-        #endregion Commands
+
+        /// <summary>
+        /// One byte per command code; bit n-1 set means the command supports format n.
+        /// </summary>
+        private byte[] CommandBits()
+        {
+            var bits = new byte[State.CommandFormats.Keys.Select(x => (int)x + 1).DefaultIfEmpty(0).Max()];
+            foreach (var command in State.CommandFormats)
+            {
+                bits[(int)command.Key] = (byte)command.Value.Aggregate(0, (total, format) => total | 1 << (format - 1));
+            }
+
+            return bits;
+        }
+
+        /// <summary>
+        /// Bit i in byte i/8 under mask 0x80 >> (i % 8), so bit 0 is the top bit of the first
+        /// byte; at least one byte.
+        /// </summary>
+        private static byte[] Bits(IEnumerable<int> bitNumbers)
+        {
+            var list = bitNumbers.ToList();
+            var bits = new byte[Math.Max(1, list.Select(i => i / 8 + 1).DefaultIfEmpty(0).Max())];
+            foreach (var i in list)
+            {
+                bits[i / 8] |= (byte)(0x80 >> (i % 8));
+            }
+
+            return bits;
+        }
+
+        private static byte[] Section(byte[] bytes) => new[] { (byte)bytes.Length }.Concat(bytes).ToArray();
+
 
         public static byte[] NakBody(byte reason) => new[] { Nak, reason };
 

@@ -57,9 +57,8 @@ namespace Ixdalin.Security.Sdk._Internal.AutoMapping
         public static List<int> PositiveIndexes(this BitArray data, int baseNumber = 1)
         {
             var trues = new List<int>();
-            // If the field is missing or renamed, the cast yields null and the loop below throws.
-            var intArray = typeof(BitArray).GetTypeInfo().GetDeclaredField("m_array")
-                .GetValue(data) as int[];
+            var intArray = new int[(data.Length + 31) / 32];
+            data.CopyTo(intArray, 0);
 
             // intArray is a array of 32-bit (4-byte) segments. 
             // Each segment represents 32 "bits"/booleans in the original BitArray class.
