@@ -84,7 +84,7 @@ namespace Ixdalin.Security.Sdk
             _messageBus.Publish(new UserDisconnectedWhisper(sessionId));
         }
 
-        private ConnectData ReadProfile(byte[] sdkConnectProfile)
+        internal ConnectData ReadProfile(byte[] sdkConnectProfile)
         {
             try
             {

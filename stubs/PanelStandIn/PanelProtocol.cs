@@ -20,7 +20,7 @@ using Ixdalin.Core.Enumerations;
 
 namespace Ixdalin.StandIns
 {
-    public class PanelProtocol
+    public partial class PanelProtocol
     {
         public const byte Standard = 0x01, Batch = 0x03, Extended = 0x04;
         public const byte Ack = 0xFC, Nak = 0xFD, Data = 0xFE;
@@ -53,7 +53,17 @@ namespace Ixdalin.StandIns
                 [0x56] = data => ConfiguredItems(State.Cameras.Select(x => x.Number)),
             };
             _extendedCommands = new Dictionary<byte, Func<byte[], byte[]>>();
+            AddAreaCommands();
+            AddEntityCommands();
+            AddUserCommands();
+            AddEventCommands();
         }
+
+        // The commands of each kind, each kind in a file of its own.
+        partial void AddAreaCommands();
+        partial void AddEntityCommands();
+        partial void AddUserCommands();
+        partial void AddEventCommands();
 
         public PanelState State { get; }
 

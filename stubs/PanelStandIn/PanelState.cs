@@ -8,7 +8,7 @@ using Ixdalin.FeatureBits;
 
 namespace Ixdalin.StandIns
 {
-    public class PanelState
+    public partial class PanelState
     {
         public ProductIds Product { get; set; } = ProductIds.B9512G;
         public IxdalinVersion RpsProtocolVersion { get; set; } = new IxdalinVersion(5, 46, 0);
