@@ -46,9 +46,9 @@ namespace Ixdalin.Tests
             var profile = new RapConverter(new Cryptographer()).ConvertToSdkConnectProfile(RapWriter.Encrypt(RapWriter.MakeRap(state, panel.Port)));
             var client = new ClientSession();
             var sessionInfo = client.CreateSessionInfo(client.ReadProfile(profile), TransportTypes.Network, requestedEvents);
-            sessionInfo.Scope = client.BeginSessionScope(sessionInfo);
+            var panelSession = client.BeginSession(sessionInfo);
 
-            var refused = await Assert.ThrowsAsync<ConnectionFailedException>(() => sessionInfo.Scope.Resolve<IPanelSession>().ConnectAsync(requestedEvents, CancellationToken.None));
+            var refused = await Assert.ThrowsAsync<ConnectionFailedException>(() => panelSession.ConnectAsync(requestedEvents, CancellationToken.None));
             Assert.Equal(ActionResults.ProfileExpiredOrNotYetActive, refused.ActionResult);
             return new RefusedSession(state, panel, client, sessionInfo);
         }

@@ -112,7 +112,7 @@ namespace Ixdalin.Security.Sdk
         /// <summary>
         /// The classes that serve one session, each made once in the session's scope.
         /// </summary>
-        internal ILifetimeScope BeginSessionScope(SessionInfo sessionInfo)
+        private ILifetimeScope BeginSessionScope(SessionInfo sessionInfo)
         {
             return _container.BeginLifetimeScope(builder =>
             {
@@ -138,14 +138,23 @@ namespace Ixdalin.Security.Sdk
             });
         }
 
+        /// <summary>
+        /// Makes the session's scope and tells the session it is connecting.
+        /// </summary>
+        internal IPanelSession BeginSession(SessionInfo sessionInfo)
+        {
+            sessionInfo.Scope = BeginSessionScope(sessionInfo);
+            _messageBus.Publish(new ConnectingSessionWhisper(sessionInfo.Id));
+            return sessionInfo.Scope.Resolve<IPanelSession>();
+        }
+
         private async Task ConnectSessionAsync(SessionInfo sessionInfo, CancellationToken cancellationToken)
         {
             var id = sessionInfo.Id;
-            sessionInfo.Scope = BeginSessionScope(sessionInfo);
-            _messageBus.Publish(new ConnectingSessionWhisper(id));
+            var panelSession = BeginSession(sessionInfo);
             try
             {
-                var connected = await sessionInfo.Scope.Resolve<IPanelSession>().ConnectAsync(sessionInfo.RequestedEvents, cancellationToken).ConfigureAwait(false);
+                var connected = await panelSession.ConnectAsync(sessionInfo.RequestedEvents, cancellationToken).ConfigureAwait(false);
                 sessionInfo.Reconnect = true;
                 _messageBus.Publish(new SessionConnectedEvent(id, connected.PanelTimeAtLogin, connected.Features, connected.PanelFirmwareVersion, connected.AutomationProtocolVersion));
             }

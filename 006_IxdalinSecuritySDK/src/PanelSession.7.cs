@@ -239,7 +239,7 @@ namespace Ixdalin.Security.Sdk
             }
             catch (OperationFailedException ex)
             {
-                _messageBus.Publish(new OperationFailedEvent("ActivateBells", _sessionId, ex.ActionResult,
+                _messageBus.Publish(new OperationFailedEvent("SendReport", _sessionId, ex.ActionResult,
                    operation.ToString(), ex.Message));
             }
             catch (Exception ex)

@@ -47,10 +47,10 @@ namespace Ixdalin.Security.Sdk
                 .Subscribe(async x =>
                 {
                     Log.Info($"Session <{Id}> - Heard ConnectionLostWhisper: {x.ActionResult} {x.Reason} {x.Exception}. State changed to Disconnected from {ConnectionState}. Publish SessionClosedEvent: ConnectionLost");
-                    // When a user-started disconnect is underway, a lost connection is expected,
-                    // so services are not stopped, no close event is published and no reconnect
-                    // follows.
-                    if (ConnectionState != ConnectionStates.Disconnecting)
+                    // When a user-started disconnect is underway or done, a lost connection is
+                    // expected, so services are not stopped, no close event is published and no
+                    // reconnect follows.
+                    if (ConnectionState != ConnectionStates.Disconnecting && ConnectionState != ConnectionStates.Disconnected)
                     {
                         ConnectionState = ConnectionStates.Disconnected;
 

@@ -26,8 +26,8 @@ namespace Ixdalin.StandIns
         public const byte Ack = 0xFC, Nak = 0xFD, Data = 0xFE;
 
         // NAK reasons (the panel's codes in ActionResults).
-        public const byte InvalidLengthSize = 0x02, InvalidCommand = 0x03, UnsupportedFormatVersion = 0x0E,
-            ProtocolLoginFailed = 0xF3;
+        public const byte InvalidLengthSize = 0x02, InvalidCommand = 0x03, DataOutOfRange = 0x05, CannotArmPanel = 0x08,
+            UnsupportedFormatVersion = 0x0E, ProtocolLoginFailed = 0xF3;
 
         // Login results in a data reply (the SDK's login decoder: 0x00 access granted).
         public const byte AccessGranted = 0x00;

@@ -132,7 +132,7 @@ namespace Ixdalin.StandIns
         public string Text { get; set; }
     }
 
-    public class PanelUser
+    public partial class PanelUser
     {
         public int Number { get; set; }
         public string Name { get; set; }
