@@ -39,7 +39,7 @@ namespace Ixdalin.Tests
             state.AreaArming[1] = state.AreaArming[2] = command == AreaCommands.Disarm ? PanelState.AllOnInstant : PanelState.Disarmed;
             using var session = await RefusedSession.OpenAsync(state);
 
-            await PublishAndAwaitAsync(session, new ArmAreasCommand(session.SessionId, new List<int> { 1, 2 }, command, false),
+            await session.PublishAndAwaitAsync(new ArmAreasCommand(session.SessionId, new List<int> { 1, 2 }, command, false),
                 s => s.AreaArming[1] == arming && s.AreaArming[2] == arming);
         }
 
@@ -55,7 +55,7 @@ namespace Ixdalin.Tests
             Assert.Equal(ActionResults.CannotArmPanel, refused.ActionResult);
             Assert.False(session.Read(s => s.AreaArming.ContainsKey(1)));
 
-            await PublishAndAwaitAsync(session, new ArmAreasCommand(session.SessionId, new List<int> { 1 }, AreaCommands.AllOnDelay, true),
+            await session.PublishAndAwaitAsync(new ArmAreasCommand(session.SessionId, new List<int> { 1 }, AreaCommands.AllOnDelay, true),
                 s => s.AreaArming.GetValueOrDefault(1) == PanelState.AllOnExitDelay); // only a forced arm arms it
         }
 
@@ -64,9 +64,9 @@ namespace Ixdalin.Tests
         {
             using var session = await RefusedSession.OpenAsync();
 
-            await PublishAndAwaitAsync(session, new BypassPointsCommand(session.SessionId, new List<int> { 1, 3 }),
+            await session.PublishAndAwaitAsync(new BypassPointsCommand(session.SessionId, new List<int> { 1, 3 }),
                 s => s.BypassedPoints.SetEquals(new[] { 1, 3 }));
-            await PublishAndAwaitAsync(session, new UnbypassPointsCommand(session.SessionId, new List<int> { 1 }),
+            await session.PublishAndAwaitAsync(new UnbypassPointsCommand(session.SessionId, new List<int> { 1 }),
                 s => s.BypassedPoints.SetEquals(new[] { 3 }));
         }
 
@@ -75,9 +75,9 @@ namespace Ixdalin.Tests
         {
             using var session = await RefusedSession.OpenAsync();
 
-            await PublishAndAwaitAsync(session, new ActivateBellsCommand(session.SessionId, new List<int> { 1, 2 }),
+            await session.PublishAndAwaitAsync(new ActivateBellsCommand(session.SessionId, new List<int> { 1, 2 }),
                 s => s.AreasWithBellsOn.SetEquals(new[] { 1, 2 }));
-            await PublishAndAwaitAsync(session, new SilenceBellsCommand(session.SessionId, new List<int> { 2 }),
+            await session.PublishAndAwaitAsync(new SilenceBellsCommand(session.SessionId, new List<int> { 2 }),
                 s => s.AreasWithBellsOn.SetEquals(new[] { 1 }));
         }
 
@@ -86,7 +86,7 @@ namespace Ixdalin.Tests
         {
             using var session = await RefusedSession.OpenAsync();
 
-            await PublishAndAwaitAsync(session, new ResetSensorsCommand(session.SessionId, new List<int> { 2 }),
+            await session.PublishAndAwaitAsync(new ResetSensorsCommand(session.SessionId, new List<int> { 2 }),
                 s => s.SensorResets.GetValueOrDefault(2) == 1 && !s.SensorResets.ContainsKey(1));
         }
 
@@ -97,7 +97,7 @@ namespace Ixdalin.Tests
         {
             using var session = await RefusedSession.OpenAsync();
 
-            await PublishAndAwaitAsync(session, new SendReportCommand(session.SessionId, report),
+            await session.PublishAndAwaitAsync(new SendReportCommand(session.SessionId, report),
                 s => s.ReportsSent.SequenceEqual(new[] { sent }));
         }
 
@@ -110,7 +110,7 @@ namespace Ixdalin.Tests
             if (watchMode == WatchModeStates.Off) state.AreasInWatchMode.UnionWith(new[] { 1, 2 });
             using var session = await RefusedSession.OpenAsync(state);
 
-            await PublishAndAwaitAsync(session, new SetWatchModeStateCommand(session.SessionId, new List<int> { 2 }, watchMode),
+            await session.PublishAndAwaitAsync(new SetWatchModeStateCommand(session.SessionId, new List<int> { 2 }, watchMode),
                 s => s.AreasInWatchMode.Contains(2) == (watchMode == WatchModeStates.On) && s.AreasInWatchMode.Contains(1) == (watchMode == WatchModeStates.Off));
         }
 
@@ -144,26 +144,6 @@ namespace Ixdalin.Tests
             Assert.Equal(operation, refused.Operation);
             Assert.True(session.Read(s => s.AreaArming.Count == 0 && s.BypassedPoints.Count == 0 && s.AreasWithBellsOn.Count == 0
                 && s.SensorResets.Count == 0 && s.AreasInWatchMode.Count == 0));
-        }
-
-        /// <summary>
-        /// Publishes the command and waits until the stand-in's state shows it done, failing on
-        /// any OperationFailedEvent or SdkErrorEvent of the session instead.
-        /// </summary>
-        private static async Task PublishAndAwaitAsync(RefusedSession session, object command, Func<PanelState, bool> done)
-        {
-            var failures = new ConcurrentQueue<PanelMessageBase>();
-            using var failed = session.Bus.GetEvent<OperationFailedEvent>().Where(e => e.SessionId == session.SessionId).Subscribe(failures.Enqueue);
-            using var errors = session.Bus.GetEvent<SdkErrorEvent>().Where(e => e.SessionId == session.SessionId).Subscribe(failures.Enqueue);
-
-            session.Bus.Publish(command);
-            for (var i = 0; i < 100 && failures.IsEmpty && !session.Read(done); i++)
-            {
-                await Task.Delay(100);
-            }
-
-            Assert.Empty(failures);
-            Assert.True(session.Read(done));
         }
     }
 }

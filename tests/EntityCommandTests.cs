@@ -26,10 +26,7 @@ namespace Ixdalin.Tests
             state.DoorStatus[1] = before;
             using var session = await RefusedSession.OpenAsync(state);
 
-            var failures = await PublishAndHearFailuresAsync(session, new SetDoorModeCommand(session.SessionId, 1, command));
-
-            Assert.Empty(failures);
-            Assert.Equal(after, session.Read(s => s.DoorStatus[1]));
+            await session.PublishAndAwaitAsync(new SetDoorModeCommand(session.SessionId, 1, command), s => s.DoorStatus[1] == after);
         }
 
         [Theory]
@@ -41,10 +38,7 @@ namespace Ixdalin.Tests
             if (before) state.OutputsOn.Add(2);
             using var session = await RefusedSession.OpenAsync(state);
 
-            var failures = await PublishAndHearFailuresAsync(session, new ControlOutputCommand(session.SessionId, 2, command));
-
-            Assert.Empty(failures);
-            Assert.Equal(after, session.Read(s => s.OutputsOn.Contains(2)));
+            await session.PublishAndAwaitAsync(new ControlOutputCommand(session.SessionId, 2, command), s => s.OutputsOn.Contains(2) == after);
         }
 
         [Theory]
@@ -75,23 +69,6 @@ namespace Ixdalin.Tests
 
             Assert.InRange(heard.PanelTime, DateTime.Now.AddMinutes(-2), DateTime.Now);
             Assert.InRange(session.Read(s => s.Clock), DateTime.Now.AddMinutes(-2), DateTime.Now);
-        }
-
-        /// <summary>
-        /// Publishes the command and returns the failures heard for it. A command that succeeds
-        /// publishes nothing, so a panel-time query sent after it marks when it was answered.
-        /// </summary>
-        private static async Task<List<PanelMessageBase>> PublishAndHearFailuresAsync(RefusedSession session, object command)
-        {
-            var failures = new List<PanelMessageBase>();
-            using (session.Bus.GetEvent<OperationFailedEvent>().Subscribe(failures.Add))
-            using (session.Bus.GetEvent<SdkErrorEvent>().Subscribe(failures.Add))
-            {
-                session.Bus.Publish(command);
-                await session.PublishAndHearAsync<PanelTimeEvent>(new GetPanelTimeCommand(session.SessionId));
-            }
-
-            return failures;
         }
     }
 }

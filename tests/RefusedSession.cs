@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
@@ -61,6 +62,27 @@ namespace Ixdalin.Tests
             var heard = Bus.GetEvent<T>().Where(e => e.SessionId == SessionId).FirstAsync().Timeout(TimeSpan.FromSeconds(timeoutSeconds)).ToTask();
             Bus.Publish(message);
             return await heard;
+        }
+
+        /// <summary>
+        /// Publishes a command, which publishes nothing when the panel accepts it, and waits until
+        /// the stand-in's state shows it done; an OperationFailedEvent or SdkErrorEvent of the
+        /// session fails the wait.
+        /// </summary>
+        public async Task PublishAndAwaitAsync(object command, Func<PanelState, bool> done)
+        {
+            var failures = new ConcurrentQueue<PanelMessageBase>();
+            using var failed = Bus.GetEvent<OperationFailedEvent>().Where(e => e.SessionId == SessionId).Subscribe(failures.Enqueue);
+            using var errors = Bus.GetEvent<SdkErrorEvent>().Where(e => e.SessionId == SessionId).Subscribe(failures.Enqueue);
+
+            Bus.Publish(command);
+            for (var i = 0; i < 100 && failures.IsEmpty && !Read(done); i++)
+            {
+                await Task.Delay(100);
+            }
+
+            Assert.Empty(failures);
+            Assert.True(Read(done));
         }
 
         /// <summary>

@@ -23,8 +23,7 @@ namespace Ixdalin.Tests
         public async Task AddPanelUser_adds_the_user()
         {
             using var session = await RefusedSession.OpenAsync();
-            session.Bus.Publish(new AddPanelUserCommand(session.SessionId) { UserNumber = 5, Name = "Ann", PinCode = "4711", UserGroup = 2, AreaAuthorityLevels = Levels(3, 4, 0, 0, 0, 0, 0, 0) });
-            await UntilAsync(session, s => s.Users.Any(x => x.Number == 5));
+            await session.PublishAndAwaitAsync(new AddPanelUserCommand(session.SessionId) { UserNumber = 5, Name = "Ann", PinCode = "4711", UserGroup = 2, AreaAuthorityLevels = Levels(3, 4, 0, 0, 0, 0, 0, 0) }, s => s.Users.Any(x => x.Number == 5));
 
             var heard = await session.PublishAndHearAsync<PanelUsersAddedEvent>(new RefreshUserNamesCommand(session.SessionId));
 
@@ -37,8 +36,7 @@ namespace Ixdalin.Tests
         public async Task UpdatePanelUser_changes_the_user()
         {
             using var session = await RefusedSession.OpenAsync();
-            session.Bus.Publish(new UpdatePanelUserCommand(session.SessionId) { UserNumber = 1, Name = "Bob", PinCode = "1357", AreaAuthorityLevels = Levels(7, 7, 7, 7, 7, 7, 7, 9) });
-            await UntilAsync(session, s => s.Users.Single(x => x.Number == 1).Name == "Bob");
+            await session.PublishAndAwaitAsync(new UpdatePanelUserCommand(session.SessionId) { UserNumber = 1, Name = "Bob", PinCode = "1357", AreaAuthorityLevels = Levels(7, 7, 7, 7, 7, 7, 7, 9) }, s => s.Users.Single(x => x.Number == 1).Name == "Bob");
 
             var heard = session.Bus.GetEvent<PanelUserUpdatedEvent>().Where(e => e.SessionId == session.SessionId && e.PanelUserSummary.UserNumber == 1)
                 .FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
@@ -54,8 +52,7 @@ namespace Ixdalin.Tests
         {
             using var session = await RefusedSession.OpenAsync();
             await session.PublishAndHearAsync<PanelUsersAddedEvent>(new RefreshUserNamesCommand(session.SessionId)); // the session learns users 0 and 1
-            session.Bus.Publish(new DeletePanelUserCommand(session.SessionId, 1));
-            await UntilAsync(session, s => s.Users.All(x => x.Number != 1));
+            await session.PublishAndAwaitAsync(new DeletePanelUserCommand(session.SessionId, 1), s => s.Users.All(x => x.Number != 1));
 
             var heard = await session.PublishAndHearAsync<PanelUserDeletedEvent>(new RefreshUserNamesCommand(session.SessionId));
 
@@ -116,17 +113,5 @@ namespace Ixdalin.Tests
         /// </summary>
         private static List<AreaAuthorityLevel> Levels(params int[] levels) =>
             levels.Select((level, i) => new AreaAuthorityLevel { AreaNumber = i + 1, AuthorityLevel = level }).ToList();
-
-        /// <summary>
-        /// Waits up to 10 s for the stand-in to reach a state (a user command publishes nothing
-        /// when it succeeds).
-        /// </summary>
-        private static async Task UntilAsync(RefusedSession session, Func<PanelState, bool> reached)
-        {
-            for (var i = 0; i < 200 && !session.Read(reached); i++)
-            {
-                await Task.Delay(50);
-            }
-        }
     }
 }
