@@ -26,7 +26,7 @@ namespace Ixdalin.Security.Sdk
         /// finally the keep-alive. A failure while starting any of them is logged and rethrown, and
         /// monitors already started keep running.
         /// </summary>
-        private async Task StartEventsAsync(List<RequestedEvent> registerEvents)
+        internal async Task StartEventsAsync(List<RequestedEvent> registerEvents)
         {
             try
             {

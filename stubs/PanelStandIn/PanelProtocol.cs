@@ -57,6 +57,7 @@ namespace Ixdalin.StandIns
             AddEntityCommands();
             AddUserCommands();
             AddEventCommands();
+            AddMonitorCommands();
         }
 
         // The commands of each kind, each kind in a file of its own.
@@ -64,6 +65,7 @@ namespace Ixdalin.StandIns
         partial void AddEntityCommands();
         partial void AddUserCommands();
         partial void AddEventCommands();
+        partial void AddMonitorCommands();
 
         public PanelState State { get; }
 
