@@ -189,12 +189,17 @@ namespace Ixdalin.Security.Sdk
         /// </summary>
         private void EndSession(SessionInfo sessionInfo)
         {
+            // A session ends once, whoever ends it first.
+            if (!_sessions.TryRemove(sessionInfo.Id, out _))
+            {
+                return;
+            }
+
             _messageBus.Publish(new UserDisconnectingSessionWhisper(sessionInfo.Id));
             var panelSession = sessionInfo.Scope.Resolve<IPanelSession>();
             panelSession.TerminateSession();
             panelSession.ShutdownServices();
             sessionInfo.Scope.Dispose();
-            _sessions.TryRemove(sessionInfo.Id, out _);
         }
 
         public void Dispose()

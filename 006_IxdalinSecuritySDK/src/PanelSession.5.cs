@@ -22,9 +22,10 @@ namespace Ixdalin.Security.Sdk
     internal partial class PanelSession : IPanelSession
     {
         /// <summary>
-        /// Starts the change monitor first, then one monitor for each requested event type, and
-        /// finally the keep-alive. A failure while starting any of them is logged and rethrown, and
-        /// monitors already started keep running.
+        /// Starts the change monitor first, then one monitor for each requested event type, then
+        /// subscribes at the panel to the requested events, and finally the keep-alive. A failure
+        /// while starting any of them is logged and rethrown, and monitors already started keep
+        /// running.
         /// </summary>
         internal async Task StartEventsAsync(List<RequestedEvent> registerEvents)
         {
@@ -47,6 +48,8 @@ namespace Ixdalin.Security.Sdk
 
                             Log.Info($"<{_sessionId}> - Starting MonitorPointStates");
                             await Task.Factory.StartNew(() => MonitorPointStatesAsync(TimeSpan.FromSeconds(request.IntervalInSeconds)),
+                                _cancellationToken).ConfigureAwait(false);
+                            await Task.Factory.StartNew(() => MonitorAreaStatesAsync(TimeSpan.FromSeconds(request.IntervalInSeconds), CalculateMetadataRetrievalFactor(request)),
                                 _cancellationToken).ConfigureAwait(false);
                             break;
                         case PanelEvents.CameraStateChanges:
@@ -78,7 +81,7 @@ namespace Ixdalin.Security.Sdk
 
                 }
                 
-                
+                await SetSubcriptionsAsync(registerEvents).ConfigureAwait(false);
                 Log.Info($"<{_sessionId}> - Starting Keep alive");
                 await Task.Factory.StartNew(() => ScheduleGetPanelTime(TimeSpan.FromMilliseconds(SessionInfo.HeartbeatIntervalMilliseconds)),
                         _cancellationToken).ConfigureAwait(false);

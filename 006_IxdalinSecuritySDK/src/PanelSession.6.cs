@@ -338,7 +338,7 @@ namespace Ixdalin.Security.Sdk
             }
             catch (OperationFailedException e)
             {
-                _messageBus.Publish(new OperationFailedEvent("SetPanelTime", _sessionId, e.ActionResult, setSubcriptionsOperation.ToString(), e.Message));
+                _messageBus.Publish(new OperationFailedEvent("SetSubcriptions", _sessionId, e.ActionResult, setSubcriptionsOperation.ToString(), e.Message));
             }
             catch (Exception e)
             {

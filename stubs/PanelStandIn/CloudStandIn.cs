@@ -1,6 +1,7 @@
 // Stand-in for the cloud service (a server), used by tests and the example: on 127.0.0.1, the two
 // REST calls that look up a panel and hand out a relay, and the websocket relay whose binary
-// frames reach the panel stand-in's in-memory panel and back.
+// frames reach the panel stand-in's in-memory panel and back, and which carries the events the
+// panel pushes to a relay that subscribed.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -149,8 +150,8 @@ namespace Ixdalin.StandIns
         }
 
         /// <summary>
-        /// Each binary message holds whole frames; each frame's reply goes back as one binary
-        /// message.
+        /// Each binary message holds whole frames; each frame's reply, and each pushed event, goes
+        /// back as one binary message.
         /// </summary>
         private async Task RelayAsync(HttpListenerContext context, string relayId)
         {
@@ -162,6 +163,8 @@ namespace Ixdalin.StandIns
 
             var socket = (await context.AcceptWebSocketAsync(null)).WebSocket;
             _relays[relayId] = socket;
+            var link = new PanelLink(frame => socket.SendAsync(new ArraySegment<byte>(frame), WebSocketMessageType.Binary, true, CancellationToken.None), socket.Abort);
+            lock (_panel.State) _panel.State.Links.Add(link);
             using (socket)
             {
                 var buffer = new byte[4096];
@@ -189,11 +192,12 @@ namespace Ixdalin.StandIns
                     byte[] frame;
                     while ((frame = await PanelProtocol.ReadFrameAsync(message, CancellationToken.None)) != null)
                     {
-                        await socket.SendAsync(new ArraySegment<byte>(_panel.Answer(frame)), WebSocketMessageType.Binary, true, CancellationToken.None);
+                        await link.WriteAsync(_panel.Answer(frame, link));
                     }
                 }
             }
 
+            lock (_panel.State) _panel.State.Links.Remove(link);
             _relays.TryRemove(relayId, out _);
         }
 

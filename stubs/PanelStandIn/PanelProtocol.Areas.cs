@@ -43,7 +43,8 @@ namespace Ixdalin.StandIns
         }
 
         /// <summary>
-        /// 01 len 27 command areaBitmap: arms or disarms the areas (see ArmingAfter).
+        /// 01 len 27 command areaBitmap: arms or disarms the areas (see ArmingAfter), telling the
+        /// connections that subscribed (see PanelState.ArmArea).
         /// </summary>
         private byte[] ArmAreas(byte[] data)
         {
@@ -65,7 +66,7 @@ namespace Ixdalin.StandIns
                 return NakBody(CannotArmPanel);
             }
 
-            return ForAreas(areas, area => State.AreaArming[area] = arming);
+            return ForAreas(areas, area => State.ArmArea(area, arming));
         }
 
         /// <summary>

@@ -1,6 +1,8 @@
 // Stand-in for a panel (a device), used by tests and the example: a TLS server on 127.0.0.1 that
-// answers command frames from the in-memory panel.
+// answers command frames from the in-memory panel, writes the events the panel pushes to each
+// connection that subscribed, and can drop its connections.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Security;
@@ -17,6 +19,7 @@ namespace Ixdalin.StandIns
         private readonly TcpListener _listener;
         private readonly X509Certificate2 _certificate;
         private readonly CancellationTokenSource _stop = new CancellationTokenSource();
+        private readonly List<PanelLink> _links = new List<PanelLink>();
 
         /// <param name="port">0 picks a free port.</param>
         /// <param name="certificateName">panel-host (issued by the test CA) or untrusted (self-signed).</param>
@@ -66,26 +69,56 @@ namespace Ixdalin.StandIns
             using (client)
             using (var ssl = new SslStream(client.GetStream(), false))
             {
+                var drop = CancellationTokenSource.CreateLinkedTokenSource(_stop.Token);
+                var link = new PanelLink(frame => ssl.WriteAsync(frame, drop.Token).AsTask(), drop.Cancel);
                 try
                 {
                     await ssl.AuthenticateAsServerAsync(new SslServerAuthenticationOptions
                     {
                         ServerCertificate = _certificate,
                         EnabledSslProtocols = SslProtocols.Tls12 | SslProtocols.Tls13
-                    }, _stop.Token);
+                    }, drop.Token);
+                    Open(link, true);
 
                     byte[] frame;
-                    while ((frame = await PanelProtocol.ReadFrameAsync(ssl, _stop.Token)) != null)
+                    while ((frame = await PanelProtocol.ReadFrameAsync(ssl, drop.Token)) != null)
                     {
-                        var reply = Panel.Answer(frame);
-                        await ssl.WriteAsync(reply, _stop.Token);
+                        await link.WriteAsync(Panel.Answer(frame, link));
                     }
                 }
                 catch (Exception e) when (e is IOException || e is AuthenticationException || e is OperationCanceledException)
                 {
-                    // The client went away or refused the certificate.
+                    // The client went away, refused the certificate, or the link was dropped.
+                }
+                finally
+                {
+                    Open(link, false);
                 }
             }
+        }
+
+        private void Open(PanelLink link, bool open)
+        {
+            lock (Panel.State)
+            {
+                if (open) Panel.State.Links.Add(link);
+                else Panel.State.Links.Remove(link);
+            }
+            lock (_links)
+            {
+                if (open) _links.Add(link);
+                else _links.Remove(link);
+            }
+        }
+
+        /// <summary>
+        /// Drops every open connection, as a panel does when it goes off the network.
+        /// </summary>
+        public void CloseConnections()
+        {
+            List<PanelLink> links;
+            lock (_links) links = new List<PanelLink>(_links);
+            links.ForEach(link => link.Close());
         }
 
         public void Dispose()

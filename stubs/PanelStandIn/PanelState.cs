@@ -107,7 +107,7 @@ namespace Ixdalin.StandIns
         public string Text { get; set; }
     }
 
-    public class Camera
+    public partial class Camera
     {
         public int Number { get; set; }
         public string Text { get; set; }

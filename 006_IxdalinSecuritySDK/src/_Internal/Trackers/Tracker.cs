@@ -213,8 +213,8 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
         }
 
         /// <summary>
-        /// Single throws when the point is not tracked or is tracked more than once. Callers get an
-        /// exception, never a default status.
+        /// A point not tracked yet, as every point is on the first poll, has the status Unknown;
+        /// SingleOrDefault throws when the point is tracked more than once.
         /// </summary>
         public PointStatuses GetPointStatus(int pointNumber)
         {
@@ -222,7 +222,7 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
             {
                 // Returns the status held at the moment of the call. Later updates replace or
                 // change the stored state, not this value.
-                return _lastPointStates.Single(x => x.Number == pointNumber).PointStatus;
+                return _lastPointStates.SingleOrDefault(x => x.Number == pointNumber)?.PointStatus ?? PointStatuses.Unknown;
             }
         }
 

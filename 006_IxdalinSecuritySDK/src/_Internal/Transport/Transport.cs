@@ -151,8 +151,8 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
 
                         // A first byte of 0x2 marks an unprompted panel event; such a frame never
                         // consumes a command from the in-process queue, so it does not change the
-                        // outstanding count.
-                        if (receivedBytes[0] == 0x2) // PanelInitiatedEvent
+                        // outstanding count. One read may also carry an event with replies.
+                        if (receivedBytes[0] == 0x2 && ReplyParser.Parse(receivedBytes).Count == 1) // PanelInitiatedEvent
                         {
                             ElapsedWaitingLog.Info($"<{_sessionId}> ^ PIE ^ {sw.ElapsedMilliseconds}");
                             Log.Info("PIE received: " + receivedBytes.ToFormattedString());
@@ -175,6 +175,12 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
 
                             foreach (var message in messages)
                             {
+                                if (message[0] == 0x2) // PanelInitiatedEvent read with replies
+                                {
+                                    _eventGroupProcessor.ProcessPanelInitiatedEventGroupsAsync(_panelInitiatedEventParser.ParsePanelInitiatedMessage(message));
+                                    continue;
+                                }
+
                                 // Replies are paired with commands purely by order: the Nth reply
                                 // in the stream goes to the Nth command written. This only holds
                                 // because the request loop enqueues each command here before

@@ -1,0 +1,132 @@
+using System;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Threading.Tasks;
+using Ixdalin.Security.Sdk;
+using Ixdalin.Security.Sdk._Internal.Messages;
+using Ixdalin.Security.Sdk.Dtos;
+using Ixdalin.Security.Sdk.Enumerations;
+using Ixdalin.Security.Sdk.Messages;
+using Ixdalin.Security.SDK.Messages;
+using Ixdalin.StandIns;
+using Xunit;
+
+namespace Ixdalin.Tests
+{
+    /// <summary>
+    /// Changes made at the panel stand-in reach the caller: the monitors StartEventsAsync starts
+    /// see them at their next poll, and the refresh commands and ConfigurationChangedWhisper
+    /// re-read them.
+    /// </summary>
+    public class MonitorTests
+    {
+        public static TheoryData<PanelEvents, Func<PanelMessageBase, bool>, Action<PanelState>, Func<PanelMessageBase, bool>> StateChanges => new()
+        {
+            {
+                PanelEvents.DoorStateChanges, e => e is DoorAddedEvent, s => s.DoorStatus[1] = PanelState.DoorUnlocked,
+                e => e is DoorStateChangedEvent { DoorNumber: 1, PreviousDoorMode: DoorModes.Locked, NewDoorMode: DoorModes.Unlocked }
+            },
+            {
+                PanelEvents.PanelStateChanges, e => e is PowerStateChangedEvent { NewPowerState: PowerStates.Normal }, s => s.AcFailed = true,
+                e => e is PowerStateChangedEvent { PreviousPowerState: PowerStates.Normal, NewPowerState: PowerStates.Failed }
+            },
+            {
+                PanelEvents.AreaAndPointStateChanges, e => e is PointAddedEvent, s => s.BypassedPoints.Add(2),
+                e => e is PointStateChangedEvent { PointNumber: 2, NewPointFaultState: PointFaultStates.Bypassed }
+            },
+        };
+
+        [Theory]
+        [MemberData(nameof(StateChanges))]
+        public async Task A_state_changed_at_the_panel_is_published_by_the_next_poll(PanelEvents kind, Func<PanelMessageBase, bool> known, Action<PanelState> change, Func<PanelMessageBase, bool> changed)
+        {
+            var state = PanelState.MakeDefault();
+            state.Pies.Clear(); // points are polled only when the panel sends no point events
+            using var session = await StartAsync(state, new[] { kind }, known);
+
+            var heard = Hear(session, changed);
+            session.Read(s => { change(s); return true; });
+
+            await heard;
+        }
+
+        [Fact]
+        public async Task A_text_changed_at_the_panel_is_published_by_the_door_text_refresh_and_the_camera_monitor()
+        {
+            var state = PanelState.MakeDefault();
+            state.Cameras.Add(new Camera { Number = 1, Text = "Drive", Host = "camera.example", Port = 8080 });
+            using var session = await StartAsync(state, new[] { PanelEvents.DoorStateChanges, PanelEvents.CameraStateChanges },
+                e => e is DoorAddedEvent, e => e is EntityTextChangedEvent { EntityTextTypes: EntityTextTypes.Camera, EntityText: "Drive" });
+
+            var door = Hear(session, e => e is EntityTextChangedEvent { EntityTextTypes: EntityTextTypes.Door, EntityNumber: 1, EntityText: "Back office" });
+            var camera = Hear(session, e => e is EntityTextChangedEvent { EntityTextTypes: EntityTextTypes.Camera, EntityNumber: 1, EntityText: "Gate" });
+            session.Read(s => s.Doors[0].Text = "Back office");
+            session.Read(s => s.Cameras[0].Text = "Gate");
+            session.Bus.Publish(new RefreshDoorTextCommand(session.SessionId));
+
+            await door;
+            await camera;
+        }
+
+        [Fact]
+        public async Task A_user_added_at_the_panel_is_heard_by_RefreshUserNames()
+        {
+            using var session = await RefusedSession.OpenAsync();
+            await session.PublishAndHearAsync<PanelUsersAddedEvent>(new RefreshUserNamesCommand(session.SessionId)); // users 0 and 1
+
+            session.Read(s => { s.Users.Add(new PanelUser { Number = 5, Name = "Cleaner", Passcode = "4711" }); return true; });
+            var heard = await session.PublishAndHearAsync<PanelUsersAddedEvent>(new RefreshUserNamesCommand(session.SessionId));
+
+            Assert.Equal(new[] { 5 }, heard.UserSummaries.Select(x => x.UserNumber));
+        }
+
+        [Fact]
+        public async Task An_authority_level_changed_at_the_panel_is_heard_by_RefreshAuthorityLevels()
+        {
+            using var session = await RefusedSession.OpenAsync();
+            await session.PublishAndHearAsync<AuthorityLevelChangedEvent>(new RefreshAuthorityLevelsCommand(session.SessionId)); // the levels as they are
+
+            session.Read(s => s.AuthorityLevelMaps[3] = new byte[] { 0, 0, 0x10, 0, 0, 0, 0, 0, 0, 0, 0 }); // level 3 may silence bells
+            var heard = Hear(session, e => e is AuthorityLevelChangedEvent { AuthorityLevel: { LevelNumber: 3, SilenceBell: true } });
+            session.Bus.Publish(new RefreshAuthorityLevelsCommand(session.SessionId));
+
+            await heard;
+        }
+
+        [Fact]
+        public async Task ConfigurationChangedWhisper_cycles_the_subscriptions_then_learns_the_areas_whose_text_changes_are_then_published()
+        {
+            using var session = await StartAsync(PanelState.MakeDefault(), new[] { PanelEvents.AreaAndPointStateChanges });
+
+            var before = session.Read(s => s.ReceivedCommands.Count);
+            var added = Hear(session, e => e is AreaAddedEvent { AreaNumber: 2 });
+            session.Bus.Publish(new ConfigurationChangedWhisper(session.SessionId));
+            await added;
+            var sent = session.Read(s => s.ReceivedCommands.Skip(before).ToList());
+            Assert.True(0 <= sent.IndexOf(0xC6) && sent.IndexOf(0xC6) < sent.IndexOf(0x5F) && sent.IndexOf(0x5F) < sent.LastIndexOf(0x24)); // cycled, then the areas read
+
+            var text = Hear(session, e => e is EntityTextChangedEvent { EntityTextTypes: EntityTextTypes.Area, EntityNumber: 2, EntityText: "Stock room" });
+            session.Read(s => s.Areas[1].Text = "Stock room"); // the area text CRC changes
+            await text;
+        }
+
+        /// <summary>
+        /// Opens a session and starts its monitors for the events, each polling every second;
+        /// waits for an event matching each of known, which the first polls publish.
+        /// </summary>
+        private static async Task<RefusedSession> StartAsync(PanelState state, PanelEvents[] events, params Func<PanelMessageBase, bool>[] known)
+        {
+            var requested = events.Select(e => new RequestedEvent { PanelEvent = e, IntervalInSeconds = 1, MetadataRetrievalSeconds = 1 }).ToList();
+            var session = await RefusedSession.OpenAsync(state, requested);
+            var first = known.Select(match => Hear(session, match)).ToList();
+            await ((PanelSession)session.Session).StartEventsAsync(requested);
+            await Task.WhenAll(first);
+            return session;
+        }
+
+        private static Task<PanelMessageBase> Hear(RefusedSession session, Func<PanelMessageBase, bool> match) =>
+            session.Bus.GetEvent<PanelMessageBase>().Where(e => e.SessionId == session.SessionId && match(e))
+                .FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
+    }
+}
