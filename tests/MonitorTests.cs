@@ -35,6 +35,10 @@ namespace Ixdalin.Tests
                 PanelEvents.AreaAndPointStateChanges, e => e is PointAddedEvent, s => s.BypassedPoints.Add(2),
                 e => e is PointStateChangedEvent { PointNumber: 2, NewPointFaultState: PointFaultStates.Bypassed }
             },
+            {
+                PanelEvents.OutputStateChanges, e => e is OutputAddedEvent { OutputNumber: 1, IsOn: false }, s => s.OutputsOn.Add(1),
+                e => e is OutputStateChangedEvent { OutputNumber: 1, IsOn: true }
+            },
         };
 
         [Theory]
@@ -52,21 +56,26 @@ namespace Ixdalin.Tests
         }
 
         [Fact]
-        public async Task A_text_changed_at_the_panel_is_published_by_the_door_text_refresh_and_the_camera_monitor()
+        public async Task A_text_changed_at_the_panel_is_published_by_the_door_and_output_text_refreshes_and_the_camera_monitor()
         {
             var state = PanelState.MakeDefault();
             state.Cameras.Add(new Camera { Number = 1, Text = "Drive", Host = "camera.example", Port = 8080 });
-            using var session = await StartAsync(state, new[] { PanelEvents.DoorStateChanges, PanelEvents.CameraStateChanges },
-                e => e is DoorAddedEvent, e => e is EntityTextChangedEvent { EntityTextTypes: EntityTextTypes.Camera, EntityText: "Drive" });
+            using var session = await StartAsync(state, new[] { PanelEvents.DoorStateChanges, PanelEvents.CameraStateChanges, PanelEvents.OutputStateChanges },
+                e => e is DoorAddedEvent, e => e is EntityTextChangedEvent { EntityTextTypes: EntityTextTypes.Camera, EntityText: "Drive" },
+                e => e is OutputAddedEvent { OutputNumber: 2 });
 
             var door = Hear(session, e => e is EntityTextChangedEvent { EntityTextTypes: EntityTextTypes.Door, EntityNumber: 1, EntityText: "Back office" });
             var camera = Hear(session, e => e is EntityTextChangedEvent { EntityTextTypes: EntityTextTypes.Camera, EntityNumber: 1, EntityText: "Gate" });
+            var output = Hear(session, e => e is EntityTextChangedEvent { EntityTextTypes: EntityTextTypes.Output, EntityNumber: 2, EntityText: "Porch" });
             session.Read(s => s.Doors[0].Text = "Back office");
             session.Read(s => s.Cameras[0].Text = "Gate");
+            session.Read(s => s.Outputs[1].Text = "Porch"); // the output text CRC changes
             session.Bus.Publish(new RefreshDoorTextCommand(session.SessionId));
+            session.Bus.Publish(new RefreshOutputTextCommand(session.SessionId)); // the output monitor's own text check may come first
 
             await door;
             await camera;
+            await output;
         }
 
         [Fact]

@@ -71,6 +71,48 @@ namespace Ixdalin.Security.Sdk
         }
 
         /// <summary>
+        /// Reads the configured outputs and their states and publishes a changed, added or removed
+        /// event per output. A failed read publishes one OperationFailedEvent and leaves the
+        /// tracker unchanged.
+        /// </summary>
+        private async Task UpdateOutputStates(string transactionId)
+        {
+            var retrieveOutputStatesFunction = new RetrieveOutputStatesFunction
+            {
+                TransactionId = transactionId,
+            };
+
+            var handler = _functionHandlerFactory.CreateNewRetrieveOutputStatesFunctionHandler();
+
+            Log.Info((object)string.Format("<{0}> - Executing RetrieveOutputStatesFunction", _sessionId));
+            var reply = await handler.HandleAsync(retrieveOutputStatesFunction).ConfigureAwait(false);
+
+            if (this._cancellationToken.IsCancellationRequested)
+            {
+                return;
+            }
+
+            var actionResult = reply.Command.ActionResult;
+            if (actionResult != ActionResults.Success)
+            {
+                Log.Error((object)string.Format("<{0}> - UpdateOutputStates failed: {1}", (object)this._sessionId, (object)reply.Command.ActionResult));
+                this._messageBus.Publish(new OperationFailedEvent("UpdateOutputStates", this._sessionId, actionResult.GetValueOrDefault(), reply.ToString(), ""));
+                return;
+            }
+            else
+            {
+                Log.Info((object)string.Format("{0}: <{1}> - Retrieved output states {2}", transactionId, (object)this._sessionId, (object)string.Join(",", reply.NewConfiguredOutputs)));
+                // With no output configured the handler sends no state query and leaves the states
+                // null; every output the tracker knew is then removed.
+                var changeSet = _tracker.DetermineChangedOutputStates(reply.NewConfiguredOutputs, reply.NewOutputStates ?? new List<OutputState>());
+
+                Parallel.ForEach(changeSet.ChangedOutputStates, change => _messageBus.Publish(new OutputStateChangedEvent(_sessionId, change.Number, change.IsOn)));
+                Parallel.ForEach(changeSet.NewOutputs, newOutput => _messageBus.Publish(new OutputAddedEvent(_sessionId, newOutput.Number, newOutput.IsOn)));
+                Parallel.ForEach(changeSet.RemovedOutputNumbers, outputNumber => _messageBus.Publish(new OutputRemovedEvent(_sessionId, outputNumber)));
+            }
+        }
+
+        /// <summary>
         /// As an async void handler, this returns to its caller at the first await, and the caller
         /// cannot wait for the arm operation to finish.
         /// </summary>

@@ -118,13 +118,13 @@ namespace Ixdalin.Security.Sdk
                 try
                 {
                     // StartNew with an async lambda yields a Task<Task>, so this await completes
-                    // once the lambda reaches its first await. The point-state and text updates
+                    // once the lambda reaches its first await. The output-state and text updates
                     // then keep running alongside the delay, and their exceptions do not reach the
                     // catch blocks below.
                     await Task.Factory.StartNew(
                         async () => 
                         {
-                            await UpdatePointStatesAsync("mps");
+                            await UpdateOutputStates("mos");
                             await UpdateOutputTextAsync();
                         });
 

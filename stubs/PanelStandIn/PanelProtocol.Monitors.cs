@@ -1,7 +1,7 @@
 // Stand-in for a panel (a device), used by tests and the example: the status, text, text-CRC and
 // authority-level queries the session's monitors and refreshes send. Each is answered from the
-// in-memory panel, so a change a test makes there is seen by the next query; a door, camera or
-// area number the panel doesn't have is refused with DataOutOfRange.
+// in-memory panel, so a change a test makes there is seen by the next query; a door, camera,
+// area or output number the panel doesn't have is refused with DataOutOfRange.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -22,6 +22,9 @@ namespace Ixdalin.StandIns
             _standardCommands[0x2C] = DoorStates;
             // 2E door language: the door's text.
             _standardCommands[0x2E] = data => EntityText(State.Doors.FirstOrDefault(x => x.Number == data[0])?.Text);
+            // 31: a bitmap of the outputs that are on, output n at bit n-1.
+            _standardCommands[0x31] = data => new[] { Data }.Concat(Bits(State.OutputsOn.Select(n => n - 1))).ToArray();
+            _standardCommands[0x33] = OutputTextOrCrcs;
             // 37: a bitmap of the faulted points, point n at bit n-1.
             _standardCommands[0x37] = data => new[] { Data }.Concat(Bits(State.FaultedPoints.Select(n => n - 1))).ToArray();
             // 39: the bypassed point numbers, two bytes each, big-endian.
@@ -52,15 +55,23 @@ namespace Ixdalin.StandIns
         /// granularity (2), then per group of area numbers the CRC (2) of their texts joined in
         /// number order.
         /// </summary>
-        private byte[] AreaTextOrCrcs(byte[] data)
-        {
-            if (data.Length != 4)
-            {
-                return EntityText(State.Areas.FirstOrDefault(x => x.Number == data[0] * 256 + data[1])?.Text);
-            }
+        private byte[] AreaTextOrCrcs(byte[] data) => data.Length != 4
+            ? EntityText(State.Areas.FirstOrDefault(x => x.Number == data[0] * 256 + data[1])?.Text)
+            : TextCrcs(State.Areas.Select(x => (x.Number, x.Text)));
 
-            var groups = (State.Areas.Select(x => x.Number).DefaultIfEmpty(1).Max() - 1) / TextCrcGranularity + 1;
-            var crcs = Enumerable.Range(0, groups).Select(i => TextCrc(string.Concat(State.Areas
+        /// <summary>
+        /// 01 03 33 output language: the output's text. 01 05 33 00 00 language 03: the text CRCs,
+        /// as for areas (the stand-in keeps no output above 255, whose text query is also 4 bytes).
+        /// </summary>
+        private byte[] OutputTextOrCrcs(byte[] data) => data.Length != 4
+            ? EntityText(State.Outputs.FirstOrDefault(x => x.Number == data[0])?.Text)
+            : TextCrcs(State.Outputs.Select(x => (x.Number, x.Text)));
+
+        private static byte[] TextCrcs(IEnumerable<(int Number, string Text)> items)
+        {
+            var list = items.ToList();
+            var groups = (list.Select(x => x.Number).DefaultIfEmpty(1).Max() - 1) / TextCrcGranularity + 1;
+            var crcs = Enumerable.Range(0, groups).Select(i => TextCrc(string.Concat(list
                 .Where(x => (x.Number - 1) / TextCrcGranularity == i).OrderBy(x => x.Number).Select(x => x.Text))));
             return new[] { Data, (byte)(TextCrcGranularity / 256), (byte)(TextCrcGranularity % 256) }
                 .Concat(crcs.SelectMany(crc => new[] { (byte)(crc / 256), (byte)(crc % 256) })).ToArray();

@@ -118,6 +118,12 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                 _replyQueueFactory);
         }
 
+        public IFunctionHandler<RetrieveOutputStatesFunction, OutputStateReply> CreateNewRetrieveOutputStatesFunctionHandler()
+        {
+            return new RetrieveOutputStatesFunctionHandler(_commandFactory, _requestQueue, _cancellationTokenFactory,
+                _replyQueueFactory);
+        }
+
         public IFunctionHandler<ChangedPanelStateFunction, PanelStateChangeReply> CreateNewChangedPanelStateFunctionHandler()
         {
             return new ChangedPanelStateFunctionHandler(_commandFactory, _requestQueue, _cancellationTokenFactory,

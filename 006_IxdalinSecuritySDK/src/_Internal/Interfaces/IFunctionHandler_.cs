@@ -40,6 +40,7 @@ namespace Ixdalin.Security.Sdk._Internal.Interfaces {
         IFunctionHandler<RetrieveAlarmMemoryDetailFunction, AlarmMemoryDetailReply> CreateNewRetrieveAlarmMemoryDetailFunctionHandler();
         IFunctionHandler<RetrieveAreaStatesFunction, AreaStatesReply> CreateNewRetrieveAreaStatesFunctionHandler();
         IFunctionHandler<RetrieveDoorStatesFunction, DoorStatesReply> CreateNewRetrieveDoorStatesFunctionHandler();
+        IFunctionHandler<RetrieveOutputStatesFunction, OutputStateReply> CreateNewRetrieveOutputStatesFunctionHandler();
         IFunctionHandler<RetrievePointStatesFunction, PointStatesReply> CreateNewRetrievePointStatesFunctionHandler();
         IFunctionHandler<GetPanelUserFunction, RequestUserReply> CreateNewGetPanelUserFunctionHandler();
         IFunctionHandler<RetrieveConfiguredUsersFunction, ConfiguredUsersReply> CreateNewRetrieveConfiguredUsersFunction();
