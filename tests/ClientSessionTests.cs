@@ -26,7 +26,7 @@ namespace Ixdalin.Tests
     {
         private static readonly List<RequestedEvent> RequestedEvents = new List<RequestedEvent> { new RequestedEvent { PanelEvent = PanelEvents.AreaAndPointStateChanges } };
 
-        private static async Task<List<object>> ConnectAsync(PanelState state, TransportTypes transportType, Action<SecurityCertificate> editRap, CloudStandIn cloud = null)
+        private static async Task<List<object>> ConnectAsync(PanelState state, TransportTypes transportType, Action<SecurityCertificate> editRap)
         {
             using var panel = new PanelStandIn(panel: new PanelProtocol(state));
             var rap = RapWriter.MakeRap(state, panel.Port);
@@ -37,6 +37,11 @@ namespace Ixdalin.Tests
             var heard = new List<object>();
             client.MessageBus.GetEvent<object>().Subscribe(m => { lock (heard) heard.Add(m); });
             await client.ConnectAsync(profile, transportType, RequestedEvents);
+            // the terminate that ends the refused session may reach the stand-in a little later
+            for (var i = 0; i < 50 && !Commands(state).Contains((byte)0x05); i++)
+            {
+                await Task.Delay(100);
+            }
             lock (heard) return heard.ToList();
         }
 
