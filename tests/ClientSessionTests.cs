@@ -110,6 +110,17 @@ namespace Ixdalin.Tests
         }
 
         [Fact]
+        public async Task A_transport_the_profile_does_not_allow_fails_the_connect()
+        {
+            var state = PanelState.MakeDefault();
+
+            var heard = await ConnectAsync(state, TransportTypes.IntrusionCloud, null);
+
+            Assert.Equal(ActionResults.CsmCertNotEnabled, Assert.Single(heard.OfType<SessionConnectFailedEvent>()).ActionResult);
+            Assert.Empty(Commands(state));
+        }
+
+        [Fact]
         public async Task Bad_profiles_and_unknown_sessions_are_refused()
         {
             using var client = new ClientSession();

@@ -112,12 +112,12 @@ namespace Ixdalin.Security.Sdk
         /// <summary>
         /// The classes that serve one session, each made once in the session's scope.
         /// </summary>
-        private ILifetimeScope BeginSessionScope(SessionInfo sessionInfo)
+        private ILifetimeScope BeginSessionScope(SessionInfo sessionInfo, ITransportProvider transportProvider)
         {
             return _container.BeginLifetimeScope(builder =>
             {
                 builder.Register(c => new SessionInfoProvider(sessionInfo, sessionInfo.RequestedEvents)).As<ISessionInfoProvider>().InstancePerLifetimeScope();
-                builder.Register(c => c.Resolve<ITransportProviderFactory>().Make(sessionInfo.TransportType, sessionInfo.ConnectData)).As<ITransportProvider>().InstancePerLifetimeScope();
+                builder.RegisterInstance(transportProvider).As<ITransportProvider>();
                 builder.RegisterInstance(sessionInfo.SessionLog).As<ISessionLog>();
                 // One request at a time until the connect has read the panel's own limit.
                 builder.RegisterInstance(new TransportThresholds { OutstandingPanelRequestsThreshold = 1 });
@@ -139,11 +139,13 @@ namespace Ixdalin.Security.Sdk
         }
 
         /// <summary>
-        /// Makes the session's scope and tells the session it is connecting.
+        /// Makes the session's transport provider, which the profile must allow, and its scope, and
+        /// tells the session it is connecting.
         /// </summary>
         internal IPanelSession BeginSession(SessionInfo sessionInfo)
         {
-            sessionInfo.Scope = BeginSessionScope(sessionInfo);
+            var transportProvider = _container.Resolve<ITransportProviderFactory>().Make(sessionInfo.TransportType, sessionInfo.ConnectData);
+            sessionInfo.Scope = BeginSessionScope(sessionInfo, transportProvider);
             _messageBus.Publish(new ConnectingSessionWhisper(sessionInfo.Id));
             return sessionInfo.Scope.Resolve<IPanelSession>();
         }
@@ -151,10 +153,9 @@ namespace Ixdalin.Security.Sdk
         private async Task ConnectSessionAsync(SessionInfo sessionInfo, CancellationToken cancellationToken)
         {
             var id = sessionInfo.Id;
-            var panelSession = BeginSession(sessionInfo);
             try
             {
-                var connected = await panelSession.ConnectAsync(sessionInfo.RequestedEvents, cancellationToken).ConfigureAwait(false);
+                var connected = await BeginSession(sessionInfo).ConnectAsync(sessionInfo.RequestedEvents, cancellationToken).ConfigureAwait(false);
                 sessionInfo.Reconnect = true;
                 _messageBus.Publish(new SessionConnectedEvent(id, connected.PanelTimeAtLogin, connected.Features, connected.PanelFirmwareVersion, connected.AutomationProtocolVersion));
             }
@@ -179,6 +180,7 @@ namespace Ixdalin.Security.Sdk
 
             Log.Info($"<{whisper.SessionId}> - Reconnecting");
             sessionInfo.Scope?.Dispose();
+            sessionInfo.Scope = null;
             sessionInfo.RequestedEvents = whisper.RequestedEvents;
             await ConnectSessionAsync(sessionInfo, CancellationToken.None).ConfigureAwait(false);
         }
@@ -196,6 +198,12 @@ namespace Ixdalin.Security.Sdk
             }
 
             _messageBus.Publish(new UserDisconnectingSessionWhisper(sessionInfo.Id));
+            // A session whose transport the profile does not allow has no scope.
+            if (sessionInfo.Scope == null)
+            {
+                return;
+            }
+
             var panelSession = sessionInfo.Scope.Resolve<IPanelSession>();
             panelSession.TerminateSession();
             panelSession.ShutdownServices();
