@@ -152,7 +152,8 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
                         // A first byte of 0x2 marks an unprompted panel event; such a frame never
                         // consumes a command from the in-process queue, so it does not change the
                         // outstanding count. One read may also carry an event with replies.
-                        if (receivedBytes[0] == 0x2 && ReplyParser.Parse(receivedBytes).Count == 1) // PanelInitiatedEvent
+                        var messages = ReplyParser.Parse(receivedBytes);
+                        if (receivedBytes[0] == 0x2 && messages.Count == 1) // PanelInitiatedEvent
                         {
                             ElapsedWaitingLog.Info($"<{_sessionId}> ^ PIE ^ {sw.ElapsedMilliseconds}");
                             Log.Info("PIE received: " + receivedBytes.ToFormattedString());
@@ -167,7 +168,6 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
                         {
                             // One read may carry several replies; each one is matched to its own
                             // command and decrements the outstanding count once.
-                            var messages = ReplyParser.Parse(receivedBytes);
                             if (messages.Count > 1 && Log.IsDebugEnabled)
                             {
                                 Log.Debug($"[<{_sessionId}> - Multiple responses:{Environment.NewLine} {string.Join(Environment.NewLine, messages.Select(x => x.ToFormattedString()))}");
