@@ -192,11 +192,11 @@ namespace Ixdalin.RemoteAccessProfileConverter
 
 				var metaData = new SdkProfileMetadata
 				{
-					AreaText = rap.AreaInfoList.Select(x => new EntityText { Language = Languages.English, Number = x.Number, Text = x.Text }).ToList(),
+					AreaText = rap.AreaInfoList.Select(x => new EntityText { Language = Languages.Primary, Number = x.Number, Text = x.Text }).ToList(),
 					CertificateType = rap.CertificateType,
-					DoorText = rap.DoorInfoList.Select(x => new EntityText { Language = Languages.English, Number = x.Number, Text = x.Text }).ToList(),
+					DoorText = rap.DoorInfoList.Select(x => new EntityText { Language = Languages.Primary, Number = x.Number, Text = x.Text }).ToList(),
 					ExpirationDate = rap.ExpirationDate,
-					OutputText = rap.OutputInfoList.Select(x => new EntityText { Language = Languages.English, Number = x.Number, Text = x.Text }).ToList(),
+					OutputText = rap.OutputInfoList.Select(x => new EntityText { Language = Languages.Primary, Number = x.Number, Text = x.Text }).ToList(),
 					PanelName = rap.PanelName,
 					ProductId = rap.ProductId,
 					StartDate = rap.StartDate

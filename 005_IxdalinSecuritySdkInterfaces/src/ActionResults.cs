@@ -215,21 +215,6 @@ namespace Ixdalin.Security.Sdk.Interfaces
         /// </summary>
         Success = 0xFF,
 
-        // Other names the SDK gives the same results.
-        CommandCompleted = Success,
-        Successful = Success,
-        Succeeded = Success,
-        SUCCESS = Success,
-        OK = Success,
-        Ok = Success,
-        SuccessNoStatus = Success,
-        ReceiveReplySucceeded = Success,
-        AsyncInProgress = Success,
-        AccessGranted = Success,
-        CancelRequested = OperationCancelled,
-        Interrupted = OperationCancelled,
-        ConnectionTimeout = Timeout,
-
         // Results of the SDK itself, which no panel sends.
         None = 0x100,
         Exception,

@@ -9,12 +9,6 @@ namespace Ixdalin.Security.Sdk.Interfaces
         /// The primary language
         /// </summary>
         Primary = 0,
-        // Other names the SDK gives the primary language (language byte 0).
-        No = Primary,
-        NoLanguageValue = Primary,
-        English = Primary,
-        English_USA = Primary,
-        enUS = Primary,
         /// <summary>
         /// The secondary language
         /// </summary>

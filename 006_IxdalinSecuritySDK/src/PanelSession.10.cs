@@ -222,7 +222,7 @@ namespace Ixdalin.Security.Sdk
 
                     ConfiguredItems = this.ConfiguredDoorsList,
                     CrcsSupported = _features.SupportsDoorTextCrcs,
-                    Language = Languages.enUS // we use the default language in case none is configured manually
+                    Language = Languages.Primary // we use the default language in case none is configured manually
                 };
 
                 Log.Info($"<{_sessionId}> - ConfiguredDoors before call to UpdateEntityText: {string.Join(",", updateDoorTextFunction.ConfiguredItems)}");

@@ -55,7 +55,7 @@ namespace Ixdalin.Security.Sdk
 
             // On any result other than OK, the tracker is never asked for changes and the text
             // refresh is skipped, so the known areas stay as they were.
-            if (reply.Command.ActionResult != ActionResults.OK)
+            if (reply.Command.ActionResult != ActionResults.Success)
             {
                 Log.Error($"[{function.TransactionId}]: RetrieveConfiguredEntitiesFunction failed: {reply.Command.ActionResult}");
                 // The operation name is built from the entity text type, so subscribers see the
@@ -106,7 +106,7 @@ namespace Ixdalin.Security.Sdk
                     CachedEntityTextList = SessionInfo.ProfileMetadata.AreaText,
                     ConfiguredItems = _tracker.GetConfiguredAreaNumbers(),
                     CrcsSupported = _features.SupportsAreaTextCrcs,
-                    Language = Languages.NoLanguageValue
+                    Language = Languages.Primary
                 };
 
                 // This runs only once every add and remove event has been published, because each
@@ -139,7 +139,7 @@ namespace Ixdalin.Security.Sdk
 
             // When the panel reports a failure, the known users and their names stay unchanged and
             // a single OperationFailedEvent is published.
-            if (reply.Command.ActionResult != ActionResults.OK)
+            if (reply.Command.ActionResult != ActionResults.Success)
             {
                 Log.Error($"<{_sessionId}> - RetrieveConfiguredUsersFunction failed: {reply.Command.ActionResult}");
                 _messageBus.Publish(new OperationFailedEvent("UpdatePanelUsers", _sessionId, reply.Command.ActionResult.GetValueOrDefault(), reply.ToString(), ""));

@@ -78,7 +78,7 @@ namespace Ixdalin.Security.Sdk
         {
             _requestedEvents = requestedEvents;
 
-            _messageBus.Publish(new ConnectionProgressEvent(_sessionId, ConnectionPhases.EstablishingTransport, 10, ActionResults.Ok));
+            _messageBus.Publish(new ConnectionProgressEvent(_sessionId, ConnectionPhases.EstablishingTransport, 10, ActionResults.Success));
 
             //The moment the session is created, drive the transport to connect
             Log.Info($"<{_sessionId}> - Connecting transport {SessionInfo}");
@@ -93,14 +93,14 @@ namespace Ixdalin.Security.Sdk
 
             // Any transport result other than Ok ends the connect here, before any panel identity
             // is requested.
-            if (transportResult != ActionResults.Ok)
+            if (transportResult != ActionResults.Success)
             {
                 throw new ConnectionFailedException(transportResult);
             }
 
             Log.Info($"<{_sessionId}> - Transport connected. Getting panelIdentity");
 
-            _messageBus.Publish(new ConnectionProgressEvent(_sessionId, ConnectionPhases.IdentifyingPanel, 65, ActionResults.Ok));
+            _messageBus.Publish(new ConnectionProgressEvent(_sessionId, ConnectionPhases.IdentifyingPanel, 65, ActionResults.Success));
             _panelCharacteristicsService = await _panelCharacteristicsServiceFactory.Make();
 
             _sessionInfoProvider.PanelCharacteristicsService = _panelCharacteristicsService;
@@ -156,7 +156,7 @@ namespace Ixdalin.Security.Sdk
                 Features = _features
             };
 
-            _messageBus.Publish(new ConnectionProgressEvent(_sessionId, ConnectionPhases.ValidatingApplicationProtoccol, 70, ActionResults.Ok));
+            _messageBus.Publish(new ConnectionProgressEvent(_sessionId, ConnectionPhases.ValidatingApplicationProtoccol, 70, ActionResults.Success));
 
             ConnectedInfo connectedInfo = await connectSequenceFunctionHandler.HandleAsync(connectSequenceFunction).ConfigureAwait(false);
 
@@ -194,7 +194,7 @@ namespace Ixdalin.Security.Sdk
 
             // Progress reaches 100 before event monitoring starts, so a failure in
             // StartEventsAsync can follow a completion report.
-            _messageBus.Publish(new ConnectionProgressEvent(_sessionId, ConnectionPhases.ConnectionComplete, 100, ActionResults.Ok));
+            _messageBus.Publish(new ConnectionProgressEvent(_sessionId, ConnectionPhases.ConnectionComplete, 100, ActionResults.Success));
 
             //register for events
             var startEventsAsyncTask = StartEventsAsync(requestedEvents).ConfigureAwait(false);

@@ -125,7 +125,7 @@ namespace Ixdalin.Security.Sdk
             // A failed reply is published as OperationFailedEvent when it carries a result code,
             // or as SdkErrorEvent when the code is null. Either way no point or area changes are
             // processed on that pass.
-            if (reply.Command.ActionResult != ActionResults.Succeeded)
+            if (reply.Command.ActionResult != ActionResults.Success)
             {
                 if (reply.Command.ActionResult != null)
                     _messageBus.Publish(new OperationFailedEvent("FetchChangedPointsInArea", _sessionId,
@@ -159,7 +159,7 @@ namespace Ixdalin.Security.Sdk
                 var inputFunction = new CameraAddressFunction { CameraNumber = configuredCamera, PanelHostAddress = PanelHostAddress };
 
                 var cameraAddressReply = await function.HandleAsync(inputFunction).ConfigureAwait(false);
-                if (cameraAddressReply.Command.ActionResult != ActionResults.Succeeded)
+                if (cameraAddressReply.Command.ActionResult != ActionResults.Success)
                 {
                     if (cameraAddressReply.Command.ActionResult != null)
                         _messageBus.Publish(new OperationFailedEvent("FetchChangedCameraAddresses", _sessionId,

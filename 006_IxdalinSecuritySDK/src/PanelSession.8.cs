@@ -223,7 +223,7 @@ namespace Ixdalin.Security.Sdk
                 CachedEntityTextList = instance.SessionInfo.ProfileMetadata.CameraText,
                 ConfiguredItems = instance._tracker.GetConfiguredCameraNumbers(),
                 CrcsSupported = instance._features.SupportsCameraTextCrcs,
-                Language = Languages.English
+                Language = Languages.Primary
             };
             await instance.UpdateEntityTextAsync(func).ConfigureAwait(false);
 

@@ -155,7 +155,7 @@ namespace Ixdalin.Security.Sdk
                     CachedEntityTextList = this.SessionInfo.ProfileMetadata.OutputText,
                     ConfiguredItems = _tracker.GetConfiguredOutputNumbers(),
                     CrcsSupported = _features.SupportsOutputTextCrcs,
-                    Language = Languages.English_USA
+                    Language = Languages.Primary
                 };
 
                 await UpdateEntityTextAsync(f).ConfigureAwait(false);
@@ -239,7 +239,7 @@ namespace Ixdalin.Security.Sdk
                                     CachedEntityTextList = this.SessionInfo.ProfileMetadata.AreaText,
                                     ConfiguredItems = _tracker.GetConfiguredAreaNumbers(),
                                     CrcsSupported = _features.SupportsAreaTextCrcs,
-                                    Language = Languages.English_USA
+                                    Language = Languages.Primary
                                 };
 
                                 await UpdateEntityTextAsync(f).ConfigureAwait(false);

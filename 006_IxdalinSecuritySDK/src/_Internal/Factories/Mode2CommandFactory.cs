@@ -129,10 +129,10 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                     switch (command.ReplyData[0])
                     {
                         case 0x00:
-                            command.ActionResult = ActionResults.AccessGranted;
+                            command.ActionResult = ActionResults.Success;
                             break;
                         case 0x01:
-                            command.ActionResult = ActionResults.CommandCompleted;
+                            command.ActionResult = ActionResults.Success;
                             break;
                         case 0x02:
                             command.ActionResult = ActionResults.InvalidPassword;
@@ -233,7 +233,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
         private static WhatAreYouReply DecodeWhatAreYouReply(ICommand command)
         {
             var reply = new WhatAreYouReply(command);
-            if (reply.Command.ActionResult == ActionResults.CommandCompleted)
+            if (reply.Command.ActionResult == ActionResults.Success)
             {
                 reply.ProductId = (ProductIds)command.ReplyData[0];
                 reply.RpsProtocolVersion = GetVersionFromBytes(command.ReplyData.Skip(1).Take(4));
@@ -259,7 +259,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var reply = new PanelCharacteristicsBytesReply(command);
-                    if (reply.Command.ActionResult != ActionResults.CommandCompleted)
+                    if (reply.Command.ActionResult != ActionResults.Success)
                     {
                         return Task.FromResult<object>(reply);
                     }
@@ -292,7 +292,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () => {
                 Log.Info(string.Format("MakePanelCharacteristicsCommand panel response {0}; ActionResult: {1}", command.ReplyData.ToFormattedString(), command.ActionResult));
                 var reply = new PanelCharacteristicsBytesReply(command);
-                if (reply.Command.ActionResult != ActionResults.CommandCompleted) return Task.FromResult<object>(reply);
+                if (reply.Command.ActionResult != ActionResults.Success) return Task.FromResult<object>(reply);
 
                 // The reply is five length-prefixed sections in a fixed order: panel info,
                 // command, protocol, feature, PIE. After each section the pointer moves past its
@@ -541,7 +541,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
             {
                 var alarmMemoryDetailGroup = new AlarmMemoryDetailGroup();
-                if (command.ActionResult == ActionResults.CommandCompleted)
+                if (command.ActionResult == ActionResults.Success)
                 {
                     // Records are 5 bytes each: area (MSB, LSB), item type, item (MSB, LSB).
                     // Trailing bytes that don't fill a record are ignored. At most 10 records are
@@ -584,7 +584,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
             {
                 var alarmMemoryDetailGroup = new AlarmMemoryDetailGroup();
-                if (command.ActionResult == ActionResults.CommandCompleted)
+                if (command.ActionResult == ActionResults.Success)
                 {
                     var itemCount = command.ReplyData.Length / 5;
                     alarmMemoryDetailGroup.AdditionalItems = itemCount > 10;
@@ -626,7 +626,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var reply = new ConfiguredItemsReply(command);
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         // The reply is a bitmap of configured items. Areas, cameras, doors,
                         // outputs and points pass 1 to PositiveIndexes, while users pass 0.
@@ -653,7 +653,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var reply = new TextCrcsReply(command);
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         // The first two bytes are the granularity, big-endian. Each following pair
                         // is one 16-bit CRC, so the data after the granularity has to be an even
@@ -690,7 +690,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                         Language = language,
                     };
 
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         // Text arrives NUL-padded. It is decoded as UTF-8 and the trailing NULs
                         // are trimmed.
@@ -732,9 +732,9 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                                        {
                                            var areaStates = new List<PanelAreaState>();
                                            // Unlike most decoders here, a result other than
-                                           // CommandCompleted throws instead of returning an empty
+                                           // Success throws instead of returning an empty
                                            // list.
-                                           if (command.ActionResult != ActionResults.CommandCompleted) throw new SdKException(string.Format("<{0}> {1}: Null ActionResult", _sessionId, command.CommandDescription));
+                                           if (command.ActionResult != ActionResults.Success) throw new SdKException(string.Format("<{0}> {1}: Null ActionResult", _sessionId, command.CommandDescription));
 
                                            if (Features.ReportsAlarms)
                                            {
@@ -950,7 +950,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var reply = new ConfiguredItemsReply(command);
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         reply.ConfiguredItemsBitArray = command.ReplyData.ToReverseBitArray();
                         reply.ConfiguredItems = reply.ConfiguredItemsBitArray.PositiveIndexes(1);
@@ -974,7 +974,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var entityTextReply = new EntityTextReply(command);
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         entityTextReply.PanelText = Encoding.UTF8.GetString(command.ReplyData, 0, command.ReplyData.Length).TrimEnd('\0');
                         entityTextReply.Number = cameraNumber;
@@ -998,7 +998,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var cameraLiveDataReply = new CameraLiveDataReply(command);
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         var controlByte = command.ReplyData.First();
                         cameraLiveDataReply.CameraNumber = cameraNumber;
@@ -1039,7 +1039,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var reply = new ConfiguredItemsReply(command);
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         reply.ConfiguredItemsBitArray = command.ReplyData.ToReverseBitArray();
                         reply.ConfiguredItems = reply.ConfiguredItemsBitArray.PositiveIndexes(1);
@@ -1063,7 +1063,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var entityTextReply = new EntityTextReply(command) { Number = doorNumber };
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         entityTextReply.PanelText = Encoding.UTF8.GetString(command.ReplyData, 0, command.ReplyData.Length).TrimEnd('\0');
                     }
@@ -1096,7 +1096,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                                        {
                                            var doorStates = new List<DoorState>();
                                            DoorState doorState;
-                                           if (command.ActionResult != ActionResults.CommandCompleted) throw new SdKException(string.Format("<{0}> {1}: Null ActionResult", _sessionId, command.CommandDescription));
+                                           if (command.ActionResult != ActionResults.Success) throw new SdKException(string.Format("<{0}> {1}: Null ActionResult", _sessionId, command.CommandDescription));
 
                                            // Records are 2 bytes, door number then mode. An odd
                                            // trailing byte is ignored.
@@ -1140,7 +1140,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var reply = new ConfiguredItemsReply(command);
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         reply.ConfiguredItemsBitArray = command.ReplyData.ToReverseBitArray();
                         reply.ConfiguredItems = reply.ConfiguredItemsBitArray.PositiveIndexes(1);
@@ -1164,7 +1164,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var reply = new TextCrcsReply(command);
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         reply.Granularity = command.ReplyData[0] * 256 + command.ReplyData[1];
                         var crcs = command.ReplyData.Skip(2).ToArray();
@@ -1194,7 +1194,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var entityTextReply = new EntityTextReply(command) { Number = outputNumber };
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         entityTextReply.PanelText = Encoding.UTF8.GetString(command.ReplyData, 0, command.ReplyData.Length).TrimEnd('\0');
                     }
@@ -1257,7 +1257,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
             {
                 var reply = new ConfiguredItemsReply(command);
-                if (command.ActionResult == ActionResults.CommandCompleted)
+                if (command.ActionResult == ActionResults.Success)
                 {
                     Log.Info($"<{_sessionId}> ReplyBytes: {command.ReplyBytes.ToFormattedString()}; ReplyData: {command.ReplyData.ToFormattedString()}");
                     reply.ConfiguredItems = command.ReplyData.ToReverseBitArray().PositiveIndexes(0);
@@ -1281,7 +1281,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
             {
                 var userSummaries = new List<UserSummary>();
-                if (command.ActionResult == ActionResults.CommandCompleted)
+                if (command.ActionResult == ActionResults.Success)
                 {
                     // The first two bytes are the user count, big-endian. Each entry is a 16-bit
                     // user number followed by a NUL-terminated UTF-8 name. For 00 01 00 05 41 42
@@ -1393,7 +1393,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                     (byte) 0x01, // 3
                     (byte) (user.UserNumber/256), // 4
                     (byte) (user.UserNumber%256), // 5
-                    (byte) (user.Languages == Languages.No ? 0 : 1), // 6
+                    (byte) (user.Languages == Languages.Primary ? 0 : 1), // 6
                     (byte) (user.RfidSupervised ? 0x01 : 0x00), // 7
                     rfidBytes[0], // 8
                     rfidBytes[1], // 9
@@ -1586,7 +1586,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
 
             command.DecodeReply += () =>
                 {
-                    if (command.ActionResult != ActionResults.CommandCompleted)
+                    if (command.ActionResult != ActionResults.Success)
                     {
                         return Task.FromResult<object>(null);
                     }
@@ -1637,7 +1637,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var reply = new AuthorityLevelReply(command);
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         Log.Info($"<{_sessionId}> ReplyBytes: {command.ReplyBytes.ToFormattedString()}; ReplyData: {command.ReplyData.ToFormattedString()}");
                         try
@@ -1776,7 +1776,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var reply = new ConfiguredItemsReply(command);
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         reply.ConfiguredItemsBitArray = command.ReplyData.ToReverseBitArray();
                         reply.ConfiguredItems = reply.ConfiguredItemsBitArray.PositiveIndexes(1);
@@ -1800,7 +1800,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var reply = new TextCrcsReply(command);
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         reply.Granularity = command.ReplyData[0] * 256 + command.ReplyData[1];
                         var crcs = command.ReplyData.Skip(2).ToArray();
@@ -1828,7 +1828,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                 {
                     var entityTextReply = new EntityTextReply(command) { Number = pointNumber };
-                    if (command.ActionResult == ActionResults.CommandCompleted)
+                    if (command.ActionResult == ActionResults.Success)
                     {
                         entityTextReply.PanelText = Encoding.UTF8.GetString(command.ReplyData, 0, command.ReplyData.Length).TrimEnd('\0');
                     }
@@ -1851,7 +1851,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                                        {
                                            var reply = new PointsInAreasReply(command);
-                                           if (command.ActionResult == ActionResults.CommandCompleted)
+                                           if (command.ActionResult == ActionResults.Success)
                                            {
                                                var byteList = new List<AreaForPoint>();
                                                // Each byte covers 8 points, most significant bit
@@ -2085,7 +2085,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             {
                 var reply = new BatchCommandReply(command);
 
-                if (command.ActionResult == ActionResults.CommandCompleted)
+                if (command.ActionResult == ActionResults.Success)
                 {
                     //move past the header 
                     var commandIndex = 5;

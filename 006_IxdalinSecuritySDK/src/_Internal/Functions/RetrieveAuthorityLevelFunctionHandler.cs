@@ -63,13 +63,13 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             catch (ObjectDisposedException ode)
             {
                 Log.Info("Cancellation token source disposed: " + ode.ObjectName);
-                command.ActionResult = ActionResults.Interrupted;
+                command.ActionResult = ActionResults.OperationCancelled;
                 result = new AuthorityLevelReply(command) { AuthorityLevel = new AuthorityLevel { LevelNumber = function.LevelNumber } };
             }
             catch (TaskCanceledException tce)
             {
                 Log.Info($"<{command.SessionId}> Task canceled during HandleAsync; Level: '{function.LevelNumber}'", tce);
-                command.ActionResult = ActionResults.Interrupted;
+                command.ActionResult = ActionResults.OperationCancelled;
                 result = new AuthorityLevelReply(command) { AuthorityLevel = new AuthorityLevel { LevelNumber = function.LevelNumber } };
             }
             catch (Exception e)

@@ -54,7 +54,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
       Log.Info($"[{function.TransactionId}]: {command.CommandDescription} result: {command.ActionResult}");
       // On failure the raw command is wrapped and returned without decoding, so callers must check
       // the result before reading the items.
-      if (command.ActionResult != ActionResults.Succeeded)
+      if (command.ActionResult != ActionResults.Success)
         return new ConfiguredItemsReply(command);
 
       // The "as" cast yields null if the decoded reply is not a ConfiguredItemsReply, and the next

@@ -49,7 +49,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
       // panel user list left unset.
       var reply = new ConfiguredUsersReply(command);
 
-      if (command.ActionResult != ActionResults.Succeeded) return reply;
+      if (command.ActionResult != ActionResults.Success) return reply;
 
       // The parentheses apply the cast before ConfiguredItems is read, and a reply of another type
       // makes this throw a null reference.

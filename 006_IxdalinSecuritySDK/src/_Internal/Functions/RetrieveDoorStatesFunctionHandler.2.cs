@@ -57,9 +57,9 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             // door states follow.
             var results = new DoorStatesReply(doorConfigCommand);
 
-            // Only AsyncInProgress leads to decoding; any other result returns the reply without
+            // Only Success leads to decoding; any other result returns the reply without
             // door states.
-            if (doorConfigCommand.ActionResult == ActionResults.AsyncInProgress)
+            if (doorConfigCommand.ActionResult == ActionResults.Success)
             {
                 var replyValue = await doorConfigCommand.DecodeReply().ConfigureAwait(false) as ConfiguredItemsReply;
                 var configuredDoors = replyValue.ConfiguredItems;
@@ -81,7 +81,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
 
 
                     Log.Info($"<{doorConfigCommand.SessionId}> Building results");
-                    if (doorCommand.ActionResult == ActionResults.AsyncInProgress)
+                    if (doorCommand.ActionResult == ActionResults.Success)
                     {
                         
                         // A decoded reply that is not a List<DoorState> gives null here and raises

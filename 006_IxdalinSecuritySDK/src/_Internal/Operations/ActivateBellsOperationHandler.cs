@@ -52,7 +52,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
             {
                 throw new Exception($"<{command.SessionId}> ActionResult not set.");
             }
-            if (reply.ActionResult != ActionResults.Successful)
+            if (reply.ActionResult != ActionResults.Success)
             {
                 throw new OperationFailedException(reply.ActionResult.Value, $"<{command.SessionId}> {operation}");
             }

@@ -70,7 +70,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
                 throw new Exception($"<{command.SessionId}> ActionResult not set.");
             }
 
-            if (result.ActionResult != Ixdalin.Security.Sdk.Interfaces.ActionResults.OK)
+            if (result.ActionResult != Ixdalin.Security.Sdk.Interfaces.ActionResults.Success)
             {
                 throw new OperationFailedException(result.ActionResult.Value, $"<{command.SessionId}> {operation}");
             }
@@ -103,7 +103,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
                 throw new Exception($"<{command.SessionId}> ActionResult not set.");
             }
 
-            if (resultOfSecond.ActionResult != Ixdalin.Security.Sdk.Interfaces.ActionResults.OK)
+            if (resultOfSecond.ActionResult != Ixdalin.Security.Sdk.Interfaces.ActionResults.Success)
             {
                 await DeleteUser(operation.UserNumber).ConfigureAwait(false);
                 throw new OperationFailedException(resultOfSecond.ActionResult.Value, $"<{command.SessionId}> user");

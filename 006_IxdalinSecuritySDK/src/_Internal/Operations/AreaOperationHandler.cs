@@ -49,7 +49,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 
             // Any result other than OK throws, with the session id and the operation text in the
             // message.
-            if (result.ActionResult != Ixdalin.Security.Sdk.Interfaces.ActionResults.OK)
+            if (result.ActionResult != Ixdalin.Security.Sdk.Interfaces.ActionResults.Success)
             {
                 throw new OperationFailedException(result.ActionResult.Value, $"<{command.SessionId}> {operation}");
             }

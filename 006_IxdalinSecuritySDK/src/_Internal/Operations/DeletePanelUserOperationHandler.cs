@@ -30,7 +30,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 
         /// <summary>
         /// Sends the delete command and waits for the panel's reply. Throws if the reply carries no
-        /// action result, or if the result is anything other than Successful.
+        /// action result, or if the result is anything other than Success.
         /// </summary>
         public async Task HandleAsync(DeletePanelUserOperation operation)
         {
@@ -57,7 +57,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 
             // The exception keeps the panel's result code so callers can tell one failure from
             // another.
-            if (result.ActionResult.Value != ActionResults.Successful)
+            if (result.ActionResult.Value != ActionResults.Success)
                 throw new OperationFailedException(result.ActionResult.Value, $"<{cmd.SessionId}> {operation}");
         }
 

@@ -59,7 +59,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 
             // DoorOperation does not override ToString, so this message shows the type name rather
             // than the door number.
-            if (result.ActionResult.Value != ActionResults.Successful)
+            if (result.ActionResult.Value != ActionResults.Success)
                 throw new OperationFailedException(result.ActionResult.Value, $"<{cmd.SessionId}> {operation}");
         }
 

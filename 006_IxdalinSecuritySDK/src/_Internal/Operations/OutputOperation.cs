@@ -56,7 +56,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 
         /// <summary>
         /// Throws if the reply has no action result, or OperationFailedException if the result is
-        /// not Successful.
+        /// not Success.
         /// </summary>
         public async Task HandleAsync(OutputOperation operation)
         {
@@ -77,7 +77,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
             if (!result.ActionResult.HasValue)
                 throw new System.Exception($"<{cmd.SessionId}> ActionResult not set.");
 
-            if (result.ActionResult.Value != ActionResults.Successful)
+            if (result.ActionResult.Value != ActionResults.Success)
                 throw new OperationFailedException(result.ActionResult.Value, $"<{cmd.SessionId}> {operation}");
         }
 

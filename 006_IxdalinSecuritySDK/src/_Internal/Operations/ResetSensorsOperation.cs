@@ -89,7 +89,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
             if (!result.ActionResult.HasValue)
                 throw new System.Exception($"<{cmd.SessionId}> ActionResult not set.");
 
-            if (result.ActionResult.Value != ActionResults.Successful)
+            if (result.ActionResult.Value != ActionResults.Success)
                 throw new OperationFailedException(result.ActionResult.Value, $"<{cmd.SessionId}> {operation}");
         }
 

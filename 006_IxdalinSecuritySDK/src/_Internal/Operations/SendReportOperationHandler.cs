@@ -9,7 +9,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 {
 	/// <summary>
 	/// Sends a diagnostic report to the panel and completes only when the panel answers with
-	/// SuccessNoStatus; any other answer becomes an exception.
+	/// Success; any other answer becomes an exception.
 	/// </summary>
 	internal class SendReportOperationHandler : IOperationHandler<SendReportOperation> {
 		private static readonly ILog Log = LogManager.GetLogger(typeof(SendReportOperationHandler).FullName);
@@ -47,9 +47,9 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 			if(response.ActionResult == null) {
 				throw new Exception($"<{command.SessionId}> ActionResult not set.");
 			}
-			// Only SuccessNoStatus counts as success; every other result is raised with the
+			// Only Success counts as success; every other result is raised with the
 			// session id and the request text.
-			if(response.ActionResult != Sdk.Interfaces.ActionResults.SuccessNoStatus) {
+			if(response.ActionResult != Sdk.Interfaces.ActionResults.Success) {
 				throw new OperationFailedException((Sdk.Interfaces.ActionResults)response.ActionResult, $"<{command.SessionId}> {operation}");
 			}
 		}

@@ -12,7 +12,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 	/// <summary>
 	/// Registers for panel events, using the highest command format the panel reports for the
 	/// register-for-indications command, and completes only when the panel confirms with
-	/// SuccessNoStatus.
+	/// Success.
 	/// </summary>
 	internal class SetSubcriptionOperationHandler : IOperationHandler<SetSubcriptionsOperation> {
         private static readonly ILog Log = LogManager.GetLogger(typeof(SetSubcriptionOperationHandler).FullName);
@@ -59,9 +59,9 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 			if (response.ActionResult == null) {
                 throw new Exception($"<{command.SessionId}> ActionResult not set.");
 			}
-			// Only SuccessNoStatus counts as success; other results carry the session id and the
+			// Only Success counts as success; other results carry the session id and the
 			// requested events.
-			if (response.ActionResult != Sdk.Interfaces.ActionResults.SuccessNoStatus) {
+			if (response.ActionResult != Sdk.Interfaces.ActionResults.Success) {
 				throw new OperationFailedException((Sdk.Interfaces.ActionResults)response.ActionResult, $"<{command.SessionId}> {operation}");
 			}
 		}

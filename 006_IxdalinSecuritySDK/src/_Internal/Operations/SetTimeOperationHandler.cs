@@ -8,7 +8,7 @@ using ServiceStack.Logging;
 namespace Ixdalin.Security.Sdk._Internal.Operations
 {
 	/// <summary>
-	/// Sets the panel clock and completes only when the panel answers with SuccessNoStatus; any
+	/// Sets the panel clock and completes only when the panel answers with Success; any
 	/// other answer becomes an exception.
 	/// </summary>
 	internal class SetTimeOperationHandler : IOperationHandler<SetTimeOperation> {
@@ -47,9 +47,9 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 			if (response.ActionResult == null) {
                 throw new Exception($"<{command.SessionId}> ActionResult not set.");
 			}
-			// Only SuccessNoStatus counts as success; other results carry the session id and the
+			// Only Success counts as success; other results carry the session id and the
 			// request text.
-			if (response.ActionResult != Sdk.Interfaces.ActionResults.SuccessNoStatus) {
+			if (response.ActionResult != Sdk.Interfaces.ActionResults.Success) {
 				throw new OperationFailedException((Sdk.Interfaces.ActionResults)response.ActionResult, $"<{command.SessionId}> {operation}");
 			}
 		}

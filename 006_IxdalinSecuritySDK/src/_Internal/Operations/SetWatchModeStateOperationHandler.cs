@@ -40,7 +40,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
                 throw new System.Exception($"<{command.SessionId}> ActionResult not set.");
             }
 
-            if (result.ActionResult != ActionResults.Ok)
+            if (result.ActionResult != ActionResults.Success)
             {
                 throw new OperationFailedException(result.ActionResult.Value, $"<{command.SessionId}> {operation}");
             }

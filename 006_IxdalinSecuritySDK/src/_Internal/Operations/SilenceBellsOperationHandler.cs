@@ -59,7 +59,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 
                 // Any result other than Ok becomes OperationFailedException carrying that result
                 // and the session id.
-                if (replyCommand.ActionResult != ActionResults.Ok)
+                if (replyCommand.ActionResult != ActionResults.Success)
                 {
                     throw new OperationFailedException(replyCommand.ActionResult.Value, $"<{silenceBellsCommand.SessionId}> {operation}");
                 }

@@ -83,7 +83,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 
                     // This exception is thrown inside the try, so it is caught and logged below
                     // and never leaves the method.
-                    if (replyCommand.ActionResult != ActionResults.Ok)
+                    if (replyCommand.ActionResult != ActionResults.Success)
                         throw new OperationFailedException(replyCommand.ActionResult.Value,
                                                             operation.ToString());
                 }

@@ -89,7 +89,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
                     throw new System.Exception($"<{unbypassPointCommand.SessionId}> ActionResult not set.");
                 }
 
-                if (replyCommand.ActionResult != ActionResults.Ok)
+                if (replyCommand.ActionResult != ActionResults.Success)
                 {
                     throw new OperationFailedException(replyCommand.ActionResult.Value, $"<{unbypassPointCommand.SessionId}> UnbypassPoints");
                 }

@@ -58,7 +58,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
             // than OperationFailedException.
             if (replyCommand.ActionResult == null)
                 throw new Exception($"<{updateUserCommand.SessionId}> ActionResult not set.");
-            if (replyCommand.ActionResult != ActionResults.Successful)
+            if (replyCommand.ActionResult != ActionResults.Success)
                 throw new OperationFailedException(replyCommand.ActionResult.Value, $"<{updateUserCommand.SessionId}> {user}");
 
             // The panel sets card and access details through a separate command keyed by the same
@@ -84,7 +84,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
             // the user updated without matching card details.
             if (replyCommandUserInfo.ActionResult == null)
                 throw new Exception($"<{updateUserCommand.SessionId}> ActionResult not set.");
-            if (replyCommandUserInfo.ActionResult != ActionResults.Successful)
+            if (replyCommandUserInfo.ActionResult != ActionResults.Success)
                 throw new OperationFailedException(replyCommandUserInfo.ActionResult.Value, $"<{updateUserCommand.SessionId}> {operation}");
         }
     }

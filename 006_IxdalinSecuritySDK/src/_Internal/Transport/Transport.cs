@@ -96,17 +96,17 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
                 await _transportProvider.ConnectAsync(_cancellationToken).ConfigureAwait(false);
                 Log.Info($"<{_sessionId}> - Transport provider connected");
                 await StartListener().ConfigureAwait(false);
-                return ActionResults.Successful;
+                return ActionResults.Success;
             }
             catch (OperationCanceledException ex)
             {
                 Log.Info($"<{_sessionId}> - Connection task was canceled", ex);
-                return ActionResults.CancelRequested;
+                return ActionResults.OperationCancelled;
             }
             catch (ConnectionTimeoutException ex)
             {
                 Log.Info($"<{_sessionId}> - Connection task timed out", ex);
-                return ActionResults.ConnectionTimeout;
+                return ActionResults.Timeout;
             }
             catch (Exception ex) 
             {
@@ -129,7 +129,7 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
         {
             Log.Info("<" + _sessionId + "> - Starting Panel Listener");
             // The outer await only waits for the loop to start, not for it to finish, so
-            // ConnectAsync can return Successful while both loops keep running.
+            // ConnectAsync can return Success while both loops keep running.
             await Task.Factory.StartNew(async () =>
             {
                 Stopwatch sw;
@@ -261,7 +261,7 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
                     {
                         var results = ActionResults.None;
                         if (ex is ConnectionTimeoutException)
-                            results = ActionResults.ConnectionTimeout;
+                            results = ActionResults.Timeout;
                         Log.Error($"<{_sessionId}> - Panel Listener error", ex);
                         _messageBus.Publish(new ConnectionLostWhisper(_sessionId, "Panel Listener Exception", results, ex));
                         throw;

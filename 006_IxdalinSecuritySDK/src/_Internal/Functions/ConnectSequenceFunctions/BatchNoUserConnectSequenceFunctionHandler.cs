@@ -65,9 +65,9 @@ namespace Ixdalin.Security.Sdk._Internal.Functions.ConnectSequenceFunctions
             }
 
             var actionResult = connectReply.Command.ActionResult;
-            // Any result other than SUCCESS ends the sequence here, so configured items and panel
+            // Any result other than Success ends the sequence here, so configured items and panel
             // time are never requested.
-            if (actionResult.Value != ActionResults.SUCCESS)
+            if (actionResult.Value != ActionResults.Success)
             {
                 actionResult = connectReply.Command.ActionResult;
                 throw new ConnectionFailedException(actionResult.Value, "Failed to login to application protocol");

@@ -57,7 +57,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             var outputStateReply = new OutputStateReply(replyFromFirstRequest);
 
             //if error just return
-            if (replyFromFirstRequest.ActionResult != ActionResults.ReceiveReplySucceeded)
+            if (replyFromFirstRequest.ActionResult != ActionResults.Success)
                 return outputStateReply;
 
             var decodedFirstReply =
@@ -92,7 +92,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             // Carries the configured list over, since result is built from the second reply.
             result.NewConfiguredOutputs = outputStateReply.NewConfiguredOutputs;
 
-            if (replyFromOutputStates.ActionResult == ActionResults.ReceiveReplySucceeded)
+            if (replyFromOutputStates.ActionResult == ActionResults.Success)
             {
                 var configuredInputsDecoded =
                     await replyFromOutputStates.DecodeReply().ConfigureAwait(false);
