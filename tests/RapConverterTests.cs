@@ -66,6 +66,7 @@ namespace Ixdalin.Tests
             Assert.False(data.WylessInfo.Allowed);
             Assert.Equal(("127.0.0.2", 7701), (data.WylessInfo.PanelIpAddress, data.WylessInfo.PanelPort));
             Assert.Equal(new[] { "1:Ann", "3:Bob" }, data.PanelUsers.ConvertAll(u => u.UserIndex + ":" + u.UserName));
+            Assert.DoesNotContain("token", data.ToString()); // the connect data is logged: no secret in its text
         }
 
         [Fact]
@@ -125,6 +126,7 @@ namespace Ixdalin.Tests
             Assert.Equal("Front", Assert.Single(metadata.AreaText).Text);
             Assert.Equal(2, Assert.Single(metadata.DoorText).Number);
             Assert.Equal("Siren", Assert.Single(metadata.OutputText).Text);
+            Assert.Empty(metadata.PanelUserText);
             Assert.Equal(new[] { TransportTypes.Network, TransportTypes.IntrusionCloud }, metadata.EnabledConnections.Keys);
             Assert.Equal("127.0.0.1: 7700", metadata.EnabledConnections[TransportTypes.Network]);
 

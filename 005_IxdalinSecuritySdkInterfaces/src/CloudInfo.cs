@@ -36,9 +36,9 @@ namespace Ixdalin.Security.Sdk.Interfaces
         /// <returns>A <see cref="string" /> that represents this instance.</returns>
         public override string ToString()
         {
-            // Only Allowed is checked; the token and identifier text are used whenever it is true,
-            // and OverrideUri never appears in the string.
-            return !Allowed ? "Not Allowed" : $"PanelCloudId: {PanelCloudId}, Token: {PanelCloudToken}";
+            // Only Allowed is checked; the identifier text is used whenever it is true, and
+            // PanelCloudToken and OverrideUri never appear in the string.
+            return !Allowed ? "Not Allowed" : $"PanelCloudId: {PanelCloudId}";
         }
     }
 }

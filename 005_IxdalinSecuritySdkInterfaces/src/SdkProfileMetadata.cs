@@ -14,8 +14,7 @@ namespace Ixdalin.Security.Sdk.Interfaces
         /// </summary>
         public SdkProfileMetadata()
         {
-            // Every list except PanelUserText starts empty here, so PanelUserText is null until a
-            // caller assigns it and needs a null check before enumerating.
+            // Every list starts empty here.
             AreaText = new List<EntityText>();
             CameraText = new List<EntityText>();
             CameraAddressList = new List<CameraAddress>();
@@ -23,6 +22,7 @@ namespace Ixdalin.Security.Sdk.Interfaces
             OutputText = new List<EntityText>();
             PointAreaList = new List<PointArea>();
             PointText = new List<EntityText>();
+            PanelUserText = new List<EntityText>();
 			// The dictionary holds one URI per transport type, so adding a second entry for the
 			// same TransportTypes key with Add throws, while the indexer replaces the first entry.
 			EnabledConnections = new Dictionary<TransportTypes, string>();
