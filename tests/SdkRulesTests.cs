@@ -4,6 +4,7 @@ using Ixdalin.Core;
 using Ixdalin.Security.Sdk;
 using Ixdalin.Security.Sdk._Internal.Commands;
 using Ixdalin.Security.Sdk._Internal.Dtos;
+using Ixdalin.Security.Sdk._Internal.Services;
 using Ixdalin.Security.Sdk._Internal.Trackers;
 using Ixdalin.Security.Sdk._Internal.Transport;
 using Ixdalin.Security.Sdk.Interfaces;
@@ -88,6 +89,24 @@ namespace Ixdalin.Tests
             Assert.Equal(2, changed.Number);
             Assert.True(changed.IsOn);
             Assert.Equal(new[] { 2, 3, 4 }, tracker.GetConfiguredOutputNumbers());
+        }
+
+        [Fact]
+        public void PanelInitiatedEventParser_sizes_a_live_log_entry_by_its_two_byte_length()
+        {
+            // live log entry: 25-byte header whose bytes 23-24 give a text length of 0x0105 = 261
+            var entry = new byte[25 + 261];
+            entry[23] = 0x01;
+            entry[24] = 0x05;
+            for (var i = 25; i < entry.Length; i++) entry[i] = (byte)'A';
+            byte[] point = { 0x00, 0x03, 0x02 };
+            var message = new byte[] { 0x02, 0x00, 0x00, 0x02, 0x01 }.Concat(entry).Concat(new byte[] { 0x07, 0x01 }).Concat(point).ToArray();
+
+            var groups = new PanelInitiatedEventParser().ParsePanelInitiatedMessage(message);
+
+            Assert.Equal(new[] { 2, 7 }, groups.Select(g => g.PanelInitiatedEventType.Id));
+            Assert.Equal(entry, Assert.Single(groups[0].Entries));
+            Assert.Equal(point, Assert.Single(groups[1].Entries));
         }
     }
 }

@@ -67,9 +67,9 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                         {
                             throw new InvalidOperationException("A panel initiated event entry is incomplete.");
                         }
-                        // The low byte is read at the offset from the already enlarged length, so
-                        // the 260 in that example reads position 259, not position 3.
-                        numberOfBytesInEntry = numberOfBytesInEntry + dataBuffer.Skip(numberOfBytesInEntry - 1).First();                        
+                        // The low byte is the last byte of the fixed part, so the 260 in that
+                        // example adds position 3 (0x05) to give 265.
+                        numberOfBytesInEntry = numberOfBytesInEntry + dataBuffer.Skip(panelInitiatedEventGroup.PanelInitiatedEventType.BytesPerEntry - 1).First();                        
                     }
                     // Take and Skip stop at the buffer end, so a final fixed-length entry shorter
                     // than BytesPerEntry is kept truncated rather than rejected.
