@@ -4,9 +4,12 @@ using Ixdalin.Core;
 using Ixdalin.Security.Sdk;
 using Ixdalin.Security.Sdk._Internal.Commands;
 using Ixdalin.Security.Sdk._Internal.Dtos;
+using Ixdalin.Security.Sdk._Internal.Operations;
 using Ixdalin.Security.Sdk._Internal.Services;
 using Ixdalin.Security.Sdk._Internal.Trackers;
 using Ixdalin.Security.Sdk._Internal.Transport;
+using Ixdalin.Security.Sdk.Dtos;
+using Ixdalin.Security.Sdk.Enumerations;
 using Ixdalin.Security.Sdk.Interfaces;
 using Xunit;
 
@@ -107,6 +110,18 @@ namespace Ixdalin.Tests
             Assert.Equal(new[] { 2, 7 }, groups.Select(g => g.PanelInitiatedEventType.Id));
             Assert.Equal(entry, Assert.Single(groups[0].Entries));
             Assert.Equal(point, Assert.Single(groups[1].Entries));
+        }
+
+        [Fact]
+        public void Alarm_state_changes_and_bell_operations_are_equal_by_their_lists_content()
+        {
+            var alarm = new Alarm { AlarmType = AlarmTypes.BurglaryAlarm, ItemType = AlarmEventDetailTypes.Point, ItemNumber = 2 };
+            AreaAlarmStateChange Change() => new AreaAlarmStateChange { AreaNumber = 1, PreviousAreaAlarmState = new List<Alarm>(), NewAreaAlarmState = new List<Alarm> { alarm } };
+            Assert.Single(new[] { Change(), Change() }.Distinct());
+
+            Assert.Equal(new SilenceBellsOperation { AreaNumberList = new List<int> { 1, 2 } }, new SilenceBellsOperation { AreaNumberList = new List<int> { 1, 2 } });
+            // areas 1,0 and 0,31 hash alike, yet are other areas
+            Assert.NotEqual(new SilenceBellsOperation { AreaNumberList = new List<int> { 1, 0 } }, new SilenceBellsOperation { AreaNumberList = new List<int> { 0, 31 } });
         }
     }
 }

@@ -43,15 +43,15 @@ namespace Ixdalin.Security.Sdk._Internal.Dtos
         }
 
         /// <summary>
-        /// The hash uses the list references, not their contents.
+        /// The hash uses the lists' contents in order, as Equals does.
         /// </summary>
         public override int GetHashCode()
         {
             unchecked
             {
                 var hashCode = AreaNumber;
-                hashCode = (hashCode*397) ^ (PreviousAreaAlarmState != null ? PreviousAreaAlarmState.GetHashCode() : 0);
-                hashCode = (hashCode*397) ^ (NewAreaAlarmState != null ? NewAreaAlarmState.GetHashCode() : 0);
+                hashCode = (hashCode*397) ^ (PreviousAreaAlarmState != null ? PreviousAreaAlarmState.Aggregate(17, (hash, a) => hash * 31 + a.GetHashCode()) : 0);
+                hashCode = (hashCode*397) ^ (NewAreaAlarmState != null ? NewAreaAlarmState.Aggregate(17, (hash, a) => hash * 31 + a.GetHashCode()) : 0);
                 return hashCode;
             }
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Ixdalin.Security.Sdk._Internal.Operations
 {
@@ -7,12 +8,12 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
         public List<int> AreaNumberList { get; set; }
 
         /// <summary>
-        /// Equality uses only hash codes, and List&lt;T&gt;.GetHashCode is reference-based, so two
-        /// operations are equal only when they share the same list instance or both lists are null.
+        /// Equality compares the area numbers in order; two null lists count as equal, a null list
+        /// and a non-null list do not.
         /// </summary>
         protected bool Equals(ActivateBellsOperation other)
         {
-            return GetHashCode() == other.GetHashCode();
+            return AreaNumberList == other.AreaNumberList || (AreaNumberList != null && other.AreaNumberList != null && AreaNumberList.SequenceEqual(other.AreaNumberList));
         }
 
         public override bool Equals(object obj)
@@ -39,7 +40,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
         {
             if (AreaNumberList == null)
                 return 0;
-            return AreaNumberList.GetHashCode();
+            return AreaNumberList.Aggregate(17, (hash, n) => unchecked(hash * 31 + n));
         }
     }
 }

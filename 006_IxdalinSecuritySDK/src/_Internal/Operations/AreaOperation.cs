@@ -1,6 +1,7 @@
 namespace Ixdalin.Security.Sdk._Internal.Operations
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Ixdalin.Security.Sdk.Enumerations;
 
     internal class AreaOperation : ITrackableOperation
@@ -15,12 +16,12 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
         }
 
         /// <summary>
-        /// Two operations count as equal when their hash codes match, so different values whose
-        /// hashes collide also compare equal.
+        /// Two operations are equal when they have the same areas in the same order (or both
+        /// null lists), the same command and the same TryForceIfFails.
         /// </summary>
         protected bool Equals(AreaOperation other)
         {
-            return GetHashCode() == other.GetHashCode();
+            return (AreaNumberList == other.AreaNumberList || (AreaNumberList != null && other.AreaNumberList != null && AreaNumberList.SequenceEqual(other.AreaNumberList))) && AreaCommand == other.AreaCommand && TryForceIfFails == other.TryForceIfFails;
         }
 
         public override bool Equals(object obj)
@@ -35,9 +36,9 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
         {
             unchecked
             {
-                // List<int> does not override GetHashCode, so this hashes the list reference: two
-                // separate lists with the same area numbers give different hashes.
-                var hashCode = (AreaNumberList != null ? AreaNumberList.GetHashCode() : 0);
+                // Hashes the area numbers in order, so separate lists with the same area numbers
+                // give the same hash.
+                var hashCode = (AreaNumberList != null ? AreaNumberList.Aggregate(17, (hash, n) => hash * 31 + n) : 0);
                 // The multiply by 397 and XOR mix each field in, and unchecked lets the product
                 // wrap instead of throwing on overflow.
                 hashCode = (hashCode * 397) ^ (int)AreaCommand;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Ixdalin.Security.Sdk._Internal.Commands;
 using Ixdalin.Security.Sdk._Internal.Interfaces;
@@ -16,11 +17,12 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
         public List<int> AreaNumberList { get; set; }
 
         /// <summary>
-        /// Equality goes through GetHashCode, so it follows the rule set there.
+        /// Equality compares the area numbers in order; two null lists count as equal, a null list
+        /// and a non-null list do not.
         /// </summary>
         protected bool Equals(ResetSensorsOperation other)
         {
-            return GetHashCode() == other.GetHashCode();
+            return AreaNumberList == other.AreaNumberList || (AreaNumberList != null && other.AreaNumberList != null && AreaNumberList.SequenceEqual(other.AreaNumberList));
         }
 
 
@@ -36,16 +38,14 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
         }
 
         /// <summary>
-        /// List&lt;int&gt; does not override GetHashCode, so this value belongs to the list
-        /// instance, not to its contents. Two operations holding different lists with the same
-        /// areas get different codes. A null list gives 0, so two operations that both have null
-        /// lists are equal.
+        /// Hashes the area numbers in order, so operations with the same areas get the same code.
+        /// A null list gives 0.
         /// </summary>
         public override int GetHashCode()
         {
             if (AreaNumberList == null)
                 return 0;
-            return AreaNumberList.GetHashCode();
+            return AreaNumberList.Aggregate(17, (hash, n) => unchecked(hash * 31 + n));
         }
     }
 

@@ -33,7 +33,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
             return Equals((SetSubcriptionsOperation) obj);
         }
 
-        public override int GetHashCode() => RequestedEvents?.GetHashCode() ?? 0;
+        public override int GetHashCode() => RequestedEvents?.Aggregate(17, (hash, e) => unchecked(hash * 31 + e.GetHashCode())) ?? 0;
 
 		public static bool operator ==(SetSubcriptionsOperation left, SetSubcriptionsOperation right) {
             return Equals(left, right);

@@ -44,9 +44,10 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 
         public override int GetHashCode() {
             unchecked {
-                // Combines the list hash and the state by multiplying by 397 and applying XOR;
-                // unchecked lets the multiplication wrap on overflow instead of throwing.
-                return ((AreaNumberList != null ? AreaNumberList.GetHashCode() : 0) * 397) ^ (int) WatchModeState;
+                // Combines the hash of the area numbers in order and the state by multiplying by 397
+                // and applying XOR; unchecked lets the multiplication wrap on overflow instead of
+                // throwing.
+                return ((AreaNumberList != null ? AreaNumberList.Aggregate(17, (hash, n) => hash * 31 + n) : 0) * 397) ^ (int) WatchModeState;
             }
         }
 

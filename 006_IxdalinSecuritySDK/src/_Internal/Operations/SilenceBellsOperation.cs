@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Ixdalin.Security.Sdk._Internal.Operations
 {
@@ -13,8 +14,8 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 
 		#region Equaliy members and hash value
 		protected bool Equals(SilenceBellsOperation other) {
-			// Equality here is decided by comparing the values that GetHashCode returns.
-			return GetHashCode() == other.GetHashCode();
+			// Two null lists count as equal; a null list and a non-null list do not.
+			return AreaNumberList == other.AreaNumberList || (AreaNumberList != null && other.AreaNumberList != null && AreaNumberList.SequenceEqual(other.AreaNumberList));
 		}
 
 		public override bool Equals(object obj) {
@@ -28,7 +29,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 		}
 
 		public override int GetHashCode() {
-			return AreaNumberList == null ? 0 : AreaNumberList.GetHashCode();
+			return AreaNumberList == null ? 0 : AreaNumberList.Aggregate(17, (hash, n) => unchecked(hash * 31 + n));
 		}
 		#endregion
 	}
