@@ -196,7 +196,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             // The check throws before any frame is built.
             if ((dateTime.Year < 2010) || (dateTime.Year > 2041))
             {
-                throw new ArgumentOutOfRangeException("dateTime", dateTime, "<{_sessionId}> Year must be between 2010 and 2041");
+                throw new ArgumentOutOfRangeException("dateTime", dateTime, $"<{_sessionId}> Year must be between 2010 and 2041");
             }
 
             var command = new Command(string.Format("Set panel time [{0:M/d/yyyy HH:mm:ss}]", dateTime), CommandTypes.Standard, _sessionId)
@@ -2113,7 +2113,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
         internal byte[] AssembleBatchCommand(List<ICommand> commands)
         {
             if (commands == null) throw new ArgumentNullException(nameof(commands));
-            if(!commands.Any()) throw new ArgumentException("<{_sessionId}> Must contain at least one command", nameof(commands));
+            if(!commands.Any()) throw new ArgumentException($"<{_sessionId}> Must contain at least one command", nameof(commands));
 
             IEnumerable<byte> bytes = new byte[] { };
             
