@@ -113,5 +113,17 @@ namespace Ixdalin.Tests
         /// </summary>
         private static List<AreaAuthorityLevel> Levels(params int[] levels) =>
             levels.Select((level, i) => new AreaAuthorityLevel { AreaNumber = i + 1, AuthorityLevel = level }).ToList();
+
+        [Fact]
+        public async Task A_name_with_letters_of_two_bytes_is_written_whole_on_add_and_update()
+        {
+            using var session = await RefusedSession.OpenAsync();
+            await session.PublishAndAwaitAsync(new AddPanelUserCommand(session.SessionId) { UserNumber = 5, Name = "Zoë", PinCode = "4711", AreaAuthorityLevels = Levels(3, 4, 0, 0, 0, 0, 0, 0) }, s => s.Users.Any(x => x.Number == 5));
+            await session.PublishAndAwaitAsync(new UpdatePanelUserCommand(session.SessionId) { UserNumber = 1, Name = "Jürgen", PinCode = "1357", AreaAuthorityLevels = Levels(7, 7, 7, 7, 7, 7, 7, 9) }, s => s.Users.Single(x => x.Number == 1).Name == "Jürgen");
+
+            var user = session.Read(s => s.Users.Single(x => x.Number == 5));
+            Assert.Equal(("Zoë", 3, 4), (user.Name, user.AreaAuthorityLevels[1], user.AreaAuthorityLevels[2]));
+            Assert.Equal(9, session.Read(s => s.Users.Single(x => x.Number == 1).AreaAuthorityLevels[8]));
+        }
     }
 }

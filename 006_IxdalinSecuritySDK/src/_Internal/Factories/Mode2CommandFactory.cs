@@ -1331,10 +1331,9 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                 throw new InvalidDataException(string.Format("<{0}> Should have {1} authority levels. Found {2}",_sessionId, Features.NumberOfAreas, user.AreaAuthorityLevels.Count));
             }
 
-            // 11 fixed bytes, plus one per area, plus the name. The name is sized by Name.Length
-            // (chars) but written as UTF-8 bytes, so the sizes match only when every character
-            // encodes to a single byte.
-            var length = 4 + 3 + 1 + 2 + Features.NumberOfAreas + user.Name.Length + 1;
+            // 11 fixed bytes, plus one per area, plus the name in its UTF-8 bytes, as it is
+            // written.
+            var length = 4 + 3 + 1 + 2 + Features.NumberOfAreas + Encoding.UTF8.GetByteCount(user.Name) + 1;
             var command = new Command("AddPanelUser", CommandTypes.Standard, _sessionId)
             {
                 CommandBytes = new byte[length]
@@ -1423,7 +1422,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                 throw new InvalidDataException(string.Format("<{0}> Should have {1} authority levels. Found {2}",_sessionId, Features.NumberOfAreas, user.AreaAuthorityLevels.Count));
             }
 
-            var length = 4 + 3 + 1 + 2 + Features.NumberOfAreas + user.Name.Length + 1;
+            var length = 4 + 3 + 1 + 2 + Features.NumberOfAreas + Encoding.UTF8.GetByteCount(user.Name) + 1;
             var command = new Command("EditPanelUser", CommandTypes.Standard, _sessionId)
             {
                 CommandBytes = new byte[length]
