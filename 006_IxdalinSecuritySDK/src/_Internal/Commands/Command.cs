@@ -93,9 +93,10 @@ namespace Ixdalin.Security.Sdk._Internal.Commands
                 else if (CommandType == CommandTypes.Extended)
                 {
                     // Extended header has the same 2 byte length but no count byte, so data starts
-                    // at byte 4 and NumberOfResponses keeps its previous value.
+                    // at byte 4 and, as for a single command, a reply other than a NAK counts as one.
                     ReplyLength = (_replyBytes[1] * 256) + _replyBytes[2]; // 2 bytes long
                     ResponseType = (ResponseTypes)_replyBytes[3]; // AKA the AcknowledgeType
+                    NumberOfResponses = ResponseType == ResponseTypes.Nak ? 0 : 1;
                     startIndexForReplyData = 4;
                 }
                 else
