@@ -17,12 +17,13 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
 
         public IReplyQueue<ICommand> GetReplyQueue()
         {
+            int queueNumber;
             lock (Lock)
             {
-                _queueNumber++;
+                queueNumber = ++_queueNumber;
             }
-            Log.Info(string.Format("Creating ReplyQueue [{0}]" , _queueNumber));
-            return new ReplyQueue<ICommand>(_queueNumber);
+            Log.Info(string.Format("Creating ReplyQueue [{0}]" , queueNumber));
+            return new ReplyQueue<ICommand>(queueNumber);
         }
     }
 }
