@@ -16,6 +16,11 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
     {
         public List<int> AreaNumberList { get; set; }
 
+        public override string ToString()
+        {
+            return $"Reset sensors Areas {string.Join(",", AreaNumberList ?? new List<int>())}";
+        }
+
         /// <summary>
         /// Equality compares the area numbers in order; two null lists count as equal, a null list
         /// and a non-null list do not.

@@ -24,7 +24,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
         {
             // Shows the state followed by the area numbers joined by commas, for example
             // "WatchMode: X (1,2,5)".
-            return $"WatchMode: {WatchModeState} ({string.Join(",", AreaNumberList)})";
+            return $"WatchMode: {WatchModeState} ({string.Join(",", AreaNumberList ?? new List<int>())})";
         }
 		
         protected bool Equals(SetWatchModeStateOperation other) {
