@@ -58,7 +58,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
                 terminateSessionCommand.ReplyQueue = replyQueue;
                 // The factory token is not used here, so the close has its own bound and cannot
                 // hang on a session that is already gone.
-                var tokenSourceTimeOut = new CancellationTokenSource();
+                using var tokenSourceTimeOut = new CancellationTokenSource();
                 try
                 {
                     // One 5-second limit covers both the send and the wait for the reply together,
