@@ -14,11 +14,11 @@ namespace Ixdalin.Security.Sdk
         {
             PanelSession session = this;
             Log.Info("Instance " + session.InstanceId + ": RefreshCameraMetadataCommand");
-            // StartNew with an async delegate returns a task of a task, so this await ends once
-            // the inner work is started, not when the check completes.
+            // StartNew with an async delegate returns a task of a task; Unwrap makes this await
+            // end when the check completes.
             await Task.Factory.StartNew(async delegate {
                 await session.CheckForAuthorityLevelChangesAsync().ConfigureAwait(false);
-            }, _cancellationToken)
+            }, _cancellationToken).Unwrap()
                 .ConfigureAwait(false);
         }
 
@@ -28,29 +28,28 @@ namespace Ixdalin.Security.Sdk
             Log.Info("Instance " + session.InstanceId + ": RefreshAuthorityLevelsCommand");
             await Task.Factory.StartNew(async delegate {
                 await session.CheckForAuthorityLevelChangesAsync().ConfigureAwait(false);
-            }, _cancellationToken)
+            }, _cancellationToken).Unwrap()
                 .ConfigureAwait(false);
         }
 
         /// <summary>
-        /// The started task is neither awaited nor kept, so a failure inside it is never observed
-        /// here.
+        /// The started task is awaited to its end, so a failure inside it reaches this method.
         /// </summary>
-        private void CheckDoorStatus()
+        private async void CheckDoorStatus()
         {
             PanelSession session = this;
-            Task.Factory.StartNew(async delegate {
-                await session.CheckOutputText().ConfigureAwait(false);
-            }, _cancellationToken)
+            await Task.Factory.StartNew(async delegate {
+                await session.CheckDoorText().ConfigureAwait(false);
+            }, _cancellationToken).Unwrap()
                 .ConfigureAwait(false);
         }
 
-        private void CheckOutputStatus()
+        private async void CheckOutputStatus()
         {
             PanelSession session = this;
-            Task.Factory.StartNew(async delegate {
-                await session.CheckDoorText();
-            }, _cancellationToken)
+            await Task.Factory.StartNew(async delegate {
+                await session.CheckOutputText();
+            }, _cancellationToken).Unwrap()
                 .ConfigureAwait(false);
         }
     }
