@@ -670,8 +670,8 @@ namespace Ixdalin.Security.Sdk
 
         internal async Task MonitorCamerasAsync(TimeSpan pollingInterval)
         {
-            // A cancellation raised by the delay in the error handler below escapes the method
-            // instead of reaching the break.
+            // A cancellation during the delay in the error handler below is not thrown; the loop
+            // then ends at its condition.
             do
             {
                 try
@@ -689,7 +689,7 @@ namespace Ixdalin.Security.Sdk
                 catch (Exception e)
                 {
                     Log.InfoFormat($"<{_sessionId}> - MonitorCamerasAsync - error {e.Message}");
-                    await Task.Delay(pollingInterval, _cancellationTokenFactory.GetCancellationTokenSource().Token);
+                    await Task.Delay(pollingInterval, _cancellationTokenFactory.GetCancellationTokenSource().Token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
                 }
             } while (!_cancellationTokenFactory.GetCancellationTokenSource().IsCancellationRequested);
         }
@@ -790,7 +790,7 @@ namespace Ixdalin.Security.Sdk
                 catch (Exception e)
                 {
                     Log.InfoFormat($"<{_sessionId}> - MonitorPointStatesAsync - error {e.Message}");
-                    await Task.Delay(pollingInterval, _cancellationTokenFactory.GetCancellationTokenSource().Token);
+                    await Task.Delay(pollingInterval, _cancellationTokenFactory.GetCancellationTokenSource().Token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
                 }
             } while (!_cancellationTokenFactory.GetCancellationTokenSource().IsCancellationRequested);
         }
@@ -873,7 +873,7 @@ namespace Ixdalin.Security.Sdk
                 catch (Exception e)
                 {
                     Log.InfoFormat($"<{_sessionId}> - MonitorOutputStatesAsync - error {e.Message}");
-                    await Task.Delay(pollingInterval, _cancellationTokenFactory.GetCancellationTokenSource().Token);
+                    await Task.Delay(pollingInterval, _cancellationTokenFactory.GetCancellationTokenSource().Token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
                 }
             } while (!_cancellationTokenFactory.GetCancellationTokenSource().IsCancellationRequested);
         }
@@ -1132,7 +1132,7 @@ namespace Ixdalin.Security.Sdk
                 catch (Exception e)
                 {
                     Log.InfoFormat($"<{_sessionId}> - MonitorDoorStatesAsync - error {e.Message}");
-                    await Task.Delay(pollingInterval, _cancellationTokenFactory.GetCancellationTokenSource().Token);
+                    await Task.Delay(pollingInterval, _cancellationTokenFactory.GetCancellationTokenSource().Token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
                 }
             } while (!_cancellationTokenFactory.GetCancellationTokenSource().IsCancellationRequested);
         }
@@ -1182,8 +1182,8 @@ namespace Ixdalin.Security.Sdk
                 ds = SdkStates.getInstance().getDoorState(DoorIndex);
                 
                 // Mode, state and schedule are compared independently. A door whose mode and state
-                // both changed in the same poll produces two DoorData entries, each carrying only
-                // the field that changed.
+                // both changed in the same poll produces two DoorData entries, each carrying the
+                // door number and only the field that changed.
                 if (DoorCurrentModes[DoorIndex] != ds.CurrentMode)
                 {
                     Log.InfoFormat($"<{_sessionId}> - UDSTATE - updating door {DoorIndex} mode from {ds.CurrentMode}  to {DoorCurrentModes[DoorIndex]}");
@@ -1194,6 +1194,7 @@ namespace Ixdalin.Security.Sdk
                     {
                         Id = cs.State.Id,
                         transactionNumber = cs.State.TransactionId,
+                        DoorNumber = DoorIndex,
                         ModeCode = publishableDoorState.ModeCode
                     });
                 }
@@ -1207,6 +1208,7 @@ namespace Ixdalin.Security.Sdk
                     {
                         Id = cs.State.Id,
                         transactionNumber = cs.State.TransactionId,
+                        DoorNumber = DoorIndex,
                         StateCode = publishableDoorState.StateCode
                     });
                 }
@@ -1220,6 +1222,7 @@ namespace Ixdalin.Security.Sdk
                     {
                         Id = cs.State.Id,
                         transactionNumber = cs.State.TransactionId,
+                        DoorNumber = DoorIndex,
                         ScheduleNumber = publishableDoorState.ScheduleNumber
                     });
                 }
