@@ -108,6 +108,19 @@ namespace Ixdalin.Tests
             Assert.Equal(ActionResults.DataOutOfRange, heard.ActionResult);
         }
 
+        [Fact]
+        public async Task GetPanelUser_of_a_user_the_panel_does_not_have_is_published_as_a_failure()
+        {
+            using var session = await RefusedSession.OpenAsync();
+            var failed = session.Bus.GetEvent<PanelMessageBase>()
+                .Where(e => e.SessionId == session.SessionId && (e is OperationFailedEvent || e is SdkErrorEvent))
+                .FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
+
+            session.Bus.Publish(new GetPanelUserCommand(session.SessionId, 9));
+
+            await failed;
+        }
+
         /// <summary>
         /// One level per area, area 1 first.
         /// </summary>

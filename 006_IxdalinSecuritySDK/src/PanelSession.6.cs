@@ -158,11 +158,25 @@ namespace Ixdalin.Security.Sdk
                 TransactionId = $"GetUser{_getPanelUserTransactionId++}"
             };
 
-            // There is no try/catch around this call. Exceptions from the handler surface through
-            // the returned task instead of being published on the bus.
-            var result = await _functionHandlerFactory.CreateNewGetPanelUserFunctionHandler()
+            // As for the other user members, failures of the handler are published on the bus
+            // rather than thrown to the command's handler.
+            RequestUserReply result;
+            try
+            {
+                result = await _functionHandlerFactory.CreateNewGetPanelUserFunctionHandler()
                                                       .HandleAsync(getPanelUserFunction)
                                                       .ConfigureAwait(false);
+            }
+            catch (OperationFailedException e)
+            {
+                _messageBus.Publish(new OperationFailedEvent(messageTypeName, _sessionId, e.ActionResult, getPanelUserFunction.ToString(), e.Message));
+                return;
+            }
+            catch (Exception e)
+            {
+                _messageBus.Publish(new SdkErrorEvent(_sessionId, getPanelUserFunction.ToString(), e));
+                return;
+            }
 
             // Every reply field is copied one-to-one into the event, so subscribers see exactly
             // what the panel returned.
