@@ -254,11 +254,13 @@ namespace Ixdalin.Security.Sdk
         /// <param name="areaForPoint">The area for point.</param>
         private void OnAreaForPointDetermined(AreaForPoint areaForPoint)
         {
-            // The lookup reads the shared list without taking Locker; the lock is taken only
-            // around the add and the update below.
-            var currentPointAreaMapping =
-                SessionInfo.ProfileMetadata.PointAreaList.FirstOrDefault(
-                    x => x.PointNumber == areaForPoint.PointNumber);
+            // The lookup takes Locker too, as areas are handled in parallel and another call may
+            // be adding to the shared list; the lock is taken again around the add and the update.
+            PointArea currentPointAreaMapping;
+            lock (Locker)
+                currentPointAreaMapping =
+                    SessionInfo.ProfileMetadata.PointAreaList.FirstOrDefault(
+                        x => x.PointNumber == areaForPoint.PointNumber);
 
             // A point with no mapping yet counts as a change, and so does one whose area differs;
             // a point already in the same area publishes nothing.
