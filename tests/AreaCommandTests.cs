@@ -145,5 +145,17 @@ namespace Ixdalin.Tests
             Assert.True(session.Read(s => s.AreaArming.Count == 0 && s.BypassedPoints.Count == 0 && s.AreasWithBellsOn.Count == 0
                 && s.SensorResets.Count == 0 && s.AreasInWatchMode.Count == 0));
         }
+
+        [Fact]
+        public async Task A_report_the_panel_refuses_is_published_as_a_failed_SendReport()
+        {
+            var state = PanelState.MakeDefault();
+            state.RefusedCommands.Add(0x1B);
+            using var session = await RefusedSession.OpenAsync(state);
+
+            var refused = await session.PublishAndHearAsync<OperationFailedEvent>(new SendReportCommand(session.SessionId, DiagnosticReports.TestReport));
+
+            Assert.Equal(("SendReport", ActionResults.InvalidCommand), (refused.Operation, refused.ActionResult));
+        }
     }
 }

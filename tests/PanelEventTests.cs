@@ -113,5 +113,18 @@ namespace Ixdalin.Tests
             session.Client.Disconnect(session.SessionId);
             Assert.Equal(SessionClosedReasons.UserDisconnected, (await closed).SessionClosedReason);
         }
+
+        [Fact]
+        public async Task Subscriptions_the_panel_refuses_are_published_as_a_failed_SetSubcriptions()
+        {
+            var state = PanelState.MakeDefault();
+            state.RefusedCommands.Add(0x5F);
+            using var session = await RefusedSession.OpenAsync(state, Events);
+
+            var refused = Next<OperationFailedEvent>(session, e => e.ActionResult == ActionResults.InvalidCommand);
+            await ((PanelSession)session.Session).StartEventsAsync(Events);
+
+            Assert.Equal("SetSubcriptions", (await refused).Operation);
+        }
     }
 }

@@ -113,7 +113,7 @@ namespace Ixdalin.StandIns
 
             State.ReceivedCommands.Add(codeAndData[0]);
 
-            return commands.TryGetValue(codeAndData[0], out var handler)
+            return commands.TryGetValue(codeAndData[0], out var handler) && !State.RefusedCommands.Contains(codeAndData[0])
                 ? handler(codeAndData.Skip(1).ToArray())
                 : NakBody(InvalidCommand);
         }
