@@ -105,5 +105,17 @@ namespace Ixdalin.Tests
             await cloud.CloseRelaysAsync();
             await lost.Task.WaitAsync(_timeout);
         }
+
+        [Fact]
+        public async Task Cbs_ConnectTokenCancelledAfterConnect_RepliesStillArrive()
+        {
+            var panel = new PanelProtocol(PanelState.MakeDefault());
+            using var cloud = new CloudStandIn(CloudId, Token, panel);
+            using var provider = MakeCloud(cloud);
+            using var connectTimeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+            await provider.ConnectAsync(connectTimeout.Token);
+            connectTimeout.Cancel();
+            await AssertWhatAreYouAnswered(provider, panel.State);
+        }
     }
 }

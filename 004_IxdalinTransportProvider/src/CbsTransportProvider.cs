@@ -222,7 +222,7 @@ namespace Ixdalin.TransportProvider
 
         private void WsclientOnDataReceived(object sender, DataReceivedEventArgs e)
         {
-            _replyQueue.SendAsync(e.Data, _cancellationToken);
+            _replyQueue.SendAsync(e.Data);
         }
     }
 }
