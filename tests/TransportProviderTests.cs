@@ -117,5 +117,15 @@ namespace Ixdalin.Tests
             connectTimeout.Cancel();
             await AssertWhatAreYouAnswered(provider, panel.State);
         }
+
+        [Fact]
+        public async Task TcpTls_ReadAgainAfterReadTimeout_GetsTheReply()
+        {
+            using var panel = new PanelStandIn();
+            using var provider = MakeNetwork(panel.Port);
+            await provider.ConnectAsync(_timeout);
+            await Assert.ThrowsAsync<ConnectionTimeoutException>(() => provider.ReadAsync(_timeout));
+            await AssertWhatAreYouAnswered(provider, panel.Panel.State);
+        }
     }
 }

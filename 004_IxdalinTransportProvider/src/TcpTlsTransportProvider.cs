@@ -30,6 +30,8 @@ namespace Ixdalin.TransportProvider
 
         private NetworkStream _networkStream;
         private SslStream _sslStream;
+        private Task<int> _pendingRead;
+        private byte[] _pendingBuffer;
         /// <summary>
         /// Server certificates with these thumbprints are accepted even when chain or name checks
         /// fail.
@@ -59,14 +61,16 @@ namespace Ixdalin.TransportProvider
         /// </summary>
         public async Task<byte[]> ReadAsync(CancellationToken cancellationToken)
         {
-            var buffer = new byte[_tcpClient.ReceiveBufferSize];
+            var buffer = _pendingBuffer ?? new byte[_tcpClient.ReceiveBufferSize];
             if (Log.IsDebugEnabled)
             {
                 Log.DebugFormat("Waiting for reply, timeout is {0} seconds", _timeoutSeconds);
             }
-            var readTask = _sslStream.ReadAsync(buffer, 0, _tcpClient.ReceiveBufferSize, cancellationToken);
-            // The read itself is not cancelled on timeout; it may still complete later on the same
-            // stream.
+            var readTask = _pendingRead ?? _sslStream.ReadAsync(buffer, 0, _tcpClient.ReceiveBufferSize, cancellationToken);
+            _pendingRead = null;
+            _pendingBuffer = null;
+            // The read itself is not cancelled on timeout; it stays pending, and the next call
+            // awaits it with its buffer.
             var timeoutTask = Task.Delay(TimeSpan.FromSeconds(_timeoutSeconds), cancellationToken);
             var stopwatch = Stopwatch.StartNew();
             if (await Task.WhenAny(readTask, timeoutTask).ConfigureAwait(false) == timeoutTask)
@@ -78,6 +82,8 @@ namespace Ixdalin.TransportProvider
                 {
                     throw new OperationCanceledException("Cancel was requested while negotiating Tcp Tls connection", cancellationToken);
                 }
+                _pendingRead = readTask;
+                _pendingBuffer = buffer;
                 throw new ConnectionTimeoutException($"TCP Read timeout after {stopwatch.Elapsed} seconds");
             }
 
