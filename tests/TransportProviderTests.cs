@@ -127,5 +127,25 @@ namespace Ixdalin.Tests
             await Assert.ThrowsAsync<ConnectionTimeoutException>(() => provider.ReadAsync(_timeout));
             await AssertWhatAreYouAnswered(provider, panel.Panel.State);
         }
+
+        [Fact]
+        public async Task TcpTls_ConnectCancelled_DisposeClosesTheConnection()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var provider = MakeNetwork(((IPEndPoint)listener.LocalEndpoint).Port);
+                await Assert.ThrowsAsync<OperationCanceledException>(() => provider.ConnectAsync(new CancellationToken(true)));
+                using var accepted = await listener.AcceptTcpClientAsync(_timeout);
+                provider.Dispose();
+                using var closed = new CancellationTokenSource(TimeSpan.FromSeconds(5));
+                Assert.Equal(0, await accepted.GetStream().ReadAsync(new byte[1], closed.Token));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }

@@ -233,6 +233,7 @@ namespace Ixdalin.TransportProvider
             Log.Info($"network stream is null: {_networkStream == null}");
             _networkStream?.Dispose();
             Log.Info($"tcp client is null: {_tcpClient == null}");
+            _tcpClient?.Dispose();
             if (_tcpClient != null)
             {
                 Log.Info("End Dispose()");
