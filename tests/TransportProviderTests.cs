@@ -135,7 +135,8 @@ namespace Ixdalin.Tests
             listener.Start();
             try
             {
-                var provider = MakeNetwork(((IPEndPoint)listener.LocalEndpoint).Port);
+                // A name, not an address, so the connect is still resolving when the cancel ends it.
+                var provider = new TcpTlsTransportProvider("localhost", ((IPEndPoint)listener.LocalEndpoint).Port, 5);
                 await Assert.ThrowsAsync<OperationCanceledException>(() => provider.ConnectAsync(new CancellationToken(true)));
                 using var accepted = await listener.AcceptTcpClientAsync(_timeout);
                 provider.Dispose();
