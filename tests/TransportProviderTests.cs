@@ -131,22 +131,15 @@ namespace Ixdalin.Tests
         [Fact]
         public async Task TcpTls_ConnectCancelled_DisposeClosesTheConnection()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
+            using var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            try
-            {
-                // A name, not an address, so the connect is still resolving when the cancel ends it.
-                var provider = new TcpTlsTransportProvider("localhost", ((IPEndPoint)listener.LocalEndpoint).Port, 5);
-                await Assert.ThrowsAsync<OperationCanceledException>(() => provider.ConnectAsync(new CancellationToken(true)));
-                using var accepted = await listener.AcceptTcpClientAsync(_timeout);
-                provider.Dispose();
-                using var closed = new CancellationTokenSource(TimeSpan.FromSeconds(5));
-                Assert.Equal(0, await accepted.GetStream().ReadAsync(new byte[1], closed.Token));
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            // A name, not an address, so the connect is still resolving when the cancel ends it.
+            var provider = new TcpTlsTransportProvider("localhost", ((IPEndPoint)listener.LocalEndpoint).Port, 5);
+            await Assert.ThrowsAsync<OperationCanceledException>(() => provider.ConnectAsync(new CancellationToken(true)));
+            using var accepted = await listener.AcceptTcpClientAsync(_timeout);
+            provider.Dispose();
+            using var closed = new CancellationTokenSource(TimeSpan.FromSeconds(5));
+            Assert.Equal(0, await accepted.GetStream().ReadAsync(new byte[1], closed.Token));
         }
     }
 }
