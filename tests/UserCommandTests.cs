@@ -108,17 +108,21 @@ namespace Ixdalin.Tests
             Assert.Equal(ActionResults.DataOutOfRange, heard.ActionResult);
         }
 
-        [Fact]
-        public async Task GetPanelUser_of_a_user_the_panel_does_not_have_is_published_as_a_failure()
+        [Theory]
+        [InlineData(9, null, ActionResults.DataOutOfRange)] // a user the panel doesn't have
+        [InlineData(1, (byte)0x60, ActionResults.InvalidCommand)] // a panel that refuses the user-info request
+        public async Task GetPanelUser_the_panel_refuses_is_published_as_a_failure(int userNumber, byte? refused, ActionResults expected)
         {
-            using var session = await RefusedSession.OpenAsync();
+            var state = PanelState.MakeDefault();
+            if (refused != null) state.RefusedCommands.Add(refused.Value);
+            using var session = await RefusedSession.OpenAsync(state);
             var failed = session.Bus.GetEvent<PanelMessageBase>()
-                .Where(e => e.SessionId == session.SessionId && (e is OperationFailedEvent || e is SdkErrorEvent))
+                .Where(e => e.SessionId == session.SessionId && (e is OperationFailedEvent || e is SdkErrorEvent || e is PanelUserInfoEvent))
                 .FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
 
-            session.Bus.Publish(new GetPanelUserCommand(session.SessionId, 9));
+            session.Bus.Publish(new GetPanelUserCommand(session.SessionId, userNumber));
 
-            await failed;
+            Assert.Equal(expected, Assert.IsType<OperationFailedEvent>(await failed).ActionResult);
         }
 
         /// <summary>

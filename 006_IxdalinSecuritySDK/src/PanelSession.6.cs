@@ -178,6 +178,13 @@ namespace Ixdalin.Security.Sdk
                 return;
             }
 
+            // A request the panel refuses, e.g. for a user it doesn't have, is published as failed.
+            if (result.Command.ActionResult != ActionResults.Success)
+            {
+                _messageBus.Publish(new OperationFailedEvent(messageTypeName, _sessionId, result.Command.ActionResult.GetValueOrDefault(), getPanelUserFunction.ToString(), ""));
+                return;
+            }
+
             // Every reply field is copied one-to-one into the event, so subscribers see exactly
             // what the panel returned.
             var panelUserInfoEvent = new PanelUserInfoEvent(_sessionId)

@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Ixdalin.Security.Sdk._Internal.Commands.Replies;
 using Ixdalin.Security.Sdk._Internal.Extensions;
 using Ixdalin.Security.Sdk._Internal.Interfaces;
+using Ixdalin.Security.Sdk.Interfaces;
 using ServiceStack.Logging;
 
 namespace Ixdalin.Security.Sdk._Internal.Functions
@@ -69,8 +70,10 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
                     .ConfigureAwait(false);
 
             Log.Info($"[{requestCommand.TransactionId}]: <{requestCommand.SessionId}> Decoding results");
-            // A reply that does not decode to a User leaves user null, and the reads of
-            // user.UserNumber below would then throw.
+            // A failed user request, e.g. for a number the panel doesn't have, returns a reply
+            // holding that failed command; the user-info request is then not sent.
+            if (requestCommand.ActionResult != ActionResults.Success)
+                return new RequestUserReply(requestCommand);
             var user = await requestCommand.DecodeReply().ConfigureAwait(false) as Dtos.User;
 
             Log.Info($"[{requestInfoCommand.TransactionId}]: <{requestCommand.SessionId}> Sending to {requestInfoCommand.CommandDescription} Request queue");
@@ -92,6 +95,10 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             var userInfo = (user.UserNumber == 0)
                 ? new Dtos.UserInfo()
                 : await requestInfoCommand.DecodeReply().ConfigureAwait(false) as Dtos.UserInfo;
+            // A failed user-info request decodes to null and returns a reply holding that failed
+            // command.
+            if (userInfo == null)
+                return new RequestUserReply(requestInfoCommand);
 
             Log.Info($"[{function.TransactionId}]: <{requestCommand.SessionId}> Building reply");
             // The reply is built from requestCommand, the first reply, not from the info command.
