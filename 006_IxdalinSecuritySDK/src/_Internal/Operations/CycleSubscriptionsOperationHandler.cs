@@ -164,6 +164,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
                 var myBytes = new byte[getConfiguredItems.ReplyBytes.Length]; 
                 getConfiguredItems.ReplyBytes.CopyTo(myBytes, 0);
                 getConfiguredItems = _commandFactory.MakeBatchConfiguredItemCommand(getConfiguredItems.NumberOfResponses);
+                getConfiguredItems.ReplyQueue = replyQueue;
                 getConfiguredItems.ReplyBytes = myBytes;
                 await _requestQueue.SendAsync(getConfiguredItems, cancellationToken).ConfigureAwait(false);
 

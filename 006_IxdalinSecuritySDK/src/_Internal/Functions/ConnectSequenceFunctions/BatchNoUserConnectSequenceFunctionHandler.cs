@@ -124,6 +124,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions.ConnectSequenceFunctions
                 // The next request is numbered by the responses received so far, e.g. after 2
                 // responses it asks with 2.
                 batchCommand = _commandFactory.MakeBatchConfiguredItemCommand(batchCommand.NumberOfResponses);
+                batchCommand.ReplyQueue = replyQueue;
                 batchCommand.ReplyBytes = tempData;
                 await _requestQueue.SendAsync(batchCommand, cancellationToken).ConfigureAwait(false);
                 Log.Info(String.Format("Waiting for {0}", batchCommand));
