@@ -137,5 +137,18 @@ namespace Ixdalin.Tests
         private static Task<PanelMessageBase> Hear(RefusedSession session, Func<PanelMessageBase, bool> match) =>
             session.Bus.GetEvent<PanelMessageBase>().Where(e => e.SessionId == session.SessionId && match(e))
                 .FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
+
+        [Fact]
+        public async Task The_name_of_a_panels_only_user_is_heard_by_RefreshUserNames()
+        {
+            var state = PanelState.MakeDefault();
+            state.Users.RemoveAll(x => x.Number != 1);
+            using var session = await RefusedSession.OpenAsync(state);
+
+            var heard = Hear(session, e => e is PanelUserUpdatedEvent { PanelUserSummary: { UserNumber: 1, Name: "User 1" } });
+            session.Bus.Publish(new RefreshUserNamesCommand(session.SessionId));
+
+            await heard;
+        }
     }
 }

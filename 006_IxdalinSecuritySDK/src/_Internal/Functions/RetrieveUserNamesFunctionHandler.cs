@@ -59,10 +59,9 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             var userNumber = function.ConfiguredUserNumbers.First();
 
             List<UserSummary> userSummaries = new List<UserSummary>();
-            // The bound is exclusive, so a request is sent only while the next start is below the
-            // last configured number; a single configured number sends nothing and returns an
-            // empty list.
-            while (userNumber < function.ConfiguredUserNumbers.Last())
+            // The bound is inclusive, so a request is sent while the next start is at or below the
+            // last configured number; a single configured number sends one request.
+            while (userNumber <= function.ConfiguredUserNumbers.Last())
             {
                 command = _commandFactory.MakeUserNamesCommand(userNumber);
 
