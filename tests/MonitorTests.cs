@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
@@ -149,6 +150,21 @@ namespace Ixdalin.Tests
             session.Bus.Publish(new RefreshUserNamesCommand(session.SessionId));
 
             await heard;
+        }
+
+        [Fact]
+        public async Task A_camera_password_with_reserved_characters_is_escaped_in_the_camera_address()
+        {
+            var state = PanelState.MakeDefault();
+            state.Cameras.Add(new Camera { Number = 1, Text = "Drive", Host = "camera.example", Port = 8080, UserName = "viewer", Password = "p@ss:1" });
+            var requested = new List<RequestedEvent> { new RequestedEvent { PanelEvent = PanelEvents.CameraStateChanges, IntervalInSeconds = 1, MetadataRetrievalSeconds = 1 } };
+            using var session = await RefusedSession.OpenAsync(state, requested);
+
+            var heard = Hear(session, e => e is CameraAddressChangedEvent { CameraNumber: 1 });
+            await ((PanelSession)session.Session).StartEventsAsync(requested);
+
+            var address = ((CameraAddressChangedEvent)await heard).CameraAddress;
+            Assert.Equal(("camera.example", 8080, "viewer:p%40ss%3A1"), (address.Host, address.Port, address.UserInfo));
         }
     }
 }

@@ -106,6 +106,8 @@ namespace Ixdalin.StandIns
             Encoding.UTF8.GetBytes(camera.Host).CopyTo(reply, 1);
             reply[129] = (byte)(camera.Port / 256);
             reply[130] = (byte)(camera.Port % 256);
+            Encoding.UTF8.GetBytes(camera.UserName).CopyTo(reply, 131);
+            Encoding.UTF8.GetBytes(camera.Password).CopyTo(reply, 163);
             return new[] { Data }.Concat(reply).ToArray();
         }
 

@@ -26,9 +26,12 @@ namespace Ixdalin.StandIns
     public partial class Camera
     {
         /// <summary>
-        /// Where the camera's pictures are fetched: its host and port.
+        /// Where the camera's pictures are fetched: its host and port, and the user name and
+        /// password they are fetched with (none when empty).
         /// </summary>
         public string Host { get; set; } = "";
         public int Port { get; set; } = 80;
+        public string UserName { get; set; } = "";
+        public string Password { get; set; } = "";
     }
 }

@@ -80,7 +80,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
                 StringBuilder sb = new StringBuilder(cameraLiveDataReply.UseHttps ? "https://" : "http://");
                 if (!string.IsNullOrWhiteSpace(cameraLiveDataReply.UserName))
                 {
-                    sb.Append(cameraLiveDataReply.UserName + ":" + cameraLiveDataReply.Password + "@");
+                    sb.Append(Uri.EscapeDataString(cameraLiveDataReply.UserName) + ":" + Uri.EscapeDataString(cameraLiveDataReply.Password) + "@");
                 }
                 sb.AppendFormat("{0}:{1}/snap.jpg", host, cameraLiveDataReply.Port);
 
