@@ -84,10 +84,10 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
                 Log.Info($"<{command.SessionId}> Sending {command.CommandDescription} to Request queue");
                 await _requestQueue.SendAsync(command, _cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
                 command = await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
-                // A failure mid-way returns the pages gathered so far, while the reply's command
-                // is still the one from the first page.
+                // A failure mid-way returns the pages gathered so far in a reply holding the
+                // failed command.
                 if (command.ActionResult != ActionResults.Success)
-                    return reply;
+                    return new AlarmMemoryDetailReply(command) { AlarmEventDetails = reply.AlarmEventDetails };
 
                 canSuccessReply = await command.DecodeReply().ConfigureAwait(false) as AlarmMemoryDetailGroup;
                 Log.Info($"<{command.SessionId}> replyBytes: {command.ReplyBytes.ToFormattedString()}");
