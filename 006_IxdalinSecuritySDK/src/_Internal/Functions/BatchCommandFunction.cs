@@ -86,12 +86,16 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
 
                 Log.Info($"[{function.TransactionId}] <{bachedCommandReply.Command.SessionId}> Building results");
                 // Each decoded result counts as one answered command. A reply that decodes to no
-                // results leaves the counter unchanged, and the same batch is sent again.
+                // results, such as a refused batch, ends the loop with the results so far.
+                var answered = i;
                 foreach (var result in (await bachedCommandReply.Command.DecodeReply().ConfigureAwait(false) as BatchCommandReply).BatchedCommands)
                 {
                     bachedCommandReply.BatchedCommands.Add(result);
                     i++;
                 }
+
+                if (i == answered)
+                    break;
             }
             return bachedCommandReply;
         }
