@@ -112,10 +112,26 @@ namespace Ixdalin.StandIns
             }
 
             State.ReceivedCommands.Add(codeAndData[0]);
+            if (State.Answers.TryGetValue(codeAndData[0], out var answer))
+            {
+                return answer;
+            }
 
             return commands.TryGetValue(codeAndData[0], out var handler) && !State.RefusedCommands.Contains(codeAndData[0])
                 ? handler(codeAndData.Skip(1).ToArray())
                 : NakBody(InvalidCommand);
+        }
+
+        /// <summary>
+        /// How long to hold the answer to this frame (see PanelState.AnswerDelays); the hold is
+        /// used up by it.
+        /// </summary>
+        public TimeSpan TakeAnswerDelay(byte[] frame)
+        {
+            lock (State)
+            {
+                return frame[0] == Standard && State.AnswerDelays.Remove(frame[2], out var delay) ? delay : TimeSpan.Zero;
+            }
         }
 
         #region Commands

@@ -83,7 +83,9 @@ namespace Ixdalin.StandIns
                     byte[] frame;
                     while ((frame = await PanelProtocol.ReadFrameAsync(ssl, drop.Token)) != null)
                     {
-                        await link.WriteAsync(Panel.Answer(frame, link));
+                        var answer = Panel.Answer(frame, link);
+                        await Task.Delay(Panel.TakeAnswerDelay(frame), drop.Token);
+                        await link.WriteAsync(answer);
                     }
                 }
                 catch (Exception e) when (e is IOException || e is AuthenticationException || e is OperationCanceledException)

@@ -1,6 +1,7 @@
 // Stand-in for a panel (a device), used by tests and the example: what the status, text and
 // authority-level queries of the session's monitors read beyond the areas, points, doors,
 // outputs and users the other parts keep. A test changes these to have the next poll see it.
+using System;
 using System.Collections.Generic;
 using Ixdalin.Core;
 
@@ -21,6 +22,18 @@ namespace Ixdalin.StandIns
         /// the authority-level query answers them; a level not listed grants nothing.
         /// </summary>
         public Dictionary<int, byte[]> AuthorityLevelMaps { get; } = new Dictionary<int, byte[]>();
+
+        /// <summary>
+        /// Command code → the reply body (response type, then data) the panel gives in place of
+        /// its own answer, e.g. a NAK or a reply too short to read.
+        /// </summary>
+        public Dictionary<byte, byte[]> Answers { get; } = new Dictionary<byte, byte[]>();
+
+        /// <summary>
+        /// Standard command code → how long the panel holds its next answer to that command (once),
+        /// and the answers to the frames behind it meanwhile, as a busy panel does.
+        /// </summary>
+        public Dictionary<byte, TimeSpan> AnswerDelays { get; } = new Dictionary<byte, TimeSpan>();
     }
 
     public partial class Camera
