@@ -166,5 +166,23 @@ namespace Ixdalin.Tests
             var address = ((CameraAddressChangedEvent)await heard).CameraAddress;
             Assert.Equal(("camera.example", 8080, "viewer:p%40ss%3A1"), (address.Host, address.Port, address.UserInfo));
         }
+
+        [Fact]
+        public async Task A_panel_state_poll_that_fails_waits_out_the_polling_interval_before_the_next()
+        {
+            using var session = await StartAsync(PanelState.MakeDefault(), new[] { PanelEvents.PanelStateChanges });
+            await UntilAsync(() => session.Read(s => s.ReceivedCommands.Contains(0x20)));
+
+            var polls = session.Read(s => { s.Answers[0x20] = new[] { PanelProtocol.Data }; return s.ReceivedCommands.Count(c => c == 0x20); }); // a panel status too short to read
+            await Task.Delay(TimeSpan.FromSeconds(2.5));
+
+            Assert.InRange(session.Read(s => s.ReceivedCommands.Count(c => c == 0x20)) - polls, 1, 4);
+        }
+
+        private static async Task UntilAsync(Func<bool> done)
+        {
+            for (var i = 0; i < 100 && !done(); i++) await Task.Delay(50);
+            Assert.True(done());
+        }
     }
 }

@@ -160,6 +160,9 @@ namespace Ixdalin.Security.Sdk
                 catch (Exception ex)
                 {
                     Log.Error($"<{_sessionId}> - MonitorPanelStates", ex);
+                    // A failed poll waits out the interval too; WhenAny ends that wait on
+                    // cancellation without throwing.
+                    await Task.WhenAny(Task.Delay(pollingInterval, _cancellationToken)).ConfigureAwait(false);
                 }
             }
             Log.Info($"<{_sessionId}> - MonitorPanelStates canceled");
@@ -198,6 +201,9 @@ namespace Ixdalin.Security.Sdk
                 catch (Exception ex)
                 {
                     Log.Error($"<{_sessionId}> - MonitorDoorStates", ex);
+                    // A failed poll waits out the interval too; WhenAny ends that wait on
+                    // cancellation without throwing.
+                    await Task.WhenAny(Task.Delay(pollingInterval, _cancellationToken)).ConfigureAwait(false);
                 }
             }
             Log.Info($"<{_sessionId}> - MonitorDoorStates canceled");

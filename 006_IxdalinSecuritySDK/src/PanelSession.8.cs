@@ -84,6 +84,10 @@ namespace Ixdalin.Security.Sdk
                 catch (Exception ex)
                 {
                     Log.Error($"<{this._sessionId}> - MonitorPointStates", ex);
+                    // A failed poll waits out the interval too; WhenAny ends that wait on
+                    // cancellation without throwing.
+                    await Task.WhenAny(Task.Delay(pollingInterval, this._cancellationToken))
+                        .ConfigureAwait(false);
                     continue;
                 }
             }
@@ -143,6 +147,10 @@ namespace Ixdalin.Security.Sdk
                 catch (Exception ex)
                 {
                     Log.Error($"<{this._sessionId}> - MonitorCameras", ex);
+                    // A failed poll waits out the interval too; WhenAny ends that wait on
+                    // cancellation without throwing.
+                    await Task.WhenAny(Task.Delay(pollingInterval, this._cancellationToken))
+                        .ConfigureAwait(false);
                     continue;
                 }
             }
