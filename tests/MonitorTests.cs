@@ -139,6 +139,33 @@ namespace Ixdalin.Tests
             session.Bus.GetEvent<PanelMessageBase>().Where(e => e.SessionId == session.SessionId && match(e))
                 .FirstAsync().Timeout(TimeSpan.FromSeconds(10)).ToTask();
 
+        public static TheoryData<PanelEvents, byte> SlowPolls => new()
+        {
+            { PanelEvents.DoorStateChanges, 0x2C }, // door states
+            { PanelEvents.OutputStateChanges, 0x31 }, // output states
+            { PanelEvents.CameraStateChanges, 0x56 }, // configured cameras
+            { PanelEvents.AreaAndPointStateChanges, 0x29 }, // area text CRCs
+        };
+
+        [Theory]
+        [MemberData(nameof(SlowPolls))]
+        public async Task A_poll_the_panel_answers_slowly_ends_before_the_next_poll_starts(PanelEvents kind, byte command)
+        {
+            var state = PanelState.MakeDefault();
+            state.Cameras.Add(new Camera { Number = 1, Text = "Drive" });
+            using var session = await StartAsync(state, new[] { kind });
+            session.State.ArmArea(1, PanelState.AllOnInstant); // the area monitor checks the text of the areas it knows
+            session.State.ArmArea(2, PanelState.AllOnInstant);
+            await UntilAsync(() => session.Read(s => s.ReceivedCommands.Count(c => c == command) >= 3)); // past the first texts read
+
+            session.Read(s => s.AnswerDelays[command] = TimeSpan.FromSeconds(3));
+            await UntilAsync(() => session.Read(s => !s.AnswerDelays.ContainsKey(command))); // the panel holds that answer
+            var polls = session.Read(s => s.ReceivedCommands.Count(c => c == command));
+            await Task.Delay(TimeSpan.FromSeconds(3.4)); // until 0.4 s after the answer, within the polling interval
+
+            Assert.Equal(polls, session.Read(s => s.ReceivedCommands.Count(c => c == command)));
+        }
+
         [Fact]
         public async Task The_name_of_a_panels_only_user_is_heard_by_RefreshUserNames()
         {

@@ -183,15 +183,15 @@ namespace Ixdalin.Security.Sdk
             {
                 try
                 {
-                    // StartNew with an async lambda yields a Task<Task>; awaiting it waits only
-                    // until the lambda reaches its first await, not for UpdateDoorStates to
-                    // finish, and exceptions thrown after that point never reach the catch below.
+                    // StartNew with an async lambda yields a Task<Task>; Unwrap makes the await
+                    // wait for UpdateDoorStates to finish, so polls do not overlap and its
+                    // exceptions reach the catch below.
                     await Task.Factory.StartNew(async () =>
                     {
                         // integer is captured by the lambda and incremented inside it, giving
                         // transaction ids ds0, ds1, and so on across polls.
                         await UpdateDoorStates("ds" + integer++).ConfigureAwait(false);
-                    }, _cancellationToken).ConfigureAwait(false);
+                    }, _cancellationToken).Unwrap().ConfigureAwait(false);
                     await Task.Delay(pollingInterval, _cancellationToken).ConfigureAwait(false);
                 }
                 catch (OperationCanceledException)

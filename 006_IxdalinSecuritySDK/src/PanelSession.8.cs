@@ -117,7 +117,9 @@ namespace Ixdalin.Security.Sdk
                 {
                     // Passing the cancellation token means that if cancellation is already
                     // requested, the task is never started. That raises
-                    // OperationCanceledException, which the first catch block handles.
+                    // OperationCanceledException, which the first catch block handles. Unwrap
+                    // makes the await wait for the camera check itself, so its failures reach the
+                    // catch blocks and the delay starts only after it.
                     await Task.Factory
                         .StartNew(
                             () =>
@@ -126,6 +128,7 @@ namespace Ixdalin.Security.Sdk
                             },
                             this._cancellationToken
                         )
+                        .Unwrap()
                         .ConfigureAwait(false);
 
                     Log

@@ -117,16 +117,15 @@ namespace Ixdalin.Security.Sdk
             {
                 try
                 {
-                    // StartNew with an async lambda yields a Task<Task>, so this await completes
-                    // once the lambda reaches its first await. The output-state and text updates
-                    // then keep running alongside the delay, and their exceptions do not reach the
-                    // catch blocks below.
+                    // StartNew with an async lambda yields a Task<Task>; Unwrap makes this await
+                    // wait for the output-state and text updates, so the delay starts only after
+                    // them and their exceptions reach the catch blocks below.
                     await Task.Factory.StartNew(
                         async () => 
                         {
                             await UpdateOutputStates("mos");
                             await UpdateOutputTextAsync();
-                        });
+                        }).Unwrap();
 
                     await Task.Delay(pollingInterval, _cancellationToken).ConfigureAwait(false);
                 }
@@ -214,9 +213,9 @@ namespace Ixdalin.Security.Sdk
                     // later one.
                     count = transactionNumber;
 
-                    // As with point monitoring, the await only covers the start of the lambda, so
-                    // the text update can overlap the delay and the next cycle. Passing the token
-                    // makes the outer task cancel if the token is already set before the lambda
+                    // Unwrap makes the await cover the whole text update, so it ends before the
+                    // delay and its failures reach the catch blocks below. Passing the token
+                    // makes the task cancel if the token is already set before the lambda
                     // starts; that cancellation is caught below.
                     await Task.Factory.StartNew(
                         async () =>
@@ -252,7 +251,7 @@ namespace Ixdalin.Security.Sdk
                                 Log.Info($"<{_sessionId}> - Cancel occurred while updating output text");
                             }
                         },
-                        _cancellationToken).ConfigureAwait(false);
+                        _cancellationToken).Unwrap().ConfigureAwait(false);
 
                     await Task.Delay(pollingInterval, _cancellationToken).ConfigureAwait(false);
                 }
