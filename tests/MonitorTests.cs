@@ -206,6 +206,21 @@ namespace Ixdalin.Tests
             Assert.InRange(session.Read(s => s.ReceivedCommands.Count(c => c == 0x20)) - polls, 1, 4);
         }
 
+        [Fact]
+        public async Task Area_text_is_checked_every_few_polls_when_metadata_is_read_less_often_than_states()
+        {
+            var requested = new List<RequestedEvent> { new RequestedEvent { PanelEvent = PanelEvents.AreaAndPointStateChanges, IntervalInSeconds = 1, MetadataRetrievalSeconds = 2 } };
+            using var session = await RefusedSession.OpenAsync(PanelState.MakeDefault(), requested);
+            await ((PanelSession)session.Session).StartEventsAsync(requested);
+            var learned = Hear(session, e => e is EntityTextChangedEvent { EntityTextTypes: EntityTextTypes.Area, EntityNumber: 2, EntityText: "Area 2" });
+            session.Bus.Publish(new ConfigurationChangedWhisper(session.SessionId)); // learns the areas and their text
+            await learned;
+
+            var text = Hear(session, e => e is EntityTextChangedEvent { EntityTextTypes: EntityTextTypes.Area, EntityNumber: 2, EntityText: "Stock room" });
+            session.Read(s => s.Areas[1].Text = "Stock room"); // the area text CRC changes
+            await text;
+        }
+
         private static async Task UntilAsync(Func<bool> done)
         {
             for (var i = 0; i < 100 && !done(); i++) await Task.Delay(50);

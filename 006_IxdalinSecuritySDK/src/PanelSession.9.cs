@@ -203,15 +203,15 @@ namespace Ixdalin.Security.Sdk
 
                     if (!_features.SupportsPies)
                     {
-                        // Post-increment means the first transaction id is "as0". The counter
-                        // advances only when this branch runs.
+                        // Post-increment means the first transaction id is "as0".
                         await UpdateAreaStates($"as{transactionNumber++}").ConfigureAwait(false);
                         Log.Info($"<{_sessionId}> - MonitorAreaStates Current area states retrieved");
                     }
 
                     // Copied into a local so the lambda uses this cycle's value rather than a
-                    // later one.
-                    count = transactionNumber;
+                    // later one. When no area poll was sent, the counter is advanced here, so it
+                    // still counts the cycles for the area text check.
+                    count = _features.SupportsPies ? ++transactionNumber : transactionNumber;
 
                     // Unwrap makes the await cover the whole text update, so it ends before the
                     // delay and its failures reach the catch blocks below. Passing the token
@@ -222,9 +222,7 @@ namespace Ixdalin.Security.Sdk
                         {
                             // Area text is checked only on cycles where count %
                             // metadataRetrievalFactor == 1. With a factor of 3 that is counts 1,
-                            // 4, 7 and so on. A factor of 0 or 1 checks on every cycle. When
-                            // SupportsPies is set, transactionNumber never advances, so count
-                            // stays 0 and any factor above 1 never matches.
+                            // 4, 7 and so on. A factor of 0 or 1 checks on every cycle.
                             if (metadataRetrievalFactor > 1 && count % metadataRetrievalFactor != 1)
                             {
                                 return;
