@@ -124,7 +124,7 @@ namespace Ixdalin.Security.Sdk
                         .StartNew(
                             () =>
                             {
-                                return CheckCameraMetadata(transactionNumber);
+                                return CheckCameraMetadata(transactionNumber++);
                             },
                             this._cancellationToken
                         )
