@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
+using System.Threading;
 using System.Threading.Tasks;
 using Ixdalin.Security.Sdk;
 using Ixdalin.Security.Sdk._Internal.Messages;
@@ -219,6 +221,45 @@ namespace Ixdalin.Tests
             var text = Hear(session, e => e is EntityTextChangedEvent { EntityTextTypes: EntityTextTypes.Area, EntityNumber: 2, EntityText: "Stock room" });
             session.Read(s => s.Areas[1].Text = "Stock room"); // the area text CRC changes
             await text;
+        }
+
+        [Fact]
+        public async Task A_ConfigurationChangedWhisper_that_fails_throws_nothing_at_the_context_it_was_published_on()
+        {
+            using var session = await RefusedSession.OpenAsync();
+            session.Read(s => s.Answers[0xC6] = PanelProtocol.NakBody(PanelProtocol.InvalidCommand)); // the subscriptions cannot be read
+            var context = new CatchingContext();
+
+            var outer = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            session.Bus.Publish(new ConfigurationChangedWhisper(session.SessionId));
+            SynchronizationContext.SetSynchronizationContext(outer);
+            await UntilAsync(() => session.Read(s => s.ReceivedCommands.Contains(0xC6)));
+            for (var i = 0; i < 10 && context.Thrown.IsEmpty; i++) await Task.Delay(100);
+
+            Assert.Empty(context.Thrown);
+        }
+
+        /// <summary>
+        /// Runs what is posted to it at once and keeps what that throws, as an async void method
+        /// throws its failure at the context it started on (with none, at the thread pool, which
+        /// ends the process).
+        /// </summary>
+        private sealed class CatchingContext : SynchronizationContext
+        {
+            public ConcurrentQueue<Exception> Thrown { get; } = new ConcurrentQueue<Exception>();
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                try
+                {
+                    callback(state);
+                }
+                catch (Exception e)
+                {
+                    Thrown.Enqueue(e);
+                }
+            }
         }
 
         private static async Task UntilAsync(Func<bool> done)

@@ -20,8 +20,8 @@ namespace Ixdalin.Security.Sdk
     internal partial class PanelSession : IPanelSession
     {
         /// <summary>
-        /// Async void, so callers cannot await it. An exception rethrown here is not returned to
-        /// the event raiser.
+        /// Async void, so callers cannot await it, and a failure is logged here: rethrown, it
+        /// would reach no caller and end the process.
         /// </summary>
         private async void ConfigurationChangedWhisper()
         {
@@ -64,8 +64,6 @@ namespace Ixdalin.Security.Sdk
             catch (Exception exception)
             {
                 Log.Error($"<{_sessionId}> - ConfigurationChangedWhisper", exception);
-                // Any other failure is logged and then rethrown from the async void method.
-                throw;
             }
         }
 
