@@ -99,12 +99,19 @@ namespace Ixdalin.Security.Sdk
         {
             Log.Info($"Instance {InstanceId}: RefreshUserNamesCommand");
 
-            // StartNew with an async lambda returns a Task<Task>. Awaiting it waits only until the
-            // lambda's first await, not until the user check completes. Exceptions from the inner
-            // task are not observed here.
-            await Task.Factory
-                .StartNew(async () => { await CheckForUserChangesAsync().ConfigureAwait(false); },
-                    _cancellationToken).ConfigureAwait(false);
+            // StartNew with an async lambda returns a Task<Task>. Unwrap makes the await wait
+            // until the user check completes, so its failure is caught and logged here; it is not
+            // rethrown, as this method is async void.
+            try
+            {
+                await Task.Factory
+                    .StartNew(async () => { await CheckForUserChangesAsync().ConfigureAwait(false); },
+                        _cancellationToken).Unwrap().ConfigureAwait(false);
+            }
+            catch (Exception exception)
+            {
+                Log.Error($"<{_sessionId}> - RefreshUsers", exception);
+            }
         }
 
         private async Task CheckForUserChangesAsync()
@@ -118,7 +125,8 @@ namespace Ixdalin.Security.Sdk
         {
             Log.Info($"Instance {InstanceId}: RefreshOutputTextCommand");
 
-            // As with the user refresh, only the outer task of StartNew is awaited.
+            // Only the outer task of StartNew is awaited; UpdateEntityTextAsync reports its own
+            // failures.
             await Task.Factory
                 .StartNew(async () => { await UpdateOutputTextAsync().ConfigureAwait(false); },
                     _cancellationToken)
@@ -140,12 +148,20 @@ namespace Ixdalin.Security.Sdk
 
         private async void CheckForCameraMetadataCommand(RefreshCameraMetadataCommand command)
         {
-            // Passes -1 to CheckCameraMetadata. The inner task is not awaited, as in the other
-            // refresh handlers.
-            await Task.Factory
-                .StartNew(async () => { await CheckCameraMetadata(-1).ConfigureAwait(false); },
-                    _cancellationToken)
-                .ConfigureAwait(false);
+            // Passes -1 to CheckCameraMetadata. As in the other refresh handlers, the unwrapped
+            // task is awaited and its failure logged.
+            try
+            {
+                await Task.Factory
+                    .StartNew(async () => { await CheckCameraMetadata(-1).ConfigureAwait(false); },
+                        _cancellationToken)
+                    .Unwrap()
+                    .ConfigureAwait(false);
+            }
+            catch (Exception exception)
+            {
+                Log.Error($"<{_sessionId}> - CheckForCameraMetadataCommand", exception);
+            }
         }
     }
 
