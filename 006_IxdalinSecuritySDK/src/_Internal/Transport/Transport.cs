@@ -320,10 +320,18 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
                             });
                         }
 
-                        // If the write fails, the command stays in the in-process queue but the
-                        // count is not raised, so the next reply is paired with this unsent
-                        // command.
-                        await _transportProvider.WriteAsync(command.CommandBytes, _cancellationToken).ConfigureAwait(false);
+                        // If the write fails, the command stays in the in-process queue with no
+                        // reply to come, so the link is reported lost as the listener reports it;
+                        // the shutdown that follows drops the queue (see Disconnect).
+                        try
+                        {
+                            await _transportProvider.WriteAsync(command.CommandBytes, _cancellationToken).ConfigureAwait(false);
+                        }
+                        catch (Exception ex) when (!(ex is OperationCanceledException || ex is ObjectDisposedException))
+                        {
+                            _messageBus.Publish(new ConnectionLostWhisper(_sessionId, "Request Queue Listener Exception", ActionResults.None, ex));
+                            throw;
+                        }
 
                         lock (Locker)
                         {
