@@ -119,9 +119,9 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
         {
             Log.Info($"<{_sessionId}> - Disconnect");
             // Swapping in a fresh queue drops commands still awaiting replies, so replies from a
-            // later connection are not paired with stale commands. The outstanding count is not
-            // reset here.
+            // later connection are not paired with stale commands; their count goes with them.
             _inprocessQueue = new BufferBlock<ICommand>();
+            OutstandingPanelRequests = 0;
             _transportProvider.Dispose();
         }
 
