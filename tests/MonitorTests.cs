@@ -8,12 +8,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ixdalin.Security.Sdk;
 using Ixdalin.Security.Sdk._Internal.Messages;
+using Ixdalin.Security.Sdk._Internal.Trackers;
 using Ixdalin.Security.Sdk.Dtos;
 using Ixdalin.Security.Sdk.Enumerations;
 using Ixdalin.Security.Sdk.Messages;
 using Ixdalin.Security.SDK.Messages;
 using Ixdalin.StandIns;
 using Xunit;
+using PointState = Ixdalin.Security.Sdk._Internal.Dtos.PointState;
 
 namespace Ixdalin.Tests
 {
@@ -121,6 +123,38 @@ namespace Ixdalin.Tests
             var text = Hear(session, e => e is EntityTextChangedEvent { EntityTextTypes: EntityTextTypes.Area, EntityNumber: 2, EntityText: "Stock room" });
             session.Read(s => s.Areas[1].Text = "Stock room"); // the area text CRC changes
             await text;
+        }
+
+        [Fact]
+        public void Every_point_of_a_large_poll_is_reported_once_as_added_then_once_as_changed()
+        {
+            // The tracker sorts a poll's points on pool threads that all add to one changeset;
+            // each poll gives them another chance to meet.
+            var numbers = Enumerable.Range(1, 500).ToList();
+            for (var session = 1; session <= 100; session++)
+            {
+                var tracker = new Tracker(new SessionInfoProvider(new SessionInfo(session), null));
+                var added = tracker.DetermineChangedPointStates(numbers.Select(n => new PointState(n, PointFaultStates.Normal, PointStatuses.Normal)).ToList());
+                var bypassed = tracker.DetermineChangedPointStates(numbers.Select(n => new PointState(n, PointFaultStates.Bypassed, PointStatuses.Normal)).ToList());
+                Assert.Equal(numbers, added.NewPoints.Select(p => p.Number).OrderBy(n => n));
+                Assert.Equal(numbers, bypassed.ChangedPointStates.Select(p => p.Number).OrderBy(n => n));
+                Assert.Empty(bypassed.NewPoints);
+            }
+        }
+
+        [Fact]
+        public void Every_user_name_changed_at_once_is_reported_once()
+        {
+            // The tracker compares the names on pool threads that all add to one changeset;
+            // each refresh gives them another chance to meet.
+            var numbers = Enumerable.Range(1, 500).ToList();
+            var tracker = new Tracker(new SessionInfoProvider(new SessionInfo(1), null));
+            tracker.DetermineChangedPanelUsers(numbers);
+            for (var refresh = 1; refresh <= 200; refresh++)
+            {
+                var changes = tracker.DetermineChangedUserNames(numbers.Select(n => new UserSummary { UserNumber = n, UserName = $"User {n} {refresh}" }).ToList());
+                Assert.Equal(numbers, changes.UpdatedUserNames.Select(u => u.UserNumber).OrderBy(n => n));
+            }
         }
 
         /// <summary>

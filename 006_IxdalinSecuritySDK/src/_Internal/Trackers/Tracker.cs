@@ -934,8 +934,8 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                 Log.Info($"<{_sessionId}> - DetermineChangedUserNames - summary #s = {string.Join(",", userSummaries)} changed #s = {string.Join(",", changedSummaries)}");
 
                 // The loop body runs on thread-pool threads. The calling thread keeps holding
-                // Locker until Parallel.ForEach returns, and the body itself does not take the
-                // lock.
+                // Locker until Parallel.ForEach returns, and the body itself does not take that
+                // lock; it adds to the changeset under the changeset's own lock.
                 Parallel.ForEach(changedSummaries, summary => 
                     {
                         // SingleOrDefault throws if a user number is tracked twice.
@@ -949,7 +949,10 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                         {
                             Log.Error($"<{_sessionId}> - Expected user number not found: {summary.UserNumber} - summary #s = {string.Join(",", userSummaries)} changed #s = {string.Join(",", changedSummaries)}");
                         }
-                        changeset.UpdatedUserNames.Add(new PanelUserSummary { UserNumber = summary.UserNumber, Name = summary.UserName });
+                        lock (changeset)
+                        {
+                            changeset.UpdatedUserNames.Add(new PanelUserSummary { UserNumber = summary.UserNumber, Name = summary.UserName });
+                        }
                         Log.Info($"<{_sessionId}> - last");
                     }
                 );
@@ -1064,7 +1067,8 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                 Log.Info($"<{_sessionId}> {pointStateChanges.RemovedPointNumbers.Count} points were removed");
 
                 // The body runs on thread-pool threads while the calling thread holds Locker. The
-                // changeset lists are filled from several threads at once.
+                // changeset lists are filled from several threads at once, each add under the
+                // changeset's own lock (taking Locker there would wait on the calling thread).
                 Parallel.ForEach(newStates, newPointState =>
                 {
                     try
@@ -1075,19 +1079,25 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
 
                         if (currentPointState.PointFaultState != newPointState.PointFaultState)
                         {
-                            pointStateChanges.ChangedPointStates.Add(new PointStateChange
+                            lock (pointStateChanges)
                             {
-                                Number = newPointState.Number,
-                                PreviousPointFaultState = currentPointState.PointFaultState,
-                                PreviousPointStatus = currentPointState.PointStatus,
-                                NewPointFaultState = newPointState.PointFaultState,
-                                NewPointStatus = newPointState.PointStatus
-                            });
+                                pointStateChanges.ChangedPointStates.Add(new PointStateChange
+                                {
+                                    Number = newPointState.Number,
+                                    PreviousPointFaultState = currentPointState.PointFaultState,
+                                    PreviousPointStatus = currentPointState.PointStatus,
+                                    NewPointFaultState = newPointState.PointFaultState,
+                                    NewPointStatus = newPointState.PointStatus
+                                });
+                            }
                         }
                     }
                     catch (Exception)
                     {
-                        pointStateChanges.NewPoints.Add(newPointState);
+                        lock (pointStateChanges)
+                        {
+                            pointStateChanges.NewPoints.Add(newPointState);
+                        }
                     }
                 });
 
