@@ -99,7 +99,7 @@ namespace Ixdalin.Tests
         public async Task An_authority_level_changed_at_the_panel_is_heard_by_RefreshAuthorityLevels()
         {
             using var session = await RefusedSession.OpenAsync();
-            await session.PublishAndHearAsync<AuthorityLevelChangedEvent>(new RefreshAuthorityLevelsCommand(session.SessionId)); // the levels as they are
+            await session.PublishAndHearAsync<AuthorityLevelAddedEvent>(new RefreshAuthorityLevelsCommand(session.SessionId)); // the levels, new to the session
 
             session.Read(s => s.AuthorityLevelMaps[3] = new byte[] { 0, 0, 0x10, 0, 0, 0, 0, 0, 0, 0, 0 }); // level 3 may silence bells
             var heard = Hear(session, e => e is AuthorityLevelChangedEvent { AuthorityLevel: { LevelNumber: 3, SilenceBell: true } });

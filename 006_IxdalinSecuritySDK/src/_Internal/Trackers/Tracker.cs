@@ -990,7 +990,7 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                         if (currentAuthorityLevel == null || currentAuthorityLevel != newAuthorityLevel)
                         {
                             Log.Info($"<{_sessionId}> - Found new Authority Level: {newAuthorityLevel.LevelNumber}");
-                            alChangeset.ChangedAuthorityLevels.Add(newAuthorityLevel);
+                            (currentAuthorityLevel == null ? alChangeset.NewAuthorityLevels : alChangeset.ChangedAuthorityLevels).Add(newAuthorityLevel);
                             Log.Info($"<{_sessionId}> - newAuthorityLevel Added: {newAuthorityLevel.LevelNumber}");
                         }
                     }
