@@ -126,5 +126,32 @@ namespace Ixdalin.Tests
 
             Assert.Equal("SetSubcriptions", (await refused).Operation);
         }
+        [Fact]
+        public async Task A_point_bypassed_then_let_go_in_extended_point_events_is_published_with_each_fault_state()
+        {
+            using var session = await StartAsync();
+            var link = session.Read(s => s.Links.Single());
+
+            var added = Next<PointAddedEvent>(session);
+            link.Push(ExtendedPointFrame(3, bypassed: false));
+            Assert.Equal(PointFaultStates.Normal, (await added).PointFaultState);
+
+            var bypassed = Next<PointStateChangedEvent>(session);
+            link.Push(ExtendedPointFrame(3, bypassed: true));
+            Assert.Equal(PointFaultStates.Bypassed, (await bypassed).NewPointFaultState);
+
+            var letGo = Next<PointStateChangedEvent>(session);
+            link.Push(ExtendedPointFrame(3, bypassed: false));
+            var change = await letGo;
+            Assert.Equal((PointFaultStates.Bypassed, PointFaultStates.Normal), (change.PreviousPointFaultState, change.NewPointFaultState));
+        }
+
+        /// <summary>
+        /// A point extended state event (PIE 12) for a normal point in area 1: number (2), status,
+        /// area (2), bypassable, point code, two bytes the session does not read, then the bypass
+        /// flags.
+        /// </summary>
+        private static byte[] ExtendedPointFrame(int point, bool bypassed) =>
+            PanelProtocol.EventFrame(12, new byte[] { (byte)(point / 256), (byte)(point % 256), PanelState.PointNormal, 0, 1, 1, 0, 0, 0, (byte)(bypassed ? 1 : 0) });
     }
 }

@@ -754,6 +754,7 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
 
                     //change current state
                     currentPointState.PointStatus = pointStatus;
+                    currentPointState.PointFaultState = logicalPointStatus;
 
                     changeset.ChangedPointStates.Add(new PointStateChange
                     {
