@@ -72,16 +72,19 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
         }
 
         /// <summary>
-        /// Prints every tracked area with its alarm mask and alarms. It takes no lock itself.
+        /// Prints every tracked area with its alarm mask and alarms, under Locker.
         /// </summary>
         void LogAlarmStates()
         {
-            foreach (AreaState areaState in _lastAreaStates)
+            lock (Locker)
             {
-                Log.Debug($"####### <{_sessionId}> - Area {areaState.AreaNumber}: {areaState.AlarmMask}");
-                foreach (Alarm alarm in areaState.Alarms)
+                foreach (AreaState areaState in _lastAreaStates)
                 {
-                    Log.Debug($"    {alarm}");
+                    Log.Debug($"####### <{_sessionId}> - Area {areaState.AreaNumber}: {areaState.AlarmMask}");
+                    foreach (Alarm alarm in areaState.Alarms)
+                    {
+                        Log.Debug($"    {alarm}");
+                    }
                 }
             }
         }
@@ -242,11 +245,11 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                 }
             }
 
-            // LogAlarmStates reads _lastAreaStates here before the lock is taken. The call at the
-            // end of the method runs after the lock is released.
+            // LogAlarmStates and GetConfiguredAreaNumbers take the lock themselves, here and in
+            // the call at the end of the method.
             LogAlarmStates();
             Log.Info($"<{_sessionId}> - Determine state changes for areas {string.Join(",", newStates.Select(x => x.AreaNumber))}");
-            Log.Info($"<{_sessionId}> - Old areas: {string.Join(",", _lastAreaStates.Select(x => x.AreaNumber))}");
+            Log.Info($"<{_sessionId}> - Old areas: {string.Join(",", GetConfiguredAreaNumbers())}");
             Log.Info($"<{_sessionId}> - New areas: {string.Join(",", newStates.Select(x => x.AreaNumber))}");
 
             AreaStatesChangeset areaStatesChangeset = new AreaStatesChangeset();
