@@ -126,6 +126,7 @@ namespace Ixdalin.Tests
 
             Assert.Equal("SetSubcriptions", (await refused).Operation);
         }
+
         [Fact]
         public async Task A_point_bypassed_then_let_go_in_extended_point_events_is_published_with_each_fault_state()
         {
