@@ -4,6 +4,7 @@ using Ixdalin.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Ixdalin.Security.Sdk._Internal.Extensions;
 using Ixdalin.Security.Sdk.Dtos;
 using Ixdalin.Security.Sdk.Enumerations;
 
@@ -50,8 +51,8 @@ namespace Ixdalin.Security.Sdk._Internal.Dtos
             unchecked
             {
                 var hashCode = AreaNumber;
-                hashCode = (hashCode*397) ^ (PreviousAreaAlarmState != null ? PreviousAreaAlarmState.Aggregate(17, (hash, a) => hash * 31 + a.GetHashCode()) : 0);
-                hashCode = (hashCode*397) ^ (NewAreaAlarmState != null ? NewAreaAlarmState.Aggregate(17, (hash, a) => hash * 31 + a.GetHashCode()) : 0);
+                hashCode = (hashCode*397) ^ PreviousAreaAlarmState.ContentHash();
+                hashCode = (hashCode*397) ^ NewAreaAlarmState.ContentHash();
                 return hashCode;
             }
         }

@@ -1,15 +1,33 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ServiceStack.Logging;
 
 namespace Ixdalin.Security.Sdk._Internal.Extensions
 {
     /// <summary>
-    /// Helpers for keeping lists in ascending order.
+    /// Helpers for lists: keeping them in ascending order, and comparing and hashing them by content.
     /// </summary>
     public static class ExtensionMethods
     {
         public static readonly ILog Logger = LogManager.GetLogger("Ixdalin.Security.Sdk._Internal.Extensions.ExtensionMethods");
+
+        /// <summary>
+        /// Two lists hold the same items in the same order; two null lists count as equal, a null
+        /// list and a non-null list do not.
+        /// </summary>
+        public static bool ContentEquals<T>(this List<T> @this, List<T> other)
+        {
+            return @this == other || (@this != null && other != null && @this.SequenceEqual(other));
+        }
+
+        /// <summary>
+        /// A hash of the items in order, so lists with the same items hash alike; a null list gives 0.
+        /// </summary>
+        public static int ContentHash<T>(this IEnumerable<T> @this)
+        {
+            return @this?.Aggregate(17, (hash, item) => unchecked(hash * 31 + item.GetHashCode())) ?? 0;
+        }
 
         /// <summary>
         /// Appends or prepends without searching when the item belongs at either end. Equal items

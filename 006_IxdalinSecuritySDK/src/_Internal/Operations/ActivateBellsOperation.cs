@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
+using Ixdalin.Security.Sdk._Internal.Extensions;
 
 namespace Ixdalin.Security.Sdk._Internal.Operations
 {
@@ -13,7 +13,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
         /// </summary>
         protected bool Equals(ActivateBellsOperation other)
         {
-            return AreaNumberList == other.AreaNumberList || (AreaNumberList != null && other.AreaNumberList != null && AreaNumberList.SequenceEqual(other.AreaNumberList));
+            return AreaNumberList.ContentEquals(other.AreaNumberList);
         }
 
         public override bool Equals(object obj)
@@ -40,7 +40,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
         {
             if (AreaNumberList == null)
                 return 0;
-            return AreaNumberList.Aggregate(17, (hash, n) => unchecked(hash * 31 + n));
+            return AreaNumberList.ContentHash();
         }
     }
 }

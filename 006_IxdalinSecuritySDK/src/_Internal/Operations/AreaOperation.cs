@@ -1,7 +1,7 @@
 namespace Ixdalin.Security.Sdk._Internal.Operations
 {
     using System.Collections.Generic;
-    using System.Linq;
+    using Ixdalin.Security.Sdk._Internal.Extensions;
     using Ixdalin.Security.Sdk.Enumerations;
 
     internal class AreaOperation : ITrackableOperation
@@ -21,7 +21,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
         /// </summary>
         protected bool Equals(AreaOperation other)
         {
-            return (AreaNumberList == other.AreaNumberList || (AreaNumberList != null && other.AreaNumberList != null && AreaNumberList.SequenceEqual(other.AreaNumberList))) && AreaCommand == other.AreaCommand && TryForceIfFails == other.TryForceIfFails;
+            return AreaNumberList.ContentEquals(other.AreaNumberList) && AreaCommand == other.AreaCommand && TryForceIfFails == other.TryForceIfFails;
         }
 
         public override bool Equals(object obj)
@@ -38,7 +38,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
             {
                 // Hashes the area numbers in order, so separate lists with the same area numbers
                 // give the same hash.
-                var hashCode = (AreaNumberList != null ? AreaNumberList.Aggregate(17, (hash, n) => hash * 31 + n) : 0);
+                var hashCode = AreaNumberList.ContentHash();
                 // The multiply by 397 and XOR mix each field in, and unchecked lets the product
                 // wrap instead of throwing on overflow.
                 hashCode = (hashCode * 397) ^ (int)AreaCommand;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
+using Ixdalin.Security.Sdk._Internal.Extensions;
 using Ixdalin.Security.Sdk._Internal.Commands;
 using Ixdalin.Security.Sdk._Internal.Interfaces;
 using Ixdalin.Security.Sdk.Exceptions;
@@ -27,7 +27,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
         /// </summary>
         protected bool Equals(ResetSensorsOperation other)
         {
-            return AreaNumberList == other.AreaNumberList || (AreaNumberList != null && other.AreaNumberList != null && AreaNumberList.SequenceEqual(other.AreaNumberList));
+            return AreaNumberList.ContentEquals(other.AreaNumberList);
         }
 
 
@@ -50,7 +50,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
         {
             if (AreaNumberList == null)
                 return 0;
-            return AreaNumberList.Aggregate(17, (hash, n) => unchecked(hash * 31 + n));
+            return AreaNumberList.ContentHash();
         }
     }
 

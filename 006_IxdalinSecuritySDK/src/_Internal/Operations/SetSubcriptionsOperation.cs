@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Ixdalin.Security.Sdk._Internal.Extensions;
 using Ixdalin.Security.Sdk.Dtos;
 
 namespace Ixdalin.Security.Sdk._Internal.Operations
@@ -33,7 +34,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
             return Equals((SetSubcriptionsOperation) obj);
         }
 
-        public override int GetHashCode() => RequestedEvents?.Aggregate(17, (hash, e) => unchecked(hash * 31 + e.GetHashCode())) ?? 0;
+        public override int GetHashCode() => RequestedEvents.ContentHash();
 
 		public static bool operator ==(SetSubcriptionsOperation left, SetSubcriptionsOperation right) {
             return Equals(left, right);

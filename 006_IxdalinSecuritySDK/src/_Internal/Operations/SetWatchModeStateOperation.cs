@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Ixdalin.Security.Sdk._Internal.Extensions;
 using Ixdalin.Security.Sdk.Messages;
 
 namespace Ixdalin.Security.Sdk._Internal.Operations
@@ -29,7 +30,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 		
         protected bool Equals(SetWatchModeStateOperation other) {
             // Two null lists count as equal; a null list and a non-null list do not.
-            return (AreaNumberList == other.AreaNumberList || (AreaNumberList != null && other.AreaNumberList != null && AreaNumberList.SequenceEqual(other.AreaNumberList))) && WatchModeState == other.WatchModeState;
+            return AreaNumberList.ContentEquals(other.AreaNumberList) && WatchModeState == other.WatchModeState;
         }
 
         public override bool Equals(object obj) {
@@ -47,7 +48,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
                 // Combines the hash of the area numbers in order and the state by multiplying by 397
                 // and applying XOR; unchecked lets the multiplication wrap on overflow instead of
                 // throwing.
-                return ((AreaNumberList != null ? AreaNumberList.Aggregate(17, (hash, n) => hash * 31 + n) : 0) * 397) ^ (int) WatchModeState;
+                return (AreaNumberList.ContentHash() * 397) ^ (int) WatchModeState;
             }
         }
 

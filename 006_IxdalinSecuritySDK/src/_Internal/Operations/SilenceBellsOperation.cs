@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
+using Ixdalin.Security.Sdk._Internal.Extensions;
 
 namespace Ixdalin.Security.Sdk._Internal.Operations
 {
@@ -15,7 +15,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 		#region Equaliy members and hash value
 		protected bool Equals(SilenceBellsOperation other) {
 			// Two null lists count as equal; a null list and a non-null list do not.
-			return AreaNumberList == other.AreaNumberList || (AreaNumberList != null && other.AreaNumberList != null && AreaNumberList.SequenceEqual(other.AreaNumberList));
+			return AreaNumberList.ContentEquals(other.AreaNumberList);
 		}
 
 		public override bool Equals(object obj) {
@@ -29,7 +29,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 		}
 
 		public override int GetHashCode() {
-			return AreaNumberList == null ? 0 : AreaNumberList.Aggregate(17, (hash, n) => unchecked(hash * 31 + n));
+			return AreaNumberList.ContentHash();
 		}
 		#endregion
 	}
