@@ -150,7 +150,7 @@ namespace Ixdalin.Tests
         public async Task A_report_the_panel_refuses_is_published_as_a_failed_SendReport()
         {
             var state = PanelState.MakeDefault();
-            state.RefusedCommands.Add(0x1B);
+            state.Answers[0x1B] = PanelProtocol.NakBody(PanelProtocol.InvalidCommand);
             using var session = await RefusedSession.OpenAsync(state);
 
             var refused = await session.PublishAndHearAsync<OperationFailedEvent>(new SendReportCommand(session.SessionId, DiagnosticReports.TestReport));

@@ -118,7 +118,7 @@ namespace Ixdalin.Tests
         public async Task Subscriptions_the_panel_refuses_are_published_as_a_failed_SetSubcriptions()
         {
             var state = PanelState.MakeDefault();
-            state.RefusedCommands.Add(0x5F);
+            state.Answers[0x5F] = PanelProtocol.NakBody(PanelProtocol.InvalidCommand);
             using var session = await RefusedSession.OpenAsync(state, Events);
 
             var refused = Next<OperationFailedEvent>(session, e => e.ActionResult == ActionResults.InvalidCommand);

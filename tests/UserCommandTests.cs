@@ -114,7 +114,7 @@ namespace Ixdalin.Tests
         public async Task GetPanelUser_the_panel_refuses_is_published_as_a_failure(int userNumber, byte? refused, ActionResults expected)
         {
             var state = PanelState.MakeDefault();
-            if (refused != null) state.RefusedCommands.Add(refused.Value);
+            if (refused != null) state.Answers[refused.Value] = PanelProtocol.NakBody(PanelProtocol.InvalidCommand);
             using var session = await RefusedSession.OpenAsync(state);
             var failed = session.Bus.GetEvent<PanelMessageBase>()
                 .Where(e => e.SessionId == session.SessionId && (e is OperationFailedEvent || e is SdkErrorEvent || e is PanelUserInfoEvent))

@@ -117,7 +117,7 @@ namespace Ixdalin.StandIns
                 return answer;
             }
 
-            return commands.TryGetValue(codeAndData[0], out var handler) && !State.RefusedCommands.Contains(codeAndData[0])
+            return commands.TryGetValue(codeAndData[0], out var handler)
                 ? handler(codeAndData.Skip(1).ToArray())
                 : NakBody(InvalidCommand);
         }

@@ -35,12 +35,6 @@ namespace Ixdalin.StandIns
         public HashSet<int> WhatAreYouFormats { get; } = new HashSet<int> { 2, 7 };
 
         /// <summary>
-        /// Codes of the commands the panel refuses with InvalidCommand, as one whose installer has
-        /// turned them off.
-        /// </summary>
-        public HashSet<byte> RefusedCommands { get; } = new HashSet<byte>();
-
-        /// <summary>
         /// Panel characteristics (WhatAreYou format 7): the formats each command supports, and the
         /// features and panel-initiated events the panel has. The defaults are those the SDK assumes
         /// for a panel with automation protocol 5.46.
