@@ -160,12 +160,20 @@ namespace Ixdalin.Security.Sdk
                 catch (Exception ex)
                 {
                     Log.Error($"<{_sessionId}> - MonitorPanelStates", ex);
-                    // A failed poll waits out the interval too; WhenAny ends that wait on
-                    // cancellation without throwing.
-                    await Task.WhenAny(Task.Delay(pollingInterval, _cancellationToken)).ConfigureAwait(false);
+                    // A failed poll waits out the interval too.
+                    await WaitOutPollingIntervalAsync(pollingInterval).ConfigureAwait(false);
                 }
             }
             Log.Info($"<{_sessionId}> - MonitorPanelStates canceled");
+        }
+
+        /// <summary>
+        /// The wait after a failed poll in every monitor: the polling interval, ended early by
+        /// cancellation without throwing, so the loop then stops at its condition.
+        /// </summary>
+        private Task WaitOutPollingIntervalAsync(TimeSpan pollingInterval)
+        {
+            return Task.WhenAny(Task.Delay(pollingInterval, _cancellationToken));
         }
 
         private async Task MonitorDoors(TimeSpan pollingInterval)
@@ -201,9 +209,8 @@ namespace Ixdalin.Security.Sdk
                 catch (Exception ex)
                 {
                     Log.Error($"<{_sessionId}> - MonitorDoorStates", ex);
-                    // A failed poll waits out the interval too; WhenAny ends that wait on
-                    // cancellation without throwing.
-                    await Task.WhenAny(Task.Delay(pollingInterval, _cancellationToken)).ConfigureAwait(false);
+                    // A failed poll waits out the interval too.
+                    await WaitOutPollingIntervalAsync(pollingInterval).ConfigureAwait(false);
                 }
             }
             Log.Info($"<{_sessionId}> - MonitorDoorStates canceled");

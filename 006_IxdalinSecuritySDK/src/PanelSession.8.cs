@@ -84,10 +84,8 @@ namespace Ixdalin.Security.Sdk
                 catch (Exception ex)
                 {
                     Log.Error($"<{this._sessionId}> - MonitorPointStates", ex);
-                    // A failed poll waits out the interval too; WhenAny ends that wait on
-                    // cancellation without throwing.
-                    await Task.WhenAny(Task.Delay(pollingInterval, this._cancellationToken))
-                        .ConfigureAwait(false);
+                    // A failed poll waits out the interval too.
+                    await WaitOutPollingIntervalAsync(pollingInterval).ConfigureAwait(false);
                     continue;
                 }
             }
@@ -150,10 +148,8 @@ namespace Ixdalin.Security.Sdk
                 catch (Exception ex)
                 {
                     Log.Error($"<{this._sessionId}> - MonitorCameras", ex);
-                    // A failed poll waits out the interval too; WhenAny ends that wait on
-                    // cancellation without throwing.
-                    await Task.WhenAny(Task.Delay(pollingInterval, this._cancellationToken))
-                        .ConfigureAwait(false);
+                    // A failed poll waits out the interval too.
+                    await WaitOutPollingIntervalAsync(pollingInterval).ConfigureAwait(false);
                     continue;
                 }
             }

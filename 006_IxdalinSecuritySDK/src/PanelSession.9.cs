@@ -136,9 +136,8 @@ namespace Ixdalin.Security.Sdk
                 catch (Exception e)
                 {
                     Log.Error($"<{_sessionId}> - MonitorOutputStates", e);
-                    // A failed poll waits out the interval too; WhenAny ends that wait on
-                    // cancellation without throwing.
-                    await Task.WhenAny(Task.Delay(pollingInterval, _cancellationToken)).ConfigureAwait(false);
+                    // A failed poll waits out the interval too.
+                    await WaitOutPollingIntervalAsync(pollingInterval).ConfigureAwait(false);
                 }
             }
 
@@ -260,9 +259,8 @@ namespace Ixdalin.Security.Sdk
                 catch (Exception e)
                 {
                     Log.Error($"<{_sessionId}> - MonitorAreaStates", e);
-                    // A failed poll waits out the interval too; WhenAny ends that wait on
-                    // cancellation without throwing.
-                    await Task.WhenAny(Task.Delay(pollingInterval, _cancellationToken)).ConfigureAwait(false);
+                    // A failed poll waits out the interval too.
+                    await WaitOutPollingIntervalAsync(pollingInterval).ConfigureAwait(false);
                 }
             }
 
