@@ -46,7 +46,7 @@ namespace Ixdalin.RemoteAccessProfileConverter
 	/// </summary>
 	public class RapConverter : IRapConverter
 	{
-		private const string key = "<sdk-profile-encryption-key>";
+		private const string SdkProfileKey = "<sdk-profile-encryption-key>";
 
 		private readonly ICryptographer _cryptographer;
 		private readonly StringCryptographer _v2Cryptographer = new StringCryptographer("<rap-decryption-key>");
@@ -64,7 +64,7 @@ namespace Ixdalin.RemoteAccessProfileConverter
 		{
 			try
 			{
-				var decrypted = _v2Cryptographer.Decrypt(remoteAccessProfile).ToString();
+				var decrypted = _v2Cryptographer.Decrypt(remoteAccessProfile);
 				var rap = JsonConvert.DeserializeObject<SecurityCertificate>(decrypted);
 
 				// Only "V2" passes. The comparison is ordinal and case-sensitive, so "v2" or a
@@ -122,8 +122,7 @@ namespace Ixdalin.RemoteAccessProfileConverter
 				var serializedConfigurationString = JsonConvert.SerializeObject(connectData);
 				// The output is encrypted with a different key than the one used to read the
 				// input. A profile produced here can't be fed back into these methods.
-				var sdkProfileBytes = _cryptographer.EncryptToBytes(serializedConfigurationString, key);
-				return sdkProfileBytes;
+				return _cryptographer.EncryptToBytes(serializedConfigurationString, SdkProfileKey);
 			}
 			catch (NotSupportedException)
 			{
@@ -143,7 +142,7 @@ namespace Ixdalin.RemoteAccessProfileConverter
 		{
 			try
 			{
-				var decrypted = _v2Cryptographer.Decrypt(remoteAccessProfile).ToString();
+				var decrypted = _v2Cryptographer.Decrypt(remoteAccessProfile);
 				var rap = JsonConvert.DeserializeObject<SecurityCertificate>(decrypted);
 
 				if (rap.CertificateVersion != "V2")
@@ -151,7 +150,7 @@ namespace Ixdalin.RemoteAccessProfileConverter
 					throw new NotSupportedException("RAP Version " + rap.CertificateVersion + " is not supported");
 				}
 
-				var dealerInfo = new RapDealerInfo
+				return new RapDealerInfo
 				{
 					Address = rap.DealerInfo.Address,
 					ContactName = rap.DealerInfo.ContactName,
@@ -161,8 +160,6 @@ namespace Ixdalin.RemoteAccessProfileConverter
 					PhoneNumber = rap.DealerInfo.PhoneNumber,
 					Website = rap.DealerInfo.Website
 				};
-
-				return dealerInfo;
 			}
 			catch (NotSupportedException)
 			{
@@ -182,7 +179,7 @@ namespace Ixdalin.RemoteAccessProfileConverter
 		{
 			try
 			{
-				var decrypted = _v2Cryptographer.Decrypt(remoteAccessProfile).ToString();
+				var decrypted = _v2Cryptographer.Decrypt(remoteAccessProfile);
 				var rap = JsonConvert.DeserializeObject<SecurityCertificate>(decrypted);
 
 				if (rap.CertificateVersion != "V2")
