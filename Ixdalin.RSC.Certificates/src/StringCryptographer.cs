@@ -34,7 +34,6 @@ namespace Ixdalin.RSC.Certificates
             if (string.IsNullOrEmpty(text))
                 throw new ArgumentNullException("text");
 
-            byte[] encrypted;
             using (var ms = new MemoryStream())
             {
                 using (var cs = new CryptoStream(ms, _algorithm.CreateEncryptor(), CryptoStreamMode.Write))    
@@ -42,9 +41,8 @@ namespace Ixdalin.RSC.Certificates
                 {
                     sw.Write(text);
                 }
-                encrypted = ms.ToArray();
+                return ms.ToArray();
             }
-            return encrypted;
         }
 
         public string Decrypt(byte[] encryptedBytes)
@@ -52,16 +50,14 @@ namespace Ixdalin.RSC.Certificates
             if (encryptedBytes == null)
                 return string.Empty;
 
-            string plainText;
             using (var ms = new MemoryStream(encryptedBytes))
             {
                 using (var cs = new CryptoStream(ms, _algorithm.CreateDecryptor(), CryptoStreamMode.Read))
                 using (var sr = new StreamReader(cs))
                 {
-                    plainText = sr.ReadToEnd();
+                    return sr.ReadToEnd();
                 }
             }
-            return plainText;
         }
     }
 }
