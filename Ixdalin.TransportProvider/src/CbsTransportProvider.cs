@@ -35,7 +35,7 @@ namespace Ixdalin.TransportProvider
 
         public event Action ConnectionLost;
 
-        private readonly ICertificateProvider _certifcateProvider;
+        private readonly ICertificateProvider _certificateProvider;
 
         public CbsTransportProvider(string cloudId, string token, string serviceAddress)
         {
@@ -44,7 +44,7 @@ namespace Ixdalin.TransportProvider
             _serviceAddress = serviceAddress;
             IsConnected = false;
 
-            _certifcateProvider = new CertificateProvider();
+            _certificateProvider = new CertificateProvider();
         }
 
 
@@ -58,7 +58,7 @@ namespace Ixdalin.TransportProvider
             IsConnected = false;
 
             _cancellationToken = cancellationToken;
-            var certificateAuthorityBytes = _certifcateProvider.GetCbsCertificate();
+            var certificateAuthorityBytes = _certificateProvider.GetCbsCertificate();
             var client = new RestClient($"{_serviceAddress}/rest/intrusion");
             client.Authenticator = new CbsAuthenticator(_token);
 

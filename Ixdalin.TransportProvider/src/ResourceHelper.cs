@@ -18,14 +18,11 @@ namespace Ixdalin.TransportProvider
         {
             var assembly = typeof(ResourceHelper).Assembly;
             var resourceName = typeof(ResourceHelper).Namespace + "." + resource;
-            var result = "";
             using (var stream = assembly.GetManifestResourceStream(resourceName))
             using (var reader = new StreamReader(stream))
             {
-                result = reader.ReadToEnd();
+                return reader.ReadToEnd();
             }
-
-            return result;
         }
 
         /// <summary>
@@ -34,10 +31,9 @@ namespace Ixdalin.TransportProvider
         /// </summary>
         public static X509Certificate2 ReadPemIntoCert(string resourceName)
         {
-            var rStream = typeof(TcpTlsTransportProvider).Assembly.GetManifestResourceStream(resourceName);
-            if (rStream == null) return null;
+            using var stream = typeof(TcpTlsTransportProvider).Assembly.GetManifestResourceStream(resourceName);
+            if (stream == null) return null;
 
-            using var stream = rStream;
             var buffer = new byte[stream.Length];
             // Reads the whole stream byte by byte, so the stream length must be known.
             for (var i = 0; i < stream.Length; i++)

@@ -169,9 +169,9 @@ namespace Ixdalin.TransportProvider
                 var handshakeTask = _sslStream.AuthenticateAsClientAsync("panel-host.example", collection, SslProtocols.Tls12, false);
                 // This delay has no cancellation token, so the handshake wait runs to completion
                 // or timeout.
-                var tTimeoutTask = Task.Delay(TimeSpan.FromSeconds(_timeoutSeconds));
+                var handshakeTimeoutTask = Task.Delay(TimeSpan.FromSeconds(_timeoutSeconds));
                 stopwatch.Restart();
-                if (await Task.WhenAny(handshakeTask, tTimeoutTask).ConfigureAwait(false) == tTimeoutTask)
+                if (await Task.WhenAny(handshakeTask, handshakeTimeoutTask).ConfigureAwait(false) == handshakeTimeoutTask)
                 {
                     Log.Info("Timeout on ssl connect");
                     if (cancellationToken.IsCancellationRequested)
