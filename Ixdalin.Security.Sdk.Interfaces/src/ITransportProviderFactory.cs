@@ -1,7 +1,7 @@
 namespace Ixdalin.Security.Sdk.Interfaces
 {
     /// <summary>
-    /// Interface for a connectionFactory factory.
+    /// Interface for a transport provider factory.
     /// </summary>
     public interface ITransportProviderFactory
     {
