@@ -129,7 +129,7 @@ namespace Ixdalin.Security.Sdk
             // Unlike the area check, no transaction id is set, so these log lines are keyed by
             // session id only.
             var function = new RetrieveConfiguredUsersFunction();
-            var handler = _functionHandlerFactory.CreateNewRetrieveConfiguredUsersFunction();
+            var handler = _functionHandlerFactory.CreateNewRetrieveConfiguredUsersFunctionHandler();
 
             Log.Info($"<{_sessionId}> - Executing RetrieveConfiguredUsersFunction");
             var reply = await handler.HandleAsync(function).ConfigureAwait(false);
@@ -197,7 +197,7 @@ namespace Ixdalin.Security.Sdk
         {
             // The reply's result is not checked here; whatever summaries come back are handed to
             // the tracker as they are.
-            var reply = await _functionHandlerFactory.CreateNewRetrieveUserNamesFunction().HandleAsync(userFunction).ConfigureAwait(false);
+            var reply = await _functionHandlerFactory.CreateNewRetrieveUserNamesFunctionHandler().HandleAsync(userFunction).ConfigureAwait(false);
             var changeSet = _tracker.DetermineChangedUserNames(reply.UserSummaries);
             Log.Info($"<{_sessionId}> - User names changed count: {changeSet.UpdatedUserNames.Count}");
             // A null entry in the updated list is logged and skipped in this loop only.

@@ -111,10 +111,10 @@ namespace Ixdalin.Security.Sdk
 
             cancellationToken.ThrowIfCancellationRequested();
             //verify the protocol
-            if (panelInfo.IntrusionProtocolVersion < SessionInfo.MinimumSupportedAutomationProtocolVerision)
+            if (panelInfo.IntrusionProtocolVersion < SessionInfo.MinimumSupportedAutomationProtocolVersion)
             {
                 var message = $"Panel automation protocol version is {panelInfo.IntrusionProtocolVersion}, which is less" +
-                              $" than the minimum supported version, {SessionInfo.MinimumSupportedAutomationProtocolVerision}";
+                              $" than the minimum supported version, {SessionInfo.MinimumSupportedAutomationProtocolVersion}";
                 throw new ConnectionFailedException(ActionResults.InvalidPanelProtocolVersion, message);
             }
 

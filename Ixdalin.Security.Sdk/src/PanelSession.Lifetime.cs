@@ -83,7 +83,7 @@ namespace Ixdalin.Security.Sdk
             {                
                 return new ValidationResult()
                 {   ActionResult = ActionResults.RequestedAuthorityCountOutOfRange,
-                    Messsage = $"There should be {_features.NumberOfAreas} area authority levels. Found {areaAuthorities.Count}"
+                    Message = $"There should be {_features.NumberOfAreas} area authority levels. Found {areaAuthorities.Count}"
                      };
             }
             for (int areaNumber = 1; areaNumber <= _features.NumberOfAreas; areaNumber++)
@@ -94,7 +94,7 @@ namespace Ixdalin.Security.Sdk
                     return new ValidationResult()
                     {
                         ActionResult = ActionResults.RequestedAuthorityLevelNumberInvalid,
-                        Messsage = $"Missing authority level for {areaNumber}"
+                        Message = $"Missing authority level for {areaNumber}"
                     };
                 }
                 // Authority levels are valid from 0 to 15 inclusive. The first invalid area ends
@@ -104,7 +104,7 @@ namespace Ixdalin.Security.Sdk
                     return new ValidationResult()
                     {
                         ActionResult = ActionResults.RequestedAuthorityLevelOutOfRange,
-                        Messsage = $"Authority level must be between 0 and 15. Area {areaNumber} has value {level.AuthorityLevel}"
+                        Message = $"Authority level must be between 0 and 15. Area {areaNumber} has value {level.AuthorityLevel}"
                     };
                 }
             }

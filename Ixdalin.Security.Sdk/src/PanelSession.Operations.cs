@@ -227,7 +227,7 @@ namespace Ixdalin.Security.Sdk
         public async Task SendReportAsync(DiagnosticReports diagnosticReport)
         {
             var operation = new SendReportOperation { DiagnosticReport = diagnosticReport };
-            var handler = _operationHandlerFactory.CreateNewSendReportOperationOperationHandler();
+            var handler = _operationHandlerFactory.CreateNewSendReportOperationHandler();
 
             try
             {

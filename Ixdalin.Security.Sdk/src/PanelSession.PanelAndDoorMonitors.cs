@@ -87,7 +87,7 @@ namespace Ixdalin.Security.Sdk
         {
             var function = new ChangedPanelStateFunction
             {
-                CurrenPanelState = currentPanelState,
+                CurrentPanelState = currentPanelState,
                 TransactionId = transactionId
             };
 

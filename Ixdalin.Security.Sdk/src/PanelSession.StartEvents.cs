@@ -81,7 +81,7 @@ namespace Ixdalin.Security.Sdk
 
                 }
                 
-                await SetSubcriptionsAsync(registerEvents).ConfigureAwait(false);
+                await SetSubscriptionsAsync(registerEvents).ConfigureAwait(false);
                 Log.Info($"<{_sessionId}> - Starting Keep alive");
                 await Task.Factory.StartNew(() => ScheduleGetPanelTime(TimeSpan.FromMilliseconds(SessionInfo.HeartbeatIntervalMilliseconds)),
                         _cancellationToken).ConfigureAwait(false);
@@ -120,8 +120,8 @@ namespace Ixdalin.Security.Sdk
                 ConfiguredAreaNumbers = _tracker.GetConfiguredAreaNumbers()
             };
 
-            var pointHander = _functionHandlerFactory.CreateNewPointsInAreaFunctionHandler();
-            var reply = await pointHander.HandleAsync(function).ConfigureAwait(false);
+            var pointHandler = _functionHandlerFactory.CreateNewPointsInAreaFunctionHandler();
+            var reply = await pointHandler.HandleAsync(function).ConfigureAwait(false);
             // A failed reply is published as OperationFailedEvent when it carries a result code,
             // or as SdkErrorEvent when the code is null. Either way no point or area changes are
             // processed on that pass.

@@ -52,7 +52,7 @@ namespace Ixdalin.Security.Sdk
                 PinCode = addPanelUserCommand.PinCode,
                 Rfid = addPanelUserCommand.Rfid,
                 RfidSupervised = addPanelUserCommand.RfidSupervised,
-                UserBaseRemoteAccess = addPanelUserCommand.UserBasedRemoteAccess
+                UserBasedRemoteAccess = addPanelUserCommand.UserBasedRemoteAccess
             };
 
             // Two tiers of failure. An OperationFailedException carries a panel action result and
@@ -101,7 +101,7 @@ namespace Ixdalin.Security.Sdk
                 PinCode = updatePanelUserCommand.PinCode,
                 Rfid = updatePanelUserCommand.Rfid,
                 RfidSupervised = updatePanelUserCommand.RfidSupervised,
-                UserBaseRemoteAccess = updatePanelUserCommand.UserBasedRemoteAccess
+                UserBasedRemoteAccess = updatePanelUserCommand.UserBasedRemoteAccess
 
             };
 
@@ -346,24 +346,24 @@ namespace Ixdalin.Security.Sdk
             }
         }
 
-        public async Task SetSubcriptionsAsync(List<RequestedEvent> requestedEvents)
+        public async Task SetSubscriptionsAsync(List<RequestedEvent> requestedEvents)
         {
             // The operation is created before the handler, so its text is available to both
             // failure events.
-            var setSubcriptionsOperation = new SetSubcriptionsOperation(requestedEvents);
-            Log.Info($"Starting SetSubcriptionsOperation: {setSubcriptionsOperation}");
-            var setSubcriptionsOperationHandler = _operationHandlerFactory.CreateNewSetSubcriptionsOperationHandler();
+            var setSubscriptionsOperation = new SetSubscriptionsOperation(requestedEvents);
+            Log.Info($"Starting SetSubcriptionsOperation: {setSubscriptionsOperation}");
+            var setSubscriptionsOperationHandler = _operationHandlerFactory.CreateNewSetSubscriptionsOperationHandler();
             try
             {
-                await setSubcriptionsOperationHandler.HandleAsync(setSubcriptionsOperation).ConfigureAwait(false);
+                await setSubscriptionsOperationHandler.HandleAsync(setSubscriptionsOperation).ConfigureAwait(false);
             }
             catch (OperationFailedException e)
             {
-                _messageBus.Publish(new OperationFailedEvent("SetSubcriptions", _sessionId, e.ActionResult, setSubcriptionsOperation.ToString(), e.Message));
+                _messageBus.Publish(new OperationFailedEvent("SetSubcriptions", _sessionId, e.ActionResult, setSubscriptionsOperation.ToString(), e.Message));
             }
             catch (Exception e)
             {
-                _messageBus.Publish(new SdkErrorEvent(_sessionId, setSubcriptionsOperation.ToString(), e));
+                _messageBus.Publish(new SdkErrorEvent(_sessionId, setSubscriptionsOperation.ToString(), e));
             }
         }
     }

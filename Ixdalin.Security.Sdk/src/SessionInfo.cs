@@ -40,7 +40,7 @@ namespace Ixdalin.Security.Sdk
         /// in that gap is logged and published with Id still 0, because only the filter uses the id
         /// argument.
         /// </summary>
-        public SessionInfo(int id, ConnectData connectData, TransportTypes transportType, IxdalinVersion minimumSupportedAutomationProtocolVerision, IMessageBus messageBus, ISessionLog sessionLog, int heartbeatIntervalMilliseconds)
+        public SessionInfo(int id, ConnectData connectData, TransportTypes transportType, IxdalinVersion minimumSupportedAutomationProtocolVersion, IMessageBus messageBus, ISessionLog sessionLog, int heartbeatIntervalMilliseconds)
         {
             messageBus.GetEvent<ConnectionLostWhisper>()
                 .Where(w => w.SessionId == id)
@@ -119,7 +119,7 @@ namespace Ixdalin.Security.Sdk
             Id = id;
             ConnectData = connectData;
             TransportType = transportType;
-            MinimumSupportedAutomationProtocolVerision = minimumSupportedAutomationProtocolVerision;
+            MinimumSupportedAutomationProtocolVersion = minimumSupportedAutomationProtocolVersion;
             SessionLog = sessionLog;
             HeartbeatIntervalMilliseconds = heartbeatIntervalMilliseconds;
 
@@ -157,7 +157,7 @@ namespace Ixdalin.Security.Sdk
 
         public TransportTypes TransportType { get; set; }
 
-        public IxdalinVersion MinimumSupportedAutomationProtocolVerision { get; set; }
+        public IxdalinVersion MinimumSupportedAutomationProtocolVersion { get; set; }
 
         public ISessionLog SessionLog { get; }
 

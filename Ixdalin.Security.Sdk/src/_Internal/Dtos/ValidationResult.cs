@@ -8,6 +8,6 @@ namespace Ixdalin.Security.Sdk._Internal.Dtos
     internal class ValidationResult
     {
         public ActionResults ActionResult { get; set; }
-        public string Messsage { get; set; }
+        public string Message { get; set; }
     }
 }

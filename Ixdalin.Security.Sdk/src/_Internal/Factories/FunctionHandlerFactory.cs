@@ -100,13 +100,13 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                 _replyQueueFactory);
         }
 
-        public IFunctionHandler<RetrieveConfiguredUsersFunction, ConfiguredUsersReply> CreateNewRetrieveConfiguredUsersFunction()
+        public IFunctionHandler<RetrieveConfiguredUsersFunction, ConfiguredUsersReply> CreateNewRetrieveConfiguredUsersFunctionHandler()
         {
             return new RetrieveConfiguredUsersFunctionHandler(_commandFactory, _requestQueue, _cancellationTokenFactory,
                 _replyQueueFactory);
         }
 
-        public IFunctionHandler<RetrieveUserNamesFunction, UserNamesReply> CreateNewRetrieveUserNamesFunction()
+        public IFunctionHandler<RetrieveUserNamesFunction, UserNamesReply> CreateNewRetrieveUserNamesFunctionHandler()
         {
             return new RetrieveUserNamesFunctionHandler(_commandFactory, _requestQueue, _cancellationTokenFactory,
                 _replyQueueFactory);

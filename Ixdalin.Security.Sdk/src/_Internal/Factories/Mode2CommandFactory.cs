@@ -2068,7 +2068,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
         #endregion _051F_AreasWithAlarmMemory
 
         #region Batches
-        public ICommand MakeBatchCommmand(List<ICommand> commandList, string description)
+        public ICommand MakeBatchCommand(List<ICommand> commandList, string description)
         {
             var command = new Command(description, CommandTypes.Batch, _sessionId)
             {

@@ -120,7 +120,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                 _replyQueueFactory);
         }
 
-        public IOperationHandler<SendReportOperation> CreateNewSendReportOperationOperationHandler()
+        public IOperationHandler<SendReportOperation> CreateNewSendReportOperationHandler()
         {
             return new SendReportOperationHandler(_commandFactory, _requestQueue, _cancellationTokenFactory,
                 _replyQueueFactory);
@@ -130,9 +130,9 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
         /// The subscription handler gets the characteristics service factory, so what it subscribes
         /// to can depend on the panel's reported capabilities.
         /// </summary>
-        public IOperationHandler<SetSubcriptionsOperation> CreateNewSetSubcriptionsOperationHandler()
+        public IOperationHandler<SetSubscriptionsOperation> CreateNewSetSubscriptionsOperationHandler()
         {
-            return new SetSubcriptionOperationHandler(_commandFactory, _requestQueue, _cancellationTokenFactory,
+            return new SetSubscriptionsOperationHandler(_commandFactory, _requestQueue, _cancellationTokenFactory,
                 _replyQueueFactory, _panelCharacteristicsServiceFactory);
         }
 

@@ -62,7 +62,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
 
             Log.Info($"[{function.TransactionId}] Handle BatchCommandFunction with ReplyQueue [{replyQueue.QueueNumber}]");
             // One reply object gathers the results of every batch in order.
-            var bachedCommandReply = new BatchCommandReply(null);
+            var batchedCommandReply = new BatchCommandReply(null);
             // The counter moves only as replies come back, so the loop resends the unanswered
             // tail. Example: with 10 commands and 6 answered, the next batch holds commands 6 to
             // 9.
@@ -70,34 +70,34 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             {
                 // Each batch holds every command not yet answered; the factory or panel may answer
                 // fewer than were sent.
-                bachedCommandReply.Command = _commandFactory.MakeBatchCommmand(
+                batchedCommandReply.Command = _commandFactory.MakeBatchCommand(
                     function.Commands.Skip(i).ToList(),
                     function.Description
                 );
-                bachedCommandReply.Command.ReplyQueue = replyQueue;
-                Log.Info($"[{function.TransactionId}] <{bachedCommandReply.Command.SessionId}> Sending to Request queue");
+                batchedCommandReply.Command.ReplyQueue = replyQueue;
+                Log.Info($"[{function.TransactionId}] <{batchedCommandReply.Command.SessionId}> Sending to Request queue");
                 await _requestQueue
-                    .SendAsync(bachedCommandReply.Command,  _cancellationTokenFactory.GetCancellationToken())
+                    .SendAsync(batchedCommandReply.Command,  _cancellationTokenFactory.GetCancellationToken())
                     .ConfigureAwait(false);
 
-                Log.Info($"[{function.TransactionId}] <{bachedCommandReply.Command.SessionId}> Waiting for response");
+                Log.Info($"[{function.TransactionId}] <{batchedCommandReply.Command.SessionId}> Waiting for response");
                 // The received command replaces the sent one, so Command ends as the last reply.
-                bachedCommandReply.Command = await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
+                batchedCommandReply.Command = await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
 
-                Log.Info($"[{function.TransactionId}] <{bachedCommandReply.Command.SessionId}> Building results");
+                Log.Info($"[{function.TransactionId}] <{batchedCommandReply.Command.SessionId}> Building results");
                 // Each decoded result counts as one answered command. A reply that decodes to no
                 // results, such as a refused batch, ends the loop with the results so far.
                 var answered = i;
-                foreach (var result in (await bachedCommandReply.Command.DecodeReply().ConfigureAwait(false) as BatchCommandReply).BatchedCommands)
+                foreach (var result in (await batchedCommandReply.Command.DecodeReply().ConfigureAwait(false) as BatchCommandReply).BatchedCommands)
                 {
-                    bachedCommandReply.BatchedCommands.Add(result);
+                    batchedCommandReply.BatchedCommands.Add(result);
                     i++;
                 }
 
                 if (i == answered)
                     break;
             }
-            return bachedCommandReply;
+            return batchedCommandReply;
         }
     }
 }

@@ -10,9 +10,9 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
     internal class ChangedPanelStateFunction : IFunction<PanelStateChangeReply>
     {
         /// <summary>
-        ///     Sets the initial value of the CurrenPanelState
+        ///     Sets the initial value of the CurrentPanelState
         /// </summary>
-        public PanelState CurrenPanelState { get; set; }
+        public PanelState CurrentPanelState { get; set; }
 
         /// <summary>
         /// Copied onto the panel status command, so log lines from the handler can be matched to

@@ -76,7 +76,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             // the outcome.
             var result = new PanelStateChangeReply(command)
             {
-                PreviousPanelState = function.CurrenPanelState
+                PreviousPanelState = function.CurrentPanelState
             };
 
             // On failure the new state equals the previous one, so callers comparing the two see
@@ -85,7 +85,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             if (command.ActionResult == ActionResults.Success)
                 result.NewPanelState = await command.DecodeReply().ConfigureAwait(false) as PanelState;
             else
-                result.NewPanelState = function.CurrenPanelState;
+                result.NewPanelState = function.CurrentPanelState;
 
             Log.Info($"[{command.TransactionId}]: <{command.SessionId}> Action result: {command.ActionResult}");
 

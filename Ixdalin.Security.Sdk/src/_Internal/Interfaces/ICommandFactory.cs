@@ -119,6 +119,6 @@ namespace Ixdalin.Security.Sdk._Internal.Interfaces {
         /// <summary>
         /// Wraps several commands into one batch under a shared description.
         /// </summary>
-        ICommand MakeBatchCommmand(List<ICommand> batchCommandList, string description);
+        ICommand MakeBatchCommand(List<ICommand> batchCommandList, string description);
     }
 }

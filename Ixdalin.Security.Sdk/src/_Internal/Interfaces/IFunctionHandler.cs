@@ -43,8 +43,8 @@ namespace Ixdalin.Security.Sdk._Internal.Interfaces {
         IFunctionHandler<RetrieveOutputStatesFunction, OutputStateReply> CreateNewRetrieveOutputStatesFunctionHandler();
         IFunctionHandler<RetrievePointStatesFunction, PointStatesReply> CreateNewRetrievePointStatesFunctionHandler();
         IFunctionHandler<GetPanelUserFunction, RequestUserReply> CreateNewGetPanelUserFunctionHandler();
-        IFunctionHandler<RetrieveConfiguredUsersFunction, ConfiguredUsersReply> CreateNewRetrieveConfiguredUsersFunction();
-        IFunctionHandler<RetrieveUserNamesFunction, UserNamesReply> CreateNewRetrieveUserNamesFunction();
+        IFunctionHandler<RetrieveConfiguredUsersFunction, ConfiguredUsersReply> CreateNewRetrieveConfiguredUsersFunctionHandler();
+        IFunctionHandler<RetrieveUserNamesFunction, UserNamesReply> CreateNewRetrieveUserNamesFunctionHandler();
         IFunctionHandler<ChangedPanelStateFunction, PanelStateChangeReply> CreateNewChangedPanelStateFunctionHandler();
         IFunctionHandler<GetTimeFunction, DateTime> CreateNewGetTimeFunctionHandler();
         IFunctionHandler<RetrieveAuthorityLevelMapFunction, AuthorityLevelReply> CreateNewRetrieveAuthorityLevelMapFunctionHandler();

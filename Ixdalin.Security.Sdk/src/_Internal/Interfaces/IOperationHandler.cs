@@ -19,8 +19,8 @@ namespace Ixdalin.Security.Sdk._Internal.Interfaces {
         IOperationHandler<SilenceBellsOperation> CreateNewSilenceBellsOperationHandler();
         IOperationHandler<ActivateBellsOperation> CreateNewActivateBellsOperationHandler();
         IOperationHandler<ResetSensorsOperation> CreateNewResetSensorsOperationHandler();
-        IOperationHandler<SendReportOperation> CreateNewSendReportOperationOperationHandler();
-        IOperationHandler<SetSubcriptionsOperation> CreateNewSetSubcriptionsOperationHandler();
+        IOperationHandler<SendReportOperation> CreateNewSendReportOperationHandler();
+        IOperationHandler<SetSubscriptionsOperation> CreateNewSetSubscriptionsOperationHandler();
         IOperationHandler<AddPanelUserOperation> CreateNewAddPanelUserOperationHandler();
         IOperationHandler<UpdatePanelUserOperation> CreateNewUpdatePanelUserOperationHandler();
         IOperationHandler<DeletePanelUserOperation> CreateNewDeletePanelUserOperationHandler();

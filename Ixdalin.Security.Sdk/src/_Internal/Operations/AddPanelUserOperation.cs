@@ -24,7 +24,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
         public IdCardTypes IdCardType { get; set; }
         public uint SiteCode { get; set; }
         public uint CardData { get; set; }
-        public bool UserBaseRemoteAccess { get; set; }
+        public bool UserBasedRemoteAccess { get; set; }
 
         public List<AreaAuthorityLevel> AreaAuthorityLevels { get; set; }
     }

@@ -84,7 +84,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
                 IdCardType = operation.IdCardType,
                 CardData = operation.CardData,
                 SiteCode = operation.SiteCode,
-                UserBasedRemoteAccess = operation.UserBaseRemoteAccess
+                UserBasedRemoteAccess = operation.UserBasedRemoteAccess
             };
 
            

@@ -29,7 +29,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 
         public uint CardData { get; set; }
 
-        public bool UserBaseRemoteAccess { get; set; }
+        public bool UserBasedRemoteAccess { get; set; }
 
         /// <summary>
         /// Holds the user's authority level for each area.

@@ -72,7 +72,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
                 IdCardType = operation.IdCardType,
                 CardData = operation.CardData,
                 SiteCode = operation.SiteCode,
-                UserBasedRemoteAccess = operation.UserBaseRemoteAccess
+                UserBasedRemoteAccess = operation.UserBasedRemoteAccess
             };
             var setUserInfoCommand = _commandFactory.MakeSetUserInfoCommand(userInfo);
             // Both commands share one reply queue, so each reply is awaited before the next

@@ -46,10 +46,10 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                     t => entityNumbersInGroup.Contains(t.Number)).OrderBy(
                         t => t.Number).Select(t => t.Text).Aggregate(string.Empty, (current, text) => current + text);
                 Log.Info($"Group {i} - Start: {groupStartNumber} End: {groupEndNumber} - Checking update for {string.Join(",", entityNumbersInGroup)}; group text = {groupText}");
-                var calcuatedCrc = _crcCalculator.Calculate(groupText);
-                if (calcuatedCrc != panelTextCrcsReply.CRCs[i])
+                var calculatedCrc = _crcCalculator.Calculate(groupText);
+                if (calculatedCrc != panelTextCrcsReply.CRCs[i])
                 {
-                    Log.Info($"Crcs don't match - panel: {panelTextCrcsReply.CRCs[i]}, cache: {calcuatedCrc}");
+                    Log.Info($"Crcs don't match - panel: {panelTextCrcsReply.CRCs[i]}, cache: {calculatedCrc}");
                     // On a mismatch every configured entity in the group is marked, not only the
                     // changed one; an entity with no cached text just adds nothing to the joined
                     // string.

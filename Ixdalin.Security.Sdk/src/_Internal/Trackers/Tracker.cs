@@ -708,8 +708,8 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                     Log.Info($"<{_sessionId}> - CurrentPointState: {currentPointState}");
 
                     //store changes for previous state
-                    PointStatuses previousPoutStatus = currentPointState.PointStatus;
-                    PointFaultStates previousPoutFaultState = currentPointState.PointFaultState;
+                    PointStatuses previousPointStatus = currentPointState.PointStatus;
+                    PointFaultStates previousPointFaultState = currentPointState.PointFaultState;
 
                     //change current state
                     currentPointState.PointStatus = pointStatus;
@@ -717,8 +717,8 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                     changeset.ChangedPointStates.Add(new PointStateChange
                     {
                         Number = pointNumber,
-                        PreviousPointFaultState = previousPoutFaultState,
-                        PreviousPointStatus = previousPoutStatus,
+                        PreviousPointFaultState = previousPointFaultState,
+                        PreviousPointStatus = previousPointStatus,
                         NewPointFaultState = currentPointState.PointFaultState,
                         NewPointStatus = pointStatus
                     });
@@ -752,8 +752,8 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                     Log.Info($"<{_sessionId}> - CurrentPointState: {currentPointState}");
 
                     //store changes for previous state
-                    PointStatuses previousPoutStatus = currentPointState.PointStatus;
-                    PointFaultStates previousPoutFaultState = currentPointState.PointFaultState;
+                    PointStatuses previousPointStatus = currentPointState.PointStatus;
+                    PointFaultStates previousPointFaultState = currentPointState.PointFaultState;
 
                     //change current state
                     currentPointState.PointStatus = pointStatus;
@@ -762,8 +762,8 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                     changeset.ChangedPointStates.Add(new PointStateChange
                     {
                         Number = pointNumber,
-                        PreviousPointFaultState = previousPoutFaultState,
-                        PreviousPointStatus = previousPoutStatus,
+                        PreviousPointFaultState = previousPointFaultState,
+                        PreviousPointStatus = previousPointStatus,
                         NewPointFaultState = logicalPointStatus,
                         NewPointStatus = pointStatus
                     });

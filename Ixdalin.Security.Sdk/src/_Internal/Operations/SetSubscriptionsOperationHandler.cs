@@ -14,15 +14,15 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 	/// register-for-indications command, and completes only when the panel confirms with
 	/// Success.
 	/// </summary>
-	internal class SetSubcriptionOperationHandler : IOperationHandler<SetSubcriptionsOperation> {
-        private static readonly ILog Log = LogManager.GetLogger(typeof(SetSubcriptionOperationHandler).FullName);
+	internal class SetSubscriptionsOperationHandler : IOperationHandler<SetSubscriptionsOperation> {
+        private static readonly ILog Log = LogManager.GetLogger(typeof(SetSubscriptionsOperationHandler).FullName);
 		private readonly ICommandFactory _commandFactory;
 		private readonly IRequestQueue<ICommand> _requestQueue;
 		private readonly ICancellationTokenFactory _cancellationTokenFactory;
 		private readonly IReplyQueueFactory _replyQueueFactory;
 	    private readonly IPanelCharacteristicsServiceFactory _panelCharacteristicsServiceFactory;
 
-	    public SetSubcriptionOperationHandler(ICommandFactory commandFactory, IRequestQueue<ICommand> requestQueue,
+	    public SetSubscriptionsOperationHandler(ICommandFactory commandFactory, IRequestQueue<ICommand> requestQueue,
 			ICancellationTokenFactory cancellationTokenFactory, IReplyQueueFactory replyQueueFactory,
 			IPanelCharacteristicsServiceFactory panelCharacteristicsServiceFactory) {
 			_commandFactory = commandFactory;
@@ -32,7 +32,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 		    _panelCharacteristicsServiceFactory = panelCharacteristicsServiceFactory;
 		}
 
-		public async Task HandleAsync(SetSubcriptionsOperation operation) {
+		public async Task HandleAsync(SetSubscriptionsOperation operation) {
             var replyQueue = _replyQueueFactory.GetReplyQueue();
 		    // The panel characteristics must be fetched before the command is built, because they
 		    // decide which format the command uses.

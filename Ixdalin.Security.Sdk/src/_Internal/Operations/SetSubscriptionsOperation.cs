@@ -9,8 +9,8 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
     /// Request to subscribe to panel events. Equality compares the requested events in order, so
     /// the same events in a different order are not equal.
     /// </summary>
-    public class SetSubcriptionsOperation {
-        public SetSubcriptionsOperation(List<RequestedEvent> requestedEvents) {
+    public class SetSubscriptionsOperation {
+        public SetSubscriptionsOperation(List<RequestedEvent> requestedEvents) {
 			RequestedEvents = requestedEvents;
 		}
 		
@@ -22,7 +22,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
 		    return $"RequestedEvents: {string.Join(",", RequestedEvents.Select(x => x.PanelEvent))}";
 		}
 
-        protected bool Equals(SetSubcriptionsOperation other) => RequestedEvents.SequenceEqual(other.RequestedEvents);
+        protected bool Equals(SetSubscriptionsOperation other) => RequestedEvents.SequenceEqual(other.RequestedEvents);
 
         public override bool Equals(object obj) {
             if (ReferenceEquals(null, obj))
@@ -31,16 +31,16 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
                 return true;
             if (obj.GetType() != GetType())
                 return false;
-            return Equals((SetSubcriptionsOperation) obj);
+            return Equals((SetSubscriptionsOperation) obj);
         }
 
         public override int GetHashCode() => RequestedEvents.ContentHash();
 
-		public static bool operator ==(SetSubcriptionsOperation left, SetSubcriptionsOperation right) {
+		public static bool operator ==(SetSubscriptionsOperation left, SetSubscriptionsOperation right) {
             return Equals(left, right);
         }
 
-        public static bool operator !=(SetSubcriptionsOperation left, SetSubcriptionsOperation right) {
+        public static bool operator !=(SetSubscriptionsOperation left, SetSubscriptionsOperation right) {
             return !Equals(left, right);
         }
 
