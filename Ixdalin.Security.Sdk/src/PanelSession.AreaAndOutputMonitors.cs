@@ -151,7 +151,7 @@ namespace Ixdalin.Security.Sdk
                 Log.Info($"<{_sessionId}> - Checking output text");
                 // Text is compared against the cached profile output text for the configured
                 // output numbers. CRCs are used only if the panel feature reports support.
-                EntitiesNeedingTextUpdateFunction f = new EntitiesNeedingTextUpdateFunction(EntityTextTypes.Output)
+                EntitiesNeedingTextUpdateFunction textUpdateFunction = new EntitiesNeedingTextUpdateFunction(EntityTextTypes.Output)
                 {
                     CachedEntityTextList = this.SessionInfo.ProfileMetadata.OutputText,
                     ConfiguredItems = _tracker.GetConfiguredOutputNumbers(),
@@ -159,7 +159,7 @@ namespace Ixdalin.Security.Sdk
                     Language = Languages.Primary
                 };
 
-                await UpdateEntityTextAsync(f).ConfigureAwait(false);
+                await UpdateEntityTextAsync(textUpdateFunction).ConfigureAwait(false);
             }
             catch (OperationCanceledException)
             {
@@ -233,7 +233,7 @@ namespace Ixdalin.Security.Sdk
                             {
                                 // Same check as for outputs, but against the cached area text and
                                 // configured area numbers.
-                                EntitiesNeedingTextUpdateFunction f = new EntitiesNeedingTextUpdateFunction(EntityTextTypes.Area)
+                                EntitiesNeedingTextUpdateFunction textUpdateFunction = new EntitiesNeedingTextUpdateFunction(EntityTextTypes.Area)
                                 {
                                     CachedEntityTextList = this.SessionInfo.ProfileMetadata.AreaText,
                                     ConfiguredItems = _tracker.GetConfiguredAreaNumbers(),
@@ -241,7 +241,7 @@ namespace Ixdalin.Security.Sdk
                                     Language = Languages.Primary
                                 };
 
-                                await UpdateEntityTextAsync(f).ConfigureAwait(false);
+                                await UpdateEntityTextAsync(textUpdateFunction).ConfigureAwait(false);
                             }
                             catch (OperationCanceledException)
                             {

@@ -144,13 +144,13 @@ namespace Ixdalin.Security.Sdk
             await this.ProcessDoorAsync(operation).ConfigureAwait(false);
         }
 
-        private async void OperationOnOutputAsync(ControlOutputCommand commandData)
+        private async void OperationOnOutputAsync(ControlOutputCommand controlOutputCommand)
         {
-            Log.Info((object)string.Format("Instance {0}: <{1}> - Set Output {2} to {3}", (object)this.InstanceId, (object)this._sessionId, (object)commandData.OutputNumber, (object)commandData.OutputCommand));
+            Log.Info((object)string.Format("Instance {0}: <{1}> - Set Output {2} to {3}", (object)this.InstanceId, (object)this._sessionId, (object)controlOutputCommand.OutputNumber, (object)controlOutputCommand.OutputCommand));
             var operation = new OutputOperation()
             {
-                OutputCommand = commandData.OutputCommand,
-                OutputNumber = commandData.OutputNumber
+                OutputCommand = controlOutputCommand.OutputCommand,
+                OutputNumber = controlOutputCommand.OutputNumber
             };
 
             await this.ProcessOutputAsync(operation, "RegisterForEvents").ConfigureAwait(false);

@@ -304,16 +304,16 @@ namespace Ixdalin.Security.Sdk
                 // ActionResults.Unknown is kept for any exception other than
                 // OperationFailedException, so subscribers cannot tell an unexpected error from a
                 // panel-reported failure with an unknown result.
-                ActionResults _actionResults = ActionResults.Unknown;
+                ActionResults actionResult = ActionResults.Unknown;
 
                 if (ex is OperationFailedException)
                 {
-                    _actionResults = (ex as OperationFailedException).ActionResult;
+                    actionResult = (ex as OperationFailedException).ActionResult;
                 }
 
                 // The sender appears only in this log line. It is not part of the published event.
-                Log.Error($"<{_sessionId}> - {sender}:{_actionResults}; operation: {operation}", ex);
-                _messageBus.Publish(new OperationFailedEvent("ProcessOutputOperation", _sessionId, _actionResults,
+                Log.Error($"<{_sessionId}> - {sender}:{actionResult}; operation: {operation}", ex);
+                _messageBus.Publish(new OperationFailedEvent("ProcessOutputOperation", _sessionId, actionResult,
                     operation.ToString(), ex.Message));
             }
         }

@@ -83,7 +83,7 @@ namespace Ixdalin.Security.Sdk
         /// unchanged input on failure or cancellation, so a failed poll publishes nothing and is
         /// diffed again next round.
         /// </summary>
-        private async Task<PanelState> ChangePanelState(string transactionId, PanelState currentPanelState)
+        private async Task<PanelState> UpdatePanelState(string transactionId, PanelState currentPanelState)
         {
             var function = new ChangedPanelStateFunction
             {
@@ -138,7 +138,7 @@ namespace Ixdalin.Security.Sdk
             PanelState currentlyKnownPanelState = new PanelState();
 
             // Counter gives each poll a distinct transaction id: ps0, ps1, and so on.
-            int integer = 0;
+            int transactionNumber = 0;
             while (!_cancellationToken.IsCancellationRequested)
             {
                 try
@@ -146,7 +146,7 @@ namespace Ixdalin.Security.Sdk
                     // The returned state replaces the known one, so the next poll diffs against
                     // it; if the call throws, the previous state is kept and compared again next
                     // time.
-                    currentlyKnownPanelState = await ChangePanelState($"ps{integer++}", currentlyKnownPanelState).ConfigureAwait(false);
+                    currentlyKnownPanelState = await UpdatePanelState($"ps{transactionNumber++}", currentlyKnownPanelState).ConfigureAwait(false);
                     Log.Info($"<{_sessionId}> - Current panel states retrieved");
                     // Passing the token lets cancellation end the wait at once; the resulting
                     // OperationCanceledException is caught below and the loop condition then ends
@@ -186,7 +186,7 @@ namespace Ixdalin.Security.Sdk
             Log.Info($"<{_sessionId}> - Monitoring door metadata; polling interval: {pollingInterval}");
 
             Log.Info($"<{_sessionId}> - ConfiguredDoors at start of MonitorDoors: {string.Join(",", ConfiguredDoorsList)}");
-            int integer = 0;
+            int transactionNumber = 0;
             while (!_cancellationToken.IsCancellationRequested)
             {
                 try
@@ -196,9 +196,9 @@ namespace Ixdalin.Security.Sdk
                     // exceptions reach the catch below.
                     await Task.Factory.StartNew(async () =>
                     {
-                        // integer is captured by the lambda and incremented inside it, giving
+                        // transactionNumber is captured by the lambda and incremented inside it, giving
                         // transaction ids ds0, ds1, and so on across polls.
-                        await UpdateDoorStates("ds" + integer++).ConfigureAwait(false);
+                        await UpdateDoorStates("ds" + transactionNumber++).ConfigureAwait(false);
                     }, _cancellationToken).Unwrap().ConfigureAwait(false);
                     await Task.Delay(pollingInterval, _cancellationToken).ConfigureAwait(false);
                 }

@@ -223,7 +223,7 @@ namespace Ixdalin.Security.Sdk
             Log.Info($"<{this._sessionId}> - Checking camera text");
             // Text is requested in English only. CrcsSupported tells the function whether it may
             // compare cached text using CRCs.
-            var func = new EntitiesNeedingTextUpdateFunction(
+            var textUpdateFunction = new EntitiesNeedingTextUpdateFunction(
                 EntityTextTypes.Camera
             )
             {
@@ -232,7 +232,7 @@ namespace Ixdalin.Security.Sdk
                 CrcsSupported = instance._features.SupportsCameraTextCrcs,
                 Language = Languages.Primary
             };
-            await instance.UpdateEntityTextAsync(func).ConfigureAwait(false);
+            await instance.UpdateEntityTextAsync(textUpdateFunction).ConfigureAwait(false);
 
             Log.Info($"<{this._sessionId}> - Starting camera address retrieval");
             await instance.FetchChangedCameraAddresses()

@@ -27,11 +27,11 @@ namespace Ixdalin.Security.Sdk
         /// while starting any of them is logged and rethrown, and monitors already started keep
         /// running.
         /// </summary>
-        internal async Task StartEventsAsync(List<RequestedEvent> registerEvents)
+        internal async Task StartEventsAsync(List<RequestedEvent> requestedEvents)
         {
             try
             {
-                Log.Info($"<{_sessionId}> - StartEvents: {string.Join(",", registerEvents.Select(x => x.PanelEvent+"["+x.IntervalInSeconds + "] ["+ x.MetadataRetrievalSeconds+"]"))}");
+                Log.Info($"<{_sessionId}> - StartEvents: {string.Join(",", requestedEvents.Select(x => x.PanelEvent+"["+x.IntervalInSeconds + "] ["+ x.MetadataRetrievalSeconds+"]"))}");
                 // Task.Factory.StartNew with an async method returns the outer task, so each await
                 // here only waits until the monitor has started, not until it finishes. The loops
                 // keep running in the background until the token is cancelled.
@@ -39,7 +39,7 @@ namespace Ixdalin.Security.Sdk
                     _cancellationToken).ConfigureAwait(false);
                 // A duplicate PanelEvent in the list starts a second monitor of the same kind.
                 // Event types that have no case here are logged and skipped.
-                foreach (var request in registerEvents)
+                foreach (var request in requestedEvents)
                 {
                     Log.Info($"<{_sessionId}> - Start Polling for {request.PanelEvent}");
                     switch (request.PanelEvent)
@@ -81,7 +81,7 @@ namespace Ixdalin.Security.Sdk
 
                 }
                 
-                await SetSubscriptionsAsync(registerEvents).ConfigureAwait(false);
+                await SetSubscriptionsAsync(requestedEvents).ConfigureAwait(false);
                 Log.Info($"<{_sessionId}> - Starting Keep alive");
                 await Task.Factory.StartNew(() => ScheduleGetPanelTime(TimeSpan.FromMilliseconds(SessionInfo.HeartbeatIntervalMilliseconds)),
                         _cancellationToken).ConfigureAwait(false);
@@ -153,12 +153,12 @@ namespace Ixdalin.Security.Sdk
         /// </summary>
         private async Task FetchChangedCameraAddresses()
         {
-            var function = _functionHandlerFactory.CreateNewCameraAddressFunctionHandler();
+            var handler = _functionHandlerFactory.CreateNewCameraAddressFunctionHandler();
             foreach (var configuredCamera in _tracker.GetConfiguredCameraNumbers())
             {
-                var inputFunction = new CameraAddressFunction { CameraNumber = configuredCamera, PanelHostAddress = PanelHostAddress };
+                var function = new CameraAddressFunction { CameraNumber = configuredCamera, PanelHostAddress = PanelHostAddress };
 
-                var cameraAddressReply = await function.HandleAsync(inputFunction).ConfigureAwait(false);
+                var cameraAddressReply = await handler.HandleAsync(function).ConfigureAwait(false);
                 if (cameraAddressReply.Command.ActionResult != ActionResults.Success)
                 {
                     if (cameraAddressReply.Command.ActionResult != null)
@@ -174,17 +174,17 @@ namespace Ixdalin.Security.Sdk
                 {
                     // SingleOrDefault throws if the stored list holds two entries with the same
                     // camera number, which stops the whole pass.
-                    var inConfiguredList = SessionInfo.ProfileMetadata.CameraAddressList.SingleOrDefault(x => x.Number == configuredCamera);
+                    var storedCameraAddress = SessionInfo.ProfileMetadata.CameraAddressList.SingleOrDefault(x => x.Number == configuredCamera);
 
                     // The change event is published before the stored list is updated. An unknown
                     // camera counts as changed, so the first pass reports every configured camera.
-                    if (inConfiguredList == null || inConfiguredList.CameraUri != cameraAddressReply.CameraUri)
+                    if (storedCameraAddress == null || storedCameraAddress.CameraUri != cameraAddressReply.CameraUri)
                     {
                         Log.Info($"<{_sessionId}> - Camera address for {configuredCamera} changed to {cameraAddressReply.CameraUri}");
 
                         _messageBus.Publish(new CameraAddressChangedEvent(_sessionId, configuredCamera, cameraAddressReply.CameraUri));
                         
-                        if (inConfiguredList == null)
+                        if (storedCameraAddress == null)
                         {
                             // The lookup above runs outside the lock, so only the add and the
                             // assignment are serialised with other code that takes Locker.
@@ -199,7 +199,7 @@ namespace Ixdalin.Security.Sdk
                         else
                         {
                             lock (Locker)
-                                inConfiguredList.CameraUri = cameraAddressReply.CameraUri;
+                                storedCameraAddress.CameraUri = cameraAddressReply.CameraUri;
 
                             Log.Info($"<{_sessionId}> - Updated camera {configuredCamera} address  to {cameraAddressReply.CameraUri}");
                         }

@@ -23,7 +23,7 @@ namespace Ixdalin.Security.Sdk
         /// Async void, so callers cannot await it, and a failure is logged here: rethrown, it
         /// would reach no caller and end the process.
         /// </summary>
-        private async void ConfigurationChangedWhisper()
+        private async void OnConfigurationChangedWhisper()
         {
             try
             {
@@ -71,25 +71,25 @@ namespace Ixdalin.Security.Sdk
         /// The command handlers below are async void, so the caller gets no completion signal and
         /// no exception from the awaited call.
         /// </summary>
-        private async void AddPanelUserCommand(AddPanelUserCommand command)
+        private async void OnAddPanelUserCommand(AddPanelUserCommand command)
         {
             Log.Info($"Instance {InstanceId}: <{_sessionId}> - Add Panel User");
             await AddPanelUserAsync(command).ConfigureAwait(false);
         }
 
-        private async void UpdatePanelUserCommand(UpdatePanelUserCommand command)
+        private async void OnUpdatePanelUserCommand(UpdatePanelUserCommand command)
         {
             Log.Info($"Instance {InstanceId}: <{_sessionId}> - Update Panel User");
             await UpdatePanelUserAsync(command).ConfigureAwait(false);
         }
 
-        private async void DeletePanelUserCommand(DeletePanelUserCommand command)
+        private async void OnDeletePanelUserCommand(DeletePanelUserCommand command)
         {
             Log.Info($"Instance {InstanceId}: <{_sessionId}> - Delete Panel User");
             await DeletePanelUserAsync(command).ConfigureAwait(false);
         }
 
-        private async void GetPanelUserCommand(GetPanelUserCommand command)
+        private async void OnGetPanelUserCommand(GetPanelUserCommand command)
         {
             Log.Info($"Instance {InstanceId}: <{_sessionId}> - Get Panel User");
             await GetPanelUserAsync(command).ConfigureAwait(false);

@@ -114,16 +114,16 @@ namespace Ixdalin.Security.Sdk
                 .Subscribe(y => SettingPanelTimeAsync()));
             _subscriptions.Add(_messageBus.GetEvent<AddPanelUserCommand>()
                .Where(x => x.SessionId == _sessionId)
-               .Subscribe(y => AddPanelUserCommand(y)));
+               .Subscribe(y => OnAddPanelUserCommand(y)));
             _subscriptions.Add(_messageBus.GetEvent<UpdatePanelUserCommand>()
                .Where(x => x.SessionId == _sessionId)
-               .Subscribe(y => UpdatePanelUserCommand(y)));
+               .Subscribe(y => OnUpdatePanelUserCommand(y)));
             _subscriptions.Add(_messageBus.GetEvent<DeletePanelUserCommand>()
                .Where(x => x.SessionId == _sessionId)
-               .Subscribe(y => DeletePanelUserCommand(y)));
+               .Subscribe(y => OnDeletePanelUserCommand(y)));
             _subscriptions.Add(_messageBus.GetEvent<GetPanelUserCommand>()
                .Where(x => x.SessionId == _sessionId)
-               .Subscribe(y => GetPanelUserCommand(y)));
+               .Subscribe(y => OnGetPanelUserCommand(y)));
 
             // any events sourced in the ClientSession that this session cares about
             _subscriptions.Add(_messageBus.GetEvent<SessionConnectedEvent>()
@@ -135,7 +135,7 @@ namespace Ixdalin.Security.Sdk
             // events coming from within this PanelSession, or from any other system components associated with this session
             _subscriptions.Add(_messageBus.GetEvent<ConfigurationChangedWhisper>()
                .Where(x => x.SessionId == _sessionId)
-               .Subscribe(y => ConfigurationChangedWhisper()));
+               .Subscribe(y => OnConfigurationChangedWhisper()));
             // The refresh commands below have no session filter, so a single refresh message sent
             // on the bus is acted on by every live session.
             _subscriptions.Add(_messageBus.GetEvent<RefreshOutputTextCommand>()
