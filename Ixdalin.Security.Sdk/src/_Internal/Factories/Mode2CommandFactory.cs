@@ -76,11 +76,11 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
         /// Replaces the whole Features object with whatever the event carries, including null, and
         /// logs which of the two it got.
         /// </summary>
-        private void OnFeaturesEvent(FeaturesEvent obj)
+        private void OnFeaturesEvent(FeaturesEvent featuresEvent)
         {
             Log.Info("Received FeaturesEvent");
 
-            Features = obj.Features;
+            Features = featuresEvent.Features;
 
             Log.Info($"Features is null: {Features == null}");
         }
@@ -96,7 +96,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
         {
             var command = new Command("Mode2 ConnectionCommand", CommandTypes.Standard, _sessionId);
 
-            var passwordBytes = password.ToCharArray();
+            var passwordChars = password.ToCharArray();
 
             command.CommandBytes = new byte[password.Length + 5];
             command.CommandBytes[0] = 0x01;
@@ -104,9 +104,9 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.CommandBytes[2] = 0x06;
             command.CommandBytes[3] = (byte)userType;
             var i = 4;
-            foreach (var passwordByte in passwordBytes)
+            foreach (var passwordChar in passwordChars)
             {
-                command.CommandBytes[i++] = (byte)passwordByte;
+                command.CommandBytes[i++] = (byte)passwordChar;
             }
 
             // The display form shows only the 4 header bytes and masks every password byte as
@@ -743,22 +743,22 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                                                {
                                                    var areaState = new PanelAreaState(command.ReplyData[i * 5] * 256 + command.ReplyData[i * 5 + 1],
                                                                                       (AreaArmingStates)command.ReplyData[i * 5 + 2]);
-                                                   var b = command.ReplyData.Skip((i * 5 + 3)).Take(2).ToArray();
+                                                   var alarmBytes = command.ReplyData.Skip((i * 5 + 3)).Take(2).ToArray();
                                                    // Byte 0 bits 0x02 and 0x01 are fire and gas alarm,
                                                    // and byte 1 carries the eight supervisory, trouble
                                                    // and alarm bits from 0x80 down. The raw 16-bit
                                                    // value is kept in AlarmMask as well.
-                                                   areaState.AlarmMask = (ushort)(b[0] * 256 + b[1]);
-                                                   if ((b[0] & 0x02) == 0x02) areaState.Alarms.Add(AlarmTypes.FireAlarm);
-                                                   if ((b[0] & 0x01) == 0x01) areaState.Alarms.Add(AlarmTypes.GasAlarm);
-                                                   if ((b[1] & 0x80) == 0x80) areaState.Alarms.Add(AlarmTypes.PersonalEmergency);
-                                                   if ((b[1] & 0x40) == 0x40) areaState.Alarms.Add(AlarmTypes.BurglaryAlarm);
-                                                   if ((b[1] & 0x20) == 0x20) areaState.Alarms.Add(AlarmTypes.FireSupervisory);
-                                                   if ((b[1] & 0x10) == 0x10) areaState.Alarms.Add(AlarmTypes.FireTrouble);
-                                                   if ((b[1] & 0x08) == 0x08) areaState.Alarms.Add(AlarmTypes.GasSupervisory);
-                                                   if ((b[1] & 0x04) == 0x04) areaState.Alarms.Add(AlarmTypes.GasTrouble);
-                                                   if ((b[1] & 0x02) == 0x02) areaState.Alarms.Add(AlarmTypes.BurglarySupervisory);
-                                                   if ((b[1] & 0x01) == 0x01) areaState.Alarms.Add(AlarmTypes.BurglaryTrouble);
+                                                   areaState.AlarmMask = (ushort)(alarmBytes[0] * 256 + alarmBytes[1]);
+                                                   if ((alarmBytes[0] & 0x02) == 0x02) areaState.Alarms.Add(AlarmTypes.FireAlarm);
+                                                   if ((alarmBytes[0] & 0x01) == 0x01) areaState.Alarms.Add(AlarmTypes.GasAlarm);
+                                                   if ((alarmBytes[1] & 0x80) == 0x80) areaState.Alarms.Add(AlarmTypes.PersonalEmergency);
+                                                   if ((alarmBytes[1] & 0x40) == 0x40) areaState.Alarms.Add(AlarmTypes.BurglaryAlarm);
+                                                   if ((alarmBytes[1] & 0x20) == 0x20) areaState.Alarms.Add(AlarmTypes.FireSupervisory);
+                                                   if ((alarmBytes[1] & 0x10) == 0x10) areaState.Alarms.Add(AlarmTypes.FireTrouble);
+                                                   if ((alarmBytes[1] & 0x08) == 0x08) areaState.Alarms.Add(AlarmTypes.GasSupervisory);
+                                                   if ((alarmBytes[1] & 0x04) == 0x04) areaState.Alarms.Add(AlarmTypes.GasTrouble);
+                                                   if ((alarmBytes[1] & 0x02) == 0x02) areaState.Alarms.Add(AlarmTypes.BurglarySupervisory);
+                                                   if ((alarmBytes[1] & 0x01) == 0x01) areaState.Alarms.Add(AlarmTypes.BurglaryTrouble);
                                                    areaStates.Add(areaState);
                                                }
                                            }
@@ -1295,18 +1295,18 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                     {
                         var summary = new UserSummary {UserNumber = command.ReplyData[ndx] * 256 + command.ReplyData[ndx + 1]};
                         Log.Info($"User Number = {summary.UserNumber}");
-                        var ndx2 = ndx + 2;
-                        var ndx3 = 0;
-                        while (command.ReplyData[ndx2 + ndx3] != 0x00)
+                        var nameStart = ndx + 2;
+                        var nameLength = 0;
+                        while (command.ReplyData[nameStart + nameLength] != 0x00)
                         {
-                            ++ndx3;
+                            ++nameLength;
                         }
 
-                        Log.Info($"Length of username = {ndx3}");
+                        Log.Info($"Length of username = {nameLength}");
 
-                        summary.UserName = Encoding.UTF8.GetString(command.ReplyData, ndx2, ndx3);
+                        summary.UserName = Encoding.UTF8.GetString(command.ReplyData, nameStart, nameLength);
                         // Moves past the 2 number bytes, the name, and its NUL terminator.
-                        ndx = ndx + 2 + ndx3 + 1;
+                        ndx = ndx + 2 + nameLength + 1;
 
                         Log.Info($"<{_sessionId}> User Name = {summary.UserName}");
                         i++;
@@ -1852,7 +1852,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                                            var reply = new PointsInAreasReply(command);
                                            if (command.ActionResult == ActionResults.Success)
                                            {
-                                               var byteList = new List<AreaForPoint>();
+                                               var pointsInArea = new List<AreaForPoint>();
                                                // Each byte covers 8 points, most significant bit
                                                // first, so point = i*8 + bit position + 1. Byte 1 =
                                                // 0x81 gives points 9 and 16. Only points that also
@@ -1861,46 +1861,46 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                                                {
                                                    if ((command.ReplyData[i] & 0x80) == 0x80)
                                                    {
-                                                       byteList.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 1 });
+                                                       pointsInArea.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 1 });
                                                    }
 
                                                    if ((command.ReplyData[i] & 0x40) == 0x40)
                                                    {
-                                                       byteList.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 2 });
+                                                       pointsInArea.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 2 });
                                                    }
 
                                                    if ((command.ReplyData[i] & 0x20) == 0x20)
                                                    {
-                                                       byteList.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 3 });
+                                                       pointsInArea.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 3 });
                                                    }
 
                                                    if ((command.ReplyData[i] & 0x10) == 0x10)
                                                    {
-                                                       byteList.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 4 });
+                                                       pointsInArea.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 4 });
                                                    }
 
                                                    if ((command.ReplyData[i] & 0x08) == 0x08)
                                                    {
-                                                       byteList.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 5 });
+                                                       pointsInArea.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 5 });
                                                    }
 
                                                    if ((command.ReplyData[i] & 0x04) == 0x04)
                                                    {
-                                                       byteList.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 6 });
+                                                       pointsInArea.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 6 });
                                                    }
 
                                                    if ((command.ReplyData[i] & 0x02) == 0x02)
                                                    {
-                                                       byteList.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 7 });
+                                                       pointsInArea.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 7 });
                                                    }
 
                                                    if ((command.ReplyData[i] & 0x01) == 0x01)
                                                    {
-                                                       byteList.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 8 });
+                                                       pointsInArea.Add(new AreaForPoint { AreaNumber = areaNumber, PointNumber = i * 8 + 8 });
                                                    }
                                                }
 
-                                               reply.PointAreaList.AddRange(byteList.Where(x => configuredPointNumbers.Contains(x.PointNumber)));
+                                               reply.PointAreaList.AddRange(pointsInArea.Where(x => configuredPointNumbers.Contains(x.PointNumber)));
                                            }
 
                                            return Task.FromResult<object>(reply);
@@ -2015,34 +2015,34 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
         public ICommand MakeBatchConfiguredItemCommand(int startAt = 0)
         {
             var command = new Command($"<{_sessionId}> Batch configured items (start at {startAt})", CommandTypes.Batch, _sessionId);
-            // The packet count is 5 - startAt, which matches the builder list only when it holds
-            // five builders. The length counts the packet byte plus the payload.
-            var packet = (byte)(5 - startAt);
+            // The command count is 5 - startAt, which matches the builder list only when it holds
+            // five builders. The length counts the command count byte plus the payload.
+            var commandCount = (byte)(5 - startAt);
             var commands = GetBatchCommands(_batchConfigureItemCommands, startAt).ToArray();
             var length = commands.Length + 1;
-            command.CommandBytes = new[] { (byte)0x03, (byte)(length / 256), (byte)(length % 256), packet }
+            command.CommandBytes = new[] { (byte)0x03, (byte)(length / 256), (byte)(length % 256), commandCount }
             .Concat(commands)
             .ToArray();
 
             command.DecodeReply += () =>
                                            {
                                                var commandReplies = new List<BitArray>();
-                                               var byteCommands = ExtractBatches(command.ReplyData, command.NumberOfResponses);
-                                               foreach (var replyDataBatch in byteCommands)
+                                               var replyBlocks = ExtractBatches(command.ReplyData, command.NumberOfResponses);
+                                               foreach (var replyBlock in replyBlocks)
                                                {
                                                    // Each reply block is a length byte then a type.
                                                    // Type 0xFD carries an error code in its next byte:
                                                    // decoding stops there, and any bitmaps already read
                                                    // are returned.
-                                                   var type = replyDataBatch[1];
+                                                   var type = replyBlock[1];
                                                    if (type == 0xFD)
                                                    {
                                                        //The panel responded with a problem and did not return a configured items bit array.
-                                                       command.ActionResult = (ActionResults) replyDataBatch[2];
+                                                       command.ActionResult = (ActionResults) replyBlock[2];
                                                        break;
                                                    }
 
-                                                   var data = replyDataBatch.Skip(2).ToArray();
+                                                   var data = replyBlock.Skip(2).ToArray();
                                                    commandReplies.Add(data.ToReverseBitArray());
                                                }
 

@@ -72,10 +72,10 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
                         continue;
                     return reply;
                 }
-                var canSuccessReply = await command.DecodeReply().ConfigureAwait(false) as PointsInAreasReply;
+                var pointsInAreaReply = await command.DecodeReply().ConfigureAwait(false) as PointsInAreasReply;
                 // A reply that does not decode to PointsInAreasReply adds nothing rather than
                 // failing.
-                reply.PointAreaList.AddRange(canSuccessReply?.PointAreaList ?? Enumerable.Empty<Dtos.AreaForPoint>());
+                reply.PointAreaList.AddRange(pointsInAreaReply?.PointAreaList ?? Enumerable.Empty<Dtos.AreaForPoint>());
             }
             return reply;
                     

@@ -65,11 +65,11 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             if (command.ActionResult != ActionResults.Success)
                 return reply;
 
-            var canSuccessReply = await command.DecodeReply().ConfigureAwait(false) as AlarmMemoryDetailGroup;
-            reply.AlarmEventDetails.AddRange(canSuccessReply.AlarmMemoryDetails);
+            var detailGroup = await command.DecodeReply().ConfigureAwait(false) as AlarmMemoryDetailGroup;
+            reply.AlarmEventDetails.AddRange(detailGroup.AlarmMemoryDetails);
 
             // AdditionalItems marks that the panel holds more entries than fit in this page.
-            if (!canSuccessReply.AdditionalItems)
+            if (!detailGroup.AdditionalItems)
                 return reply;
 
             do
@@ -89,13 +89,13 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
                 if (command.ActionResult != ActionResults.Success)
                     return new AlarmMemoryDetailReply(command) { AlarmEventDetails = reply.AlarmEventDetails };
 
-                canSuccessReply = await command.DecodeReply().ConfigureAwait(false) as AlarmMemoryDetailGroup;
+                detailGroup = await command.DecodeReply().ConfigureAwait(false) as AlarmMemoryDetailGroup;
                 Log.Info($"<{command.SessionId}> replyBytes: {command.ReplyBytes.ToFormattedString()}");
-                Log.Info($"<{command.SessionId}> Decoded reply: {string.Join(";", canSuccessReply.AlarmMemoryDetails.Select(x => $"Area:{x.AreaNumber}, Point: {x.ItemNumber}"))}");
+                Log.Info($"<{command.SessionId}> Decoded reply: {string.Join(";", detailGroup.AlarmMemoryDetails.Select(x => $"Area:{x.AreaNumber}, Point: {x.ItemNumber}"))}");
 
-                reply.AlarmEventDetails.AddRange(canSuccessReply.AlarmMemoryDetails);
+                reply.AlarmEventDetails.AddRange(detailGroup.AlarmMemoryDetails);
             }
-            while (canSuccessReply.AdditionalItems);
+            while (detailGroup.AdditionalItems);
 
             return reply;
         }

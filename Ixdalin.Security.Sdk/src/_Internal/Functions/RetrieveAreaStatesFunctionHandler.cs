@@ -110,12 +110,12 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
                         }
                         Log.Info($"<{commandGetConfiguredAreas.SessionId}> AreaStateList: {string.Join(";", AreaStateList)}");
 
-                        var data = (await commandGetReadyToArmStates.DecodeReply.Invoke().ConfigureAwait(false)) as BitArray;
-                        if (data == null)
+                        var notReadyToArmAreas = (await commandGetReadyToArmStates.DecodeReply.Invoke().ConfigureAwait(false)) as BitArray;
+                        if (notReadyToArmAreas == null)
                         {
                             throw new SdKException("No ready to arm returned");
                         }
-                        Log.Info($"<{commandGetConfiguredAreas.SessionId}> ReadyToArnList: {string.Join(",", data.PositiveIndexes(1))}");
+                        Log.Info($"<{commandGetConfiguredAreas.SessionId}> ReadyToArnList: {string.Join(",", notReadyToArmAreas.PositiveIndexes(1))}");
 
                         // A fresh list is made for each call, so area states from one call never
                         // carry over into another.
@@ -126,7 +126,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
                             // Bit (AreaNumber - 1) of the not-ready list is set when the area is
                             // not ready, so the flag is negated; area 1 reads bit 0, area 8 reads
                             // bit 7.
-                            reply.NewAreaStates.Add(new AreaState(state.AreaNumber, !data[state.AreaNumber - 1], state.AreaArmingState, state.AlarmMask, new List<Alarm>(state.Alarms.Select(x => new Alarm() { AlarmType = x }))));
+                            reply.NewAreaStates.Add(new AreaState(state.AreaNumber, !notReadyToArmAreas[state.AreaNumber - 1], state.AreaArmingState, state.AlarmMask, new List<Alarm>(state.Alarms.Select(x => new Alarm() { AlarmType = x }))));
                         }
                         AreaStateList = null;
                     }

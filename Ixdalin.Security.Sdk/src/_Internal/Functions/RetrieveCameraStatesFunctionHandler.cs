@@ -62,8 +62,8 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
 
             // A decoded reply that is not a ConfiguredItemsReply makes the next line throw
             // NullReferenceException.
-            var cameraStatesReply = await command.DecodeReply().ConfigureAwait(false) as ConfiguredItemsReply;
-            result.ConfiguredCameras = cameraStatesReply.ConfiguredItems;
+            var configuredCamerasReply = await command.DecodeReply().ConfigureAwait(false) as ConfiguredItemsReply;
+            result.ConfiguredCameras = configuredCamerasReply.ConfiguredItems;
 
             Log.Info($"[{function.TransactionId}]: <{command.SessionId}> Found configured cameras: {string.Join(",", result.ConfiguredCameras)}");
 

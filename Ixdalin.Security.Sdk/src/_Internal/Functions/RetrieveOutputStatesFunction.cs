@@ -38,12 +38,12 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             var replyQueue = _replyQueueFactory.GetReplyQueue();
 
             Log.Info($"[{function.TransactionId}]: Handle RetrieveOutputStatesFunction with ReplyQueue [{replyQueue.QueueNumber}]");
-            var aCommand = _commandFactory.MakeConfiguredOutputsCommand();
-            aCommand.ReplyQueue = replyQueue;
+            var configuredOutputsCommand = _commandFactory.MakeConfiguredOutputsCommand();
+            configuredOutputsCommand.ReplyQueue = replyQueue;
             // The "a" and "b" suffixes separate the two commands of one transaction in the logs.
-            aCommand.TransactionId = function.TransactionId + "a";
-            Log.Info($"[{aCommand.TransactionId}]: Sending to {aCommand.CommandDescription} Request queue");
-            await _requestQueue.SendAsync(aCommand, _cancellationTokenFactory.GetCancellationToken())
+            configuredOutputsCommand.TransactionId = function.TransactionId + "a";
+            Log.Info($"[{configuredOutputsCommand.TransactionId}]: Sending to {configuredOutputsCommand.CommandDescription} Request queue");
+            await _requestQueue.SendAsync(configuredOutputsCommand, _cancellationTokenFactory.GetCancellationToken())
                 .ConfigureAwait(false);
 
             var commandFromReplyQueue =
@@ -66,7 +66,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             // Assumes a succeeded reply decodes to ConfiguredItemsReply; any other type makes the
             // cast yield null and this line throw.
             var configuredOutputs = decodedFirstReply.ConfiguredItems;
-            Log.Info($"[{aCommand.TransactionId}]: Found configured outputs: {string.Join(",", configuredOutputs)}");
+            Log.Info($"[{configuredOutputsCommand.TransactionId}]: Found configured outputs: {string.Join(",", configuredOutputs)}");
             outputStateReply.NewConfiguredOutputs = configuredOutputs;
             // With nothing configured, no second command is sent and the reply carries only the
             // empty list.

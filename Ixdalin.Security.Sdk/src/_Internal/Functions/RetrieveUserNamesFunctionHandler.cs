@@ -50,7 +50,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
         {
             var queue = _replyQueueFactory.GetReplyQueue();
 
-            var transactionId = 0;
+            var batchNumber = 0;
             // A command is made before the loop only so the log below has a session id.
             ICommand command = _commandFactory.MakeUserNamesCommand(0);
 
@@ -68,7 +68,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
                 command.ReplyQueue = queue;
                 // Each batch gets its own suffixed id, e.g. "42-1", "42-2", so the log lines of
                 // one call can be matched up.
-                command.TransactionId = function.TransactionId + $"-{++transactionId}";
+                command.TransactionId = function.TransactionId + $"-{++batchNumber}";
 
                 Log.Info($"<{command.SessionId}> Sending {command.CommandDescription} starting at user {userNumber} to Request queue");
 

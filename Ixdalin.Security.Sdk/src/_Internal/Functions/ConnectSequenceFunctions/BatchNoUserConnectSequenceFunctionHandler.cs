@@ -52,16 +52,16 @@ namespace Ixdalin.Security.Sdk._Internal.Functions.ConnectSequenceFunctions
             // paired.
             connectCommand.ReplyQueue = replyQueue;
             await _requestQueue.SendAsync(connectCommand, _cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
-            var sentCommand = await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
+            var receivedCommand = await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
 
-            Log.Info(String.Format("<{0}> Decoding connect reply", sentCommand.SessionId));
-            var connectReply = await sentCommand.DecodeReply().ConfigureAwait(false) as CommandReply;
+            Log.Info(String.Format("<{0}> Decoding connect reply", receivedCommand.SessionId));
+            var connectReply = await receivedCommand.DecodeReply().ConfigureAwait(false) as CommandReply;
 
             // A missing reply, command or ActionResult is treated as a login failure before the
             // result value is read.
             if (connectReply == null || connectReply.Command == null || !connectReply.Command.ActionResult.HasValue)
             {
-                throw new SdKException(String.Format("<{0}> Failed to login to application protocol. ConnectReply is null", sentCommand.SessionId));
+                throw new SdKException(String.Format("<{0}> Failed to login to application protocol. ConnectReply is null", receivedCommand.SessionId));
             }
 
             var actionResult = connectReply.Command.ActionResult;
@@ -89,9 +89,9 @@ namespace Ixdalin.Security.Sdk._Internal.Functions.ConnectSequenceFunctions
             var panelTimeCommand = _commandFactory.MakeGetPanelTimeCommand();
             panelTimeCommand.ReplyQueue = replyQueue;
             await _requestQueue.SendAsync(panelTimeCommand, _cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
-            sentCommand = await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
+            receivedCommand = await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
             // The decoded reply is cast straight to DateTime; a reply of another type throws here.
-            connectedInfo.PanelTimeAtLogin = (DateTime)(await sentCommand.DecodeReply().ConfigureAwait(false));
+            connectedInfo.PanelTimeAtLogin = (DateTime)(await receivedCommand.DecodeReply().ConfigureAwait(false));
             return connectedInfo;
         }
 
@@ -119,13 +119,13 @@ namespace Ixdalin.Security.Sdk._Internal.Functions.ConnectSequenceFunctions
             {
                 // The previous reply bytes are copied and carried into the next command, so each
                 // batch request builds on the data already received.
-                var tempData = new byte[batchCommand.ReplyBytes.Length];
-                batchCommand.ReplyBytes.CopyTo(tempData, 0);
+                var previousReplyBytes = new byte[batchCommand.ReplyBytes.Length];
+                batchCommand.ReplyBytes.CopyTo(previousReplyBytes, 0);
                 // The next request is numbered by the responses received so far, e.g. after 2
                 // responses it asks with 2.
                 batchCommand = _commandFactory.MakeBatchConfiguredItemCommand(batchCommand.NumberOfResponses);
                 batchCommand.ReplyQueue = replyQueue;
-                batchCommand.ReplyBytes = tempData;
+                batchCommand.ReplyBytes = previousReplyBytes;
                 await _requestQueue.SendAsync(batchCommand, cancellationToken).ConfigureAwait(false);
                 Log.Info(String.Format("Waiting for {0}", batchCommand));
                 batchCommand = await replyQueue.ReceiveAsync(cancellationToken).ConfigureAwait(false);
