@@ -34,16 +34,16 @@ namespace Ixdalin.Security.Sdk._Internal.AutoMapping
         {
             var intList = new List<int>();
 
-            for (var bit = 0; bit < byteArray.Length; bit++)
+            for (var byteIndex = 0; byteIndex < byteArray.Length; byteIndex++)
             {
-                if ((byteArray[bit] & 0x80) == 0x80) intList.Add((bit * 8) + 1);
-                if ((byteArray[bit] & 0x40) == 0x40) intList.Add((bit * 8) + 2);
-                if ((byteArray[bit] & 0x20) == 0x20) intList.Add((bit * 8) + 3);
-                if ((byteArray[bit] & 0x10) == 0x10) intList.Add((bit * 8) + 4);
-                if ((byteArray[bit] & 0x08) == 0x08) intList.Add((bit * 8) + 5);
-                if ((byteArray[bit] & 0x04) == 0x04) intList.Add((bit * 8) + 6);
-                if ((byteArray[bit] & 0x02) == 0x02) intList.Add((bit * 8) + 7);
-                if ((byteArray[bit] & 0x01) == 0x01) intList.Add((bit * 8) + 8);
+                if ((byteArray[byteIndex] & 0x80) == 0x80) intList.Add((byteIndex * 8) + 1);
+                if ((byteArray[byteIndex] & 0x40) == 0x40) intList.Add((byteIndex * 8) + 2);
+                if ((byteArray[byteIndex] & 0x20) == 0x20) intList.Add((byteIndex * 8) + 3);
+                if ((byteArray[byteIndex] & 0x10) == 0x10) intList.Add((byteIndex * 8) + 4);
+                if ((byteArray[byteIndex] & 0x08) == 0x08) intList.Add((byteIndex * 8) + 5);
+                if ((byteArray[byteIndex] & 0x04) == 0x04) intList.Add((byteIndex * 8) + 6);
+                if ((byteArray[byteIndex] & 0x02) == 0x02) intList.Add((byteIndex * 8) + 7);
+                if ((byteArray[byteIndex] & 0x01) == 0x01) intList.Add((byteIndex * 8) + 8);
             }
 
             return intList;

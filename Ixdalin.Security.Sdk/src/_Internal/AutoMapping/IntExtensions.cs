@@ -19,13 +19,13 @@ namespace Ixdalin.Security.Sdk._Internal.AutoMapping
             var maxSize = ((intList.Max() - 1) / 8) + 1; // ((m-1)/n)+1 = number of groups of size n required when m is known
             var byteArray = new byte[maxSize];
 
-            foreach (var pointNumber in intList)
+            foreach (var number in intList)
             {
-                int offset;
-                byte bit;
-                GetByteBitmaskForOffset(pointNumber, out offset, out bit);
+                int byteNumber;
+                byte bitmask;
+                GetByteBitmaskForOffset(number, out byteNumber, out bitmask);
 
-                byteArray[offset] = (byte) (byteArray[offset] | bit);
+                byteArray[byteNumber] = (byte) (byteArray[byteNumber] | bitmask);
             }
 
             return byteArray;

@@ -30,6 +30,6 @@ namespace Ixdalin.Security.Sdk._Internal.Interfaces {
     /// Contravariant in TOperation; HandleAsync completes without a value.
     /// </summary>
     public interface IOperationHandler<in TOperation> {
-        Task HandleAsync(TOperation function);
+        Task HandleAsync(TOperation operation);
     }
 }

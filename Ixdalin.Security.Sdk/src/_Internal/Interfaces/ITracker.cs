@@ -43,7 +43,7 @@ namespace Ixdalin.Security.Sdk._Internal.Interfaces {
         /// <summary>
         /// Records both the physical status and the logical fault state of a point.
         /// </summary>
-        PointExtendedStatesChangeset SetSinglePointExtendedStatus(int pointNumber, PointStatuses pointStatus, PointFaultStates logicalPointStatus);
+        PointExtendedStatesChangeset SetSinglePointExtendedStatus(int pointNumber, PointStatuses pointStatus, PointFaultStates pointFaultState);
         /// <summary>
         /// Applies new area alarms and clears the alarm types that were removed.
         /// </summary>

@@ -64,11 +64,11 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
                 // receives must stay strictly in turn.
                 replyQueue = _replyQueueFactory.GetReplyQueue();
                 Log.Info($"<{operation.SessionId}> Handle CycleSubscriptionsOperation with ReplyQueue [{replyQueue.QueueNumber}]");
-                var BatchConfigureItemConfigurationBytes = await GetConfiguredItems(replyQueue).ConfigureAwait(false);
+                var configuredItems = await GetConfiguredItems(replyQueue).ConfigureAwait(false);
 
                 // remove missing points and areas
-                var pointsChangeset = _tracker.RemoveMissingConfiguredPoints(BatchConfigureItemConfigurationBytes[4].PositiveIndexes());
-                var areasChangeset = _tracker.RemoveMissingConfiguredAreas(BatchConfigureItemConfigurationBytes[0].PositiveIndexes());
+                var pointsChangeset = _tracker.RemoveMissingConfiguredPoints(configuredItems[4].PositiveIndexes());
+                var areasChangeset = _tracker.RemoveMissingConfiguredAreas(configuredItems[0].PositiveIndexes());
 
                 Log.Info($"<{operation.SessionId}> Publishing PointRemovedEvent for points {string.Join(",", pointsChangeset.RemovedPointNumbers)}");
                 // Publish one removal event per item, after the tracker has already dropped it.
@@ -84,13 +84,13 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
                 }
 
                 // reset subscriptions
-                var cyclePanelCharacteristicsService = await _panelCharacteristicsServiceFactory.Make();
+                var panelCharacteristicsService = await _panelCharacteristicsServiceFactory.Make();
                 // Use the highest format number the panel supports for this command; Max throws if
                 // the panel reports no formats, and that surfaces as an SdKException.
-                var cycleFormat = cyclePanelCharacteristicsService.GetSupportedFormatsForCommand(CommandCodes.RequestSubscriptions).Max(x => x.FormatNumber);
+                var formatNumber = panelCharacteristicsService.GetSupportedFormatsForCommand(CommandCodes.RequestSubscriptions).Max(x => x.FormatNumber);
 
-                Log.Info($"RequestSubbcriiptions using format #: {cycleFormat}");
-                getSubscriptions = _commandFactory.MakeRequestSubscriptionsCommand(cycleFormat);
+                Log.Info($"RequestSubbcriiptions using format #: {formatNumber}");
+                getSubscriptions = _commandFactory.MakeRequestSubscriptionsCommand(formatNumber);
                 getSubscriptions.ReplyQueue = replyQueue;
                 // Transaction ids tell the two round trips of this operation apart in the queue.
                 getSubscriptions.TransactionId = "CycleSubs.a";
@@ -148,34 +148,33 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
         {
             var cancellationToken = _cancellationTokenFactory.GetCancellationToken();
 
-            var getConfiguredItems = _commandFactory.MakeBatchConfiguredItemCommand(0);
-            getConfiguredItems.ReplyQueue = replyQueue;
-            await _requestQueue.SendAsync(getConfiguredItems, cancellationToken).ConfigureAwait(false);
+            var batchCommand = _commandFactory.MakeBatchConfiguredItemCommand(0);
+            batchCommand.ReplyQueue = replyQueue;
+            await _requestQueue.SendAsync(batchCommand, cancellationToken).ConfigureAwait(false);
 
-            Log.Info($"Waiting for {getConfiguredItems}");
-            getConfiguredItems = await replyQueue.ReceiveAsync(cancellationToken).ConfigureAwait(false);
+            Log.Info($"Waiting for {batchCommand}");
+            batchCommand = await replyQueue.ReceiveAsync(cancellationToken).ConfigureAwait(false);
 
             // The panel answers the batch request in pieces, so keep asking until five responses
             // have arrived; each follow-up is built with the count received so far.
-            while (getConfiguredItems.NumberOfResponses < 5)
+            while (batchCommand.NumberOfResponses < 5)
             {
                 // Copy the reply bytes collected so far into the next command so the final decode
                 // sees every piece, not just the last one.
-                var myBytes = new byte[getConfiguredItems.ReplyBytes.Length]; 
-                getConfiguredItems.ReplyBytes.CopyTo(myBytes, 0);
-                getConfiguredItems = _commandFactory.MakeBatchConfiguredItemCommand(getConfiguredItems.NumberOfResponses);
-                getConfiguredItems.ReplyQueue = replyQueue;
-                getConfiguredItems.ReplyBytes = myBytes;
-                await _requestQueue.SendAsync(getConfiguredItems, cancellationToken).ConfigureAwait(false);
+                var previousReplyBytes = new byte[batchCommand.ReplyBytes.Length]; 
+                batchCommand.ReplyBytes.CopyTo(previousReplyBytes, 0);
+                batchCommand = _commandFactory.MakeBatchConfiguredItemCommand(batchCommand.NumberOfResponses);
+                batchCommand.ReplyQueue = replyQueue;
+                batchCommand.ReplyBytes = previousReplyBytes;
+                await _requestQueue.SendAsync(batchCommand, cancellationToken).ConfigureAwait(false);
 
-                Log.Info($"Waiting for {getConfiguredItems}");
-                getConfiguredItems = await replyQueue.ReceiveAsync(cancellationToken).ConfigureAwait(false);
+                Log.Info($"Waiting for {batchCommand}");
+                batchCommand = await replyQueue.ReceiveAsync(cancellationToken).ConfigureAwait(false);
             }
 
             // The decoded list is expected to hold at least five bit arrays, because index 4 and
             // index 0 are read by the caller.
-            var configuredItems = (await getConfiguredItems.DecodeReply().ConfigureAwait(false)) as List<BitArray>;
-            return configuredItems;
+            return (await batchCommand.DecodeReply().ConfigureAwait(false)) as List<BitArray>;
         }
     }
 }

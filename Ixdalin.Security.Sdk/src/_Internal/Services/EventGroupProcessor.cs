@@ -58,9 +58,9 @@ namespace Ixdalin.Security.Sdk._Internal.Services
         /// </summary>
         public async Task ProcessPanelInitiatedEventGroupsAsync(List<PanelInitiatedEventGroup> eventGroups)
         {
-            foreach (var pieReply in eventGroups)
+            foreach (var eventGroup in eventGroups)
             {
-                var pieType = pieReply.PanelInitiatedEventType.Id; 
+                var pieType = eventGroup.PanelInitiatedEventType.Id; 
                 
                 switch (pieType)
                 {
@@ -73,7 +73,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                         var functionHandler = _functionHandlerFactory.CreateNewRetrieveAlarmMemoryDetailFunctionHandler();
                         var areaAlarms = new List<AreaAlarm>();
                         var alarmTypes = new List<AlarmTypes>();
-                        foreach (var entry in pieReply.Entries)
+                        foreach (var entry in eventGroup.Entries)
                         {
                             var alarmType = (AlarmTypes)entry[0];
                             // The count is big-endian across bytes 1 and 2. For example, 0x01 and
@@ -88,8 +88,8 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                                 // One handler instance serves every alarm type in this group. The
                                 // transaction id is the same fixed text on every request.
                                 var function = new RetrieveAlarmMemoryDetailFunction {AlarmType = alarmType, TransactionId = "PIE1" };
-                                var retrieveMemberIdsResult = await functionHandler.HandleAsync(function).ConfigureAwait(false);
-                                alarmEventDetails = retrieveMemberIdsResult.AlarmEventDetails;
+                                var alarmMemoryDetailReply = await functionHandler.HandleAsync(function).ConfigureAwait(false);
+                                alarmEventDetails = alarmMemoryDetailReply.AlarmEventDetails;
                                 // Each detail line becomes an area alarm tagged with the alarm
                                 // type being processed. The tracker diff below then sees every
                                 // active alarm across all types at once.
@@ -134,7 +134,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                     case 2:
                         Log.Info($"<{_sessionId}> - Processing PIE 2 (Live Event Log");
                         if (_requestedEvents.All(x => x.PanelEvent != PanelEvents.EventLogEntries)) break;
-                        foreach (var entry in pieReply.Entries)
+                        foreach (var entry in eventGroup.Entries)
                         {
                             // A live-log entry needs at least the 25-byte fixed header. Shorter or
                             // null entries are logged and skipped so the fixed-offset reads below
@@ -182,7 +182,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                     case 4:
                         Log.Info($"<{_sessionId}> - Processing PIE 4 (Area Arm state changes");
                         if (_requestedEvents.All(x => x.PanelEvent != PanelEvents.AreaAndPointStateChanges)) break;
-                        foreach (var entry in pieReply.Entries)
+                        foreach (var entry in eventGroup.Entries)
                         {
                             // The arming state is cast straight from byte 2, so the panel's byte
                             // values must line up with the enum values.
@@ -226,7 +226,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                     case 5:
                         Log.Info($"<{_sessionId}> - Processing PIE 5 (Area Ready state changes");
                         if (_requestedEvents.All(x => x.PanelEvent != PanelEvents.AreaAndPointStateChanges)) break;
-                        foreach (var entry in pieReply.Entries)
+                        foreach (var entry in eventGroup.Entries)
                         {
                             var areaNumber = entry[0] * 256 + entry[1];
                             // Any non-zero byte means the area is ready to arm.
@@ -263,7 +263,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                     case 6:
                         Log.Info($"<{_sessionId}> - Processing PIE 6 (Output state changes");
                         if (_requestedEvents.All(x => x.PanelEvent != PanelEvents.OutputStateChanges)) break;
-                        foreach (var entry in pieReply.Entries)
+                        foreach (var entry in eventGroup.Entries)
                         {
                             var outputNumber = entry[0] * 256 + entry[1];
                             // Any non-zero byte means the output is on.
@@ -299,7 +299,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                     case 7:
                         Log.Info($"<{_sessionId}> - Processing PIE 7 (Point state changes");
                         if (_requestedEvents.All(x => x.PanelEvent != PanelEvents.AreaAndPointStateChanges)) break;
-                        foreach (var entry in pieReply.Entries)
+                        foreach (var entry in eventGroup.Entries)
                         {
                             var pointNumber = entry[0] * 256 + entry[1];
                             // The point status is cast directly from byte 2. The fault state is
@@ -315,9 +315,9 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                                 {
                                     var change = stateChanges.ChangedPointStates.First();
                                     Log.Info($"PIE: <{_sessionId}> - Received point state changed: {change}");
-                                    var pevent = new PointStateChangedEvent(_sessionId, pointNumber, change.PreviousPointFaultState, change.PreviousPointStatus, change.NewPointFaultState, change.NewPointStatus);
-                                    _messageBus.Publish(pevent);
-                                    Log.Info($"PIE: <{_sessionId}> - PointStateChangedEvent published: {pevent}");
+                                    var pointStateChangedEvent = new PointStateChangedEvent(_sessionId, pointNumber, change.PreviousPointFaultState, change.PreviousPointStatus, change.NewPointFaultState, change.NewPointStatus);
+                                    _messageBus.Publish(pointStateChangedEvent);
+                                    Log.Info($"PIE: <{_sessionId}> - PointStateChangedEvent published: {pointStateChangedEvent}");
                                 }
                                 if (stateChanges.NewPoints.Any())
                                 {
@@ -336,7 +336,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                     case 8:
                         Log.Info($"<{_sessionId}> - Processing PIE 8 (Door state changes");
                         if (_requestedEvents.All(x => x.PanelEvent != PanelEvents.DoorStateChanges)) break;
-                        foreach (var entry in pieReply.Entries)
+                        foreach (var entry in eventGroup.Entries)
                         {
                             var doorNumber = entry[0] * 256 + entry[1];
                             var state = entry[2].ToDoorMode();
@@ -349,9 +349,9 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                                 {
                                     var change = stateChanges.ChangedDoorStates.First();
                                     Log.Info($"<{_sessionId}> - Received door state change: {change}");
-                                    var dsce = new DoorStateChangedEvent(_sessionId, doorNumber, change.PreviousDoorState, change.NewDoorState);
-                                    _messageBus.Publish(new DoorStateChangedEvent(_sessionId, doorNumber, change.PreviousDoorState, change.NewDoorState));
-                                    Log.Info($"PIE: <{_sessionId}> - DoorStateChangeEvent published: {dsce}");
+                                    var doorStateChangedEvent = new DoorStateChangedEvent(_sessionId, doorNumber, change.PreviousDoorState, change.NewDoorState);
+                                    _messageBus.Publish(doorStateChangedEvent);
+                                    Log.Info($"PIE: <{_sessionId}> - DoorStateChangeEvent published: {doorStateChangedEvent}");
                                 }
                                 if (stateChanges.NewDoors.Any())
                                 {
@@ -372,13 +372,13 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                             // Extended point entries are processed without checking the requested
                             // events. Bytes 0-6 and 9 are read, so each entry needs at least 10
                             // bytes.
-                            foreach (var entry in pieReply.Entries)
+                            foreach (var entry in eventGroup.Entries)
                             {
                                 var pointNumber = entry[0] * 256 + entry[1];
                                 var pointStatus = (PointStatuses)entry[2];
                                 var areaNumber = entry[3] * 256 + entry[4];
                                 bool isBypassable = entry[5] != 0;
-                                int logicalState = entry[6];
+                                int pointCode = entry[6];
                                 // Any status other than Normal counts as faulted.
                                 bool isFaulted = pointStatus != PointStatuses.Normal;
                                 // If either of the two low bits in byte 9 is set, the point is
@@ -393,7 +393,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
 
                                 // The byte 6 value is logged under the name pointCode, and the
                                 // derived fault state under logicalState.
-                                Log.Info($"<{_sessionId}> - Setting point {pointNumber} to {pointStatus}; bypassable:{isBypassable}; bypassed: {isBypassed}; faulted: {isFaulted}; area:{areaNumber}; pointCode:{logicalState}; logicalState:{pointFaultState}");
+                                Log.Info($"<{_sessionId}> - Setting point {pointNumber} to {pointStatus}; bypassable:{isBypassable}; bypassed: {isBypassed}; faulted: {isFaulted}; area:{areaNumber}; pointCode:{pointCode}; logicalState:{pointFaultState}");
 
                                 try
                                 {
@@ -405,9 +405,9 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                                     {
                                         var change = stateChanges.ChangedPointStates.First();
                                         Log.Info($"PIE: <{_sessionId}> - Received point state changed: {change}");
-                                        var pevent = new PointStateChangedEvent(_sessionId, pointNumber, change.PreviousPointFaultState, change.PreviousPointStatus, change.NewPointFaultState, change.NewPointStatus);
-                                        _messageBus.Publish(pevent);
-                                        Log.Info($"PIE: <{_sessionId}> - PointStateChangedEvent published: {pevent}");
+                                        var pointStateChangedEvent = new PointStateChangedEvent(_sessionId, pointNumber, change.PreviousPointFaultState, change.PreviousPointStatus, change.NewPointFaultState, change.NewPointStatus);
+                                        _messageBus.Publish(pointStateChangedEvent);
+                                        Log.Info($"PIE: <{_sessionId}> - PointStateChangedEvent published: {pointStateChangedEvent}");
                                     }
                                     if (stateChanges.NewPoints.Any())
                                     {
@@ -426,7 +426,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                         default:
                         // Event codes with no branch, such as 9-11, are logged by id and name and
                         // otherwise ignored.
-                        Log.Info($"<{_sessionId}> - Not processing PIE code {pieReply.PanelInitiatedEventType.Id} ({pieReply.PanelInitiatedEventType.Name})");
+                        Log.Info($"<{_sessionId}> - Not processing PIE code {eventGroup.PanelInitiatedEventType.Id} ({eventGroup.PanelInitiatedEventType.Name})");
                         break;
                 }
             }

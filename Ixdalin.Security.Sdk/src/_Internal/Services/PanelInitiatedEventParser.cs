@@ -33,12 +33,12 @@ namespace Ixdalin.Security.Sdk._Internal.Services
             List<PanelInitiatedEventGroup> panelInitiatedEventGroups = new List<PanelInitiatedEventGroup>();
             while (dataBuffer.Any())
             {
-                byte entityType = dataBuffer.First();
-                Log.Info($"Parsing PIE Type {entityType}");
+                byte eventTypeId = dataBuffer.First();
+                Log.Info($"Parsing PIE Type {eventTypeId}");
                 var panelInitiatedEventGroup = new PanelInitiatedEventGroup();
                 // An unknown type yields null here but only throws once an entry is read, so a
                 // group with a zero entry count and an unknown type is still added.
-                panelInitiatedEventGroup.PanelInitiatedEventType = Enumeration.FindByValue<PanelInitiatedEventTypes>(entityType);
+                panelInitiatedEventGroup.PanelInitiatedEventType = Enumeration.FindByValue<PanelInitiatedEventTypes>(eventTypeId);
                 if (dataBuffer.Length < 2)
                 {
                     throw new InvalidOperationException("A panel initiated event group header is incomplete.");
@@ -49,7 +49,7 @@ namespace Ixdalin.Security.Sdk._Internal.Services
                 {
                     if (panelInitiatedEventGroup.PanelInitiatedEventType == null)
                     {
-                        throw new InvalidOperationException($"Unknown panel initiated event type {entityType}.");
+                        throw new InvalidOperationException($"Unknown panel initiated event type {eventTypeId}.");
                     }
                     int numberOfBytesInEntry = panelInitiatedEventGroup.PanelInitiatedEventType.BytesPerEntry;
                     if (panelInitiatedEventGroup.PanelInitiatedEventType.IsVariableLength)

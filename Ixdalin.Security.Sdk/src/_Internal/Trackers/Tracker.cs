@@ -326,14 +326,14 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
             // Snapshot taken before any change, used as the "previous" side of each change. It
             // copies each area's alarm list, because the lists in _lastAreaStates are changed in
             // place below. The Alarm objects themselves are shared, not copied.
-            List<AreaState> cache = new List<AreaState>();
+            List<AreaState> previousAreaStates = new List<AreaState>();
 
             lock (Locker)
             {
                 //keep a copy of the previous states
                 foreach (AreaState areaState in _lastAreaStates)
                 {
-                    cache.Add(new AreaState(areaState.AreaNumber, areaState.IsReady, areaState.AreaArmingState, areaState.AlarmMask, new List<Alarm>(areaState.Alarms)));
+                    previousAreaStates.Add(new AreaState(areaState.AreaNumber, areaState.IsReady, areaState.AreaArmingState, areaState.AlarmMask, new List<Alarm>(areaState.Alarms)));
                 }
 
                 //init the scorecard
@@ -484,7 +484,7 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                     areaStatesChangeset.ChangedAlarmStates.Add(new AreaAlarmStateChange()
                     {
                         AreaNumber = areaNumber,
-                        PreviousAreaAlarmState = cache.Single(x => x.AreaNumber == areaNumber).Alarms,
+                        PreviousAreaAlarmState = previousAreaStates.Single(x => x.AreaNumber == areaNumber).Alarms,
                         NewAreaAlarmState = _lastAreaStates.Single(x => x.AreaNumber == areaNumber).Alarms
                     });
                     Log.Info($"<{_sessionId}> - Tracker changed area alarms from Alarm PIE - area: {areaNumber}");
@@ -651,7 +651,7 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
         /// <returns>OutputStatesChangeset.</returns>
         public OutputStatesChangeset SetSingleOutputStateChange(int outputNumber, bool isOn)
         {
-            OutputStatesChangeset newStatesChangeset = new OutputStatesChangeset();
+            OutputStatesChangeset outputStatesChangeset = new OutputStatesChangeset();
 
             lock (Locker)
             {
@@ -663,7 +663,7 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                     currentOutputState = new OutputState(outputNumber, isOn);
                     _lastOutputStates.Add(currentOutputState);
                     _lastOutputConfigs.Add(outputNumber);
-                    newStatesChangeset.NewOutputs.Add(currentOutputState);
+                    outputStatesChangeset.NewOutputs.Add(currentOutputState);
                     Log.Info($"<{_sessionId}> - Added Output {outputNumber} with state {isOn}");
                 }
                 else
@@ -671,7 +671,7 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                     // The change entry carries only the new on/off value, so no previous value is
                     // recorded for outputs.
                     currentOutputState.IsOn = isOn;
-                    newStatesChangeset.ChangedOutputStates.Add(new OutputStateChange
+                    outputStatesChangeset.ChangedOutputStates.Add(new OutputStateChange
                     {
                         Number = outputNumber,
                         IsOn = isOn
@@ -679,7 +679,7 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                 }
             }
 
-            return newStatesChangeset;
+            return outputStatesChangeset;
         }
 
         /// <summary>
@@ -732,9 +732,9 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
         /// </summary>
         /// <param name="pointNumber">The point number.</param>
         /// <param name="pointStatus">The point status.</param>
-        /// <param name="logicalPointStatus">The logical point status.</param>
+        /// <param name="pointFaultState">The point fault state.</param>
         /// <returns>PointExtendedStatesChangeset.</returns>
-        public PointExtendedStatesChangeset SetSinglePointExtendedStatus(int pointNumber, PointStatuses pointStatus, PointFaultStates logicalPointStatus)
+        public PointExtendedStatesChangeset SetSinglePointExtendedStatus(int pointNumber, PointStatuses pointStatus, PointFaultStates pointFaultState)
         {
             PointExtendedStatesChangeset changeset = new PointExtendedStatesChangeset();
             lock (Locker)
@@ -742,7 +742,7 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                 PointState currentPointState = _lastPointStates.FirstOrDefault(x => x.Number == pointNumber);
                 if (currentPointState == null)
                 {
-                    currentPointState = new PointState(pointNumber, logicalPointStatus, pointStatus);
+                    currentPointState = new PointState(pointNumber, pointFaultState, pointStatus);
                     _lastPointStates.Add(currentPointState);
                     changeset.NewPoints.Add(currentPointState);
                     Log.Info($"<{_sessionId}> - Added Point {pointNumber}: {currentPointState.PointStatus}");
@@ -757,14 +757,14 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
 
                     //change current state
                     currentPointState.PointStatus = pointStatus;
-                    currentPointState.PointFaultState = logicalPointStatus;
+                    currentPointState.PointFaultState = pointFaultState;
 
                     changeset.ChangedPointStates.Add(new PointStateChange
                     {
                         Number = pointNumber,
                         PreviousPointFaultState = previousPointFaultState,
                         PreviousPointStatus = previousPointStatus,
-                        NewPointFaultState = logicalPointStatus,
+                        NewPointFaultState = pointFaultState,
                         NewPointStatus = pointStatus
                     });
                 }

@@ -48,10 +48,10 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
             IPanelInitiatedEventParser panelInitiatedEventParser,
             IEventGroupProcessor eventGroupProcessor,
             TransportThresholds transportThresholds,
-            ISessionInfoProvider sessionInfoIdProvider
+            ISessionInfoProvider sessionInfoProvider
             )
         {
-            _sessionId = sessionInfoIdProvider.SessionInfo.Id;
+            _sessionId = sessionInfoProvider.SessionInfo.Id;
             _transportProvider = transportProvider;
             // The handler reads _messageBus when it runs, not now, so assigning the field further
             // down is enough as long as the event cannot fire during construction.
