@@ -33,7 +33,7 @@ namespace Ixdalin.Security.Sdk
 
             var handler = _functionHandlerFactory.CreateNewRetrieveDoorStatesFunctionHandler();
             
-            Log.Info((object)string.Format("<{0}> - Executing UpdateDoorStatusFunction", _sessionId));
+            Log.Info(string.Format("<{0}> - Executing UpdateDoorStatusFunction", _sessionId));
             var reply = await handler.HandleAsync(retrieveDoorStatesFunction).ConfigureAwait(false);
 
             // If the session was cancelled while the read was in flight, the reply is dropped
@@ -44,11 +44,11 @@ namespace Ixdalin.Security.Sdk
             }
 
             var actionResult = reply.Command.ActionResult;
-            // Any action result other than 255 counts as a failed read, including a null result,
+            // Any action result other than Success counts as a failed read, including a null result,
             // which the check also treats as failure.
-            if (actionResult != (ActionResults)255)
+            if (actionResult != ActionResults.Success)
             {
-                Log.Error((object)string.Format("<{0}> - UpdateDoorStates failed: {1}", (object)this._sessionId, (object)reply.Command.ActionResult));
+                Log.Error(string.Format("<{0}> - UpdateDoorStates failed: {1}", this._sessionId, reply.Command.ActionResult));
                 // A null result is published as the enum's default value, so subscribers get a
                 // value, not null.
                 this._messageBus.Publish(new OperationFailedEvent("UpdateDoorStates", this._sessionId, actionResult.GetValueOrDefault(), reply.ToString(), ""));
@@ -56,7 +56,7 @@ namespace Ixdalin.Security.Sdk
             }
             else
             {
-                Log.Info((object)string.Format("{0}: <{1}> - Retrieved door states {2}", transactionId, (object)this._sessionId, (object)string.Join(",", reply.NewDoorStates.Select(x=> x.DoorNumber))));
+                Log.Info(string.Format("{0}: <{1}> - Retrieved door states {2}", transactionId, this._sessionId, string.Join(",", reply.NewDoorStates.Select(x=> x.DoorNumber))));
                 // The tracker compares these states with what it holds from the previous read, so
                 // every successful read feeds the next comparison.
                 var changeSet = _tracker.DetermineChangedDoorStates(reply.NewDoorStates);
@@ -64,9 +64,9 @@ namespace Ixdalin.Security.Sdk
                 // Each set of events is published in parallel, so subscribers may get events in
                 // any order within a set and must tolerate concurrent calls. The three sets still
                 // run one after another: all changes, then all additions, then all removals.
-                Parallel.ForEach<DoorStateChange>((IEnumerable<DoorStateChange>)changeSet.ChangedDoorStates, (Action<DoorStateChange>)(change => _messageBus.Publish(new DoorStateChangedEvent(_sessionId, change.DoorNumber, change.PreviousDoorState, change.NewDoorState))));
-                Parallel.ForEach(changeSet.NewDoors, (Action<DoorState>) (newDoor => _messageBus.Publish(new DoorAddedEvent(_sessionId, newDoor.DoorNumber, newDoor.DoorMode))));
-                Parallel.ForEach(changeSet.RemovedDoorNumbers, (Action<int>) (doorNumber => _messageBus.Publish(new DoorRemovedEvent(_sessionId, doorNumber))));
+                Parallel.ForEach(changeSet.ChangedDoorStates, change => _messageBus.Publish(new DoorStateChangedEvent(_sessionId, change.DoorNumber, change.PreviousDoorState, change.NewDoorState)));
+                Parallel.ForEach(changeSet.NewDoors, newDoor => _messageBus.Publish(new DoorAddedEvent(_sessionId, newDoor.DoorNumber, newDoor.DoorMode)));
+                Parallel.ForEach(changeSet.RemovedDoorNumbers, doorNumber => _messageBus.Publish(new DoorRemovedEvent(_sessionId, doorNumber)));
             }
         }
 
@@ -84,7 +84,7 @@ namespace Ixdalin.Security.Sdk
 
             var handler = _functionHandlerFactory.CreateNewRetrieveOutputStatesFunctionHandler();
 
-            Log.Info((object)string.Format("<{0}> - Executing RetrieveOutputStatesFunction", _sessionId));
+            Log.Info(string.Format("<{0}> - Executing RetrieveOutputStatesFunction", _sessionId));
             var reply = await handler.HandleAsync(retrieveOutputStatesFunction).ConfigureAwait(false);
 
             if (this._cancellationToken.IsCancellationRequested)
@@ -95,13 +95,13 @@ namespace Ixdalin.Security.Sdk
             var actionResult = reply.Command.ActionResult;
             if (actionResult != ActionResults.Success)
             {
-                Log.Error((object)string.Format("<{0}> - UpdateOutputStates failed: {1}", (object)this._sessionId, (object)reply.Command.ActionResult));
+                Log.Error(string.Format("<{0}> - UpdateOutputStates failed: {1}", this._sessionId, reply.Command.ActionResult));
                 this._messageBus.Publish(new OperationFailedEvent("UpdateOutputStates", this._sessionId, actionResult.GetValueOrDefault(), reply.ToString(), ""));
                 return;
             }
             else
             {
-                Log.Info((object)string.Format("{0}: <{1}> - Retrieved output states {2}", transactionId, (object)this._sessionId, (object)string.Join(",", reply.NewConfiguredOutputs)));
+                Log.Info(string.Format("{0}: <{1}> - Retrieved output states {2}", transactionId, this._sessionId, string.Join(",", reply.NewConfiguredOutputs)));
                 // With no output configured the handler sends no state query and leaves the states
                 // null; every output the tracker knew is then removed.
                 var changeSet = _tracker.DetermineChangedOutputStates(reply.NewConfiguredOutputs, reply.NewOutputStates ?? new List<OutputState>());
@@ -118,23 +118,22 @@ namespace Ixdalin.Security.Sdk
         /// </summary>
         private async void OperationOnAreaAsync(ArmAreasCommand armAreasCommand)
         {
-            Log.Info((object)string.Format("Instance {0}: <{1}> - Set Areas {2} to {3}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)armAreasCommand.AreaNumbers), (object)armAreasCommand.AreaCommand));
+            Log.Info(string.Format("Instance {0}: <{1}> - Set Areas {2} to {3}", this.InstanceId, this._sessionId, string.Join<int>(",", armAreasCommand.AreaNumbers), armAreasCommand.AreaCommand));
             // The tracking id is carried into the operation so results can be matched to the
             // request that started it.
-            var trackingId = ((ITrackablePanelCommand)armAreasCommand).TrackingId;
             var operation = new AreaOperation()
             {
                 AreaCommand = armAreasCommand.AreaCommand,
                 AreaNumberList = armAreasCommand.AreaNumbers,
                 TryForceIfFails = armAreasCommand.TryForceIfFails,
-                TrackingId = trackingId
+                TrackingId = armAreasCommand.TrackingId
             };
             await this.ProcessAreaAsync(operation).ConfigureAwait(false);
         }
 
         private async void OperationOnDoorAsync(SetDoorModeCommand setDoorModeCommand)
         {
-            Log.Info((object)string.Format("Instance {0}: <{1}> - Set Door {2} to {3}", (object)this.InstanceId, (object)this._sessionId, (object)setDoorModeCommand.DoorNumber, (object)setDoorModeCommand.DoorCommand));
+            Log.Info(string.Format("Instance {0}: <{1}> - Set Door {2} to {3}", this.InstanceId, this._sessionId, setDoorModeCommand.DoorNumber, setDoorModeCommand.DoorCommand));
             var operation = new DoorOperation()
             {
                 DoorCommand = setDoorModeCommand.DoorCommand,
@@ -146,7 +145,7 @@ namespace Ixdalin.Security.Sdk
 
         private async void OperationOnOutputAsync(ControlOutputCommand controlOutputCommand)
         {
-            Log.Info((object)string.Format("Instance {0}: <{1}> - Set Output {2} to {3}", (object)this.InstanceId, (object)this._sessionId, (object)controlOutputCommand.OutputNumber, (object)controlOutputCommand.OutputCommand));
+            Log.Info(string.Format("Instance {0}: <{1}> - Set Output {2} to {3}", this.InstanceId, this._sessionId, controlOutputCommand.OutputNumber, controlOutputCommand.OutputCommand));
             var operation = new OutputOperation()
             {
                 OutputCommand = controlOutputCommand.OutputCommand,
@@ -158,62 +157,58 @@ namespace Ixdalin.Security.Sdk
 
         private async void OperationOnPointsAsync(BypassPointsCommand bypassPointsCommand)
         {
-            Log.Info((object)string.Format("Instance {0}: <{1}> - Bypass Points {2}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)bypassPointsCommand.PointNumbers)));
+            Log.Info(string.Format("Instance {0}: <{1}> - Bypass Points {2}", this.InstanceId, this._sessionId, string.Join<int>(",", bypassPointsCommand.PointNumbers)));
             await this.BypassPointsAsync(bypassPointsCommand.PointNumbers).ConfigureAwait(false);
         }
 
         private async void OperationOnPointsAsync(UnbypassPointsCommand unbypassPointsCommand)
         {
-            Log.Info((object)string.Format("Instance {0}: <{1}> - Unbypass Points {2}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)unbypassPointsCommand.PointNumbers)));
+            Log.Info(string.Format("Instance {0}: <{1}> - Unbypass Points {2}", this.InstanceId, this._sessionId, string.Join<int>(",", unbypassPointsCommand.PointNumbers)));
             await this.UnbypassPoints(unbypassPointsCommand.PointNumbers).ConfigureAwait(false);
         }
 
         private async void OperationOnBellsAsync(SilenceBellsCommand silenceBellsCommand)
         {
-            Log.Info((object)string.Format("Instance {0}: <{1}> - Silence Bells in Areas {2}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)silenceBellsCommand.AreaNumbers)));
+            Log.Info(string.Format("Instance {0}: <{1}> - Silence Bells in Areas {2}", this.InstanceId, this._sessionId, string.Join<int>(",", silenceBellsCommand.AreaNumbers)));
             await this.SilenceBellsAsync(silenceBellsCommand.AreaNumbers).ConfigureAwait(false);
         }
 
         private async void OperationOnBellsAsync(ActivateBellsCommand activateBellsCommand)
         {
-            Log.Info((object)string.Format("Instance {0}: <{1}> - Activate Bells in Areas {2}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)activateBellsCommand.AreaNumbers)));
+            Log.Info(string.Format("Instance {0}: <{1}> - Activate Bells in Areas {2}", this.InstanceId, this._sessionId, string.Join<int>(",", activateBellsCommand.AreaNumbers)));
             await this.ActivateBellsAsync(activateBellsCommand.AreaNumbers).ConfigureAwait(false);
         }
    
         private async void OperationOnSensorsAsync(ResetSensorsCommand resetSensorsCommand)
         {
-            Log.Info((object)string.Format("Instance {0}: <{1}> - Reset Sensors in Areas {2}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)resetSensorsCommand.AreaNumbers)));
+            Log.Info(string.Format("Instance {0}: <{1}> - Reset Sensors in Areas {2}", this.InstanceId, this._sessionId, string.Join<int>(",", resetSensorsCommand.AreaNumbers)));
             await this.ResetSensorsAsync(resetSensorsCommand.AreaNumbers).ConfigureAwait(false);
         }
 
         private async void OperationOnWatchModeAsync(SetWatchModeStateCommand setWatchModeStateCommand)
         {
-            Log.Info((object)string.Format("Instance {0}: <{1}> - Set Watch Mode in Areas {2} to {3}", (object)this.InstanceId, (object)this._sessionId, (object)string.Join<int>(",", (IEnumerable<int>)setWatchModeStateCommand.AreaNumbers), (object)setWatchModeStateCommand.WatchModeState));
+            Log.Info(string.Format("Instance {0}: <{1}> - Set Watch Mode in Areas {2} to {3}", this.InstanceId, this._sessionId, string.Join<int>(",", setWatchModeStateCommand.AreaNumbers), setWatchModeStateCommand.WatchModeState));
             await this.SetWatchModeStateAsync(setWatchModeStateCommand.AreaNumbers, setWatchModeStateCommand.WatchModeState).ConfigureAwait(false);
         }
 
         private async void OperationOnReportAsync(SendReportCommand sendReportCommand)
         {
-            Log.Info((object)string.Format("Instance {0}: <{1}> - SendReport {2}", (object)this.InstanceId, (object)this._sessionId, (object)sendReportCommand.DiagnosticReport));
+            Log.Info(string.Format("Instance {0}: <{1}> - SendReport {2}", this.InstanceId, this._sessionId, sendReportCommand.DiagnosticReport));
             await this.SendReportAsync(sendReportCommand.DiagnosticReport).ConfigureAwait(false);
         }
 
         private async void RetrievePanelTimeAsync()
         {
-            Log.Info((object)string.Format("Instance {0}: <{1}> - Get Panel Time", (object)this.InstanceId, (object)this._sessionId));
-            // The bus and session id are read before the await, so the event carries the values in
-            // place when the request began.
-            var message = this._messageBus;
-            var sessionId = this._sessionId;
+            Log.Info(string.Format("Instance {0}: <{1}> - Get Panel Time", this.InstanceId, this._sessionId));
             var panelTime = await this.GetPanelTimeAsync().ConfigureAwait(false);
             // The event is published only after the time read finishes, so subscribers must not
             // expect it in step with the request.
-            message.Publish(new PanelTimeEvent(sessionId, panelTime));
+            _messageBus.Publish(new PanelTimeEvent(_sessionId, panelTime));
         }
 
         private async void SettingPanelTimeAsync()
         {
-            Log.Info((object)string.Format("Instance {0}: <{1}> - Set Panel Time", (object)this.InstanceId, (object)this._sessionId));
+            Log.Info(string.Format("Instance {0}: <{1}> - Set Panel Time", this.InstanceId, this._sessionId));
             await this.SetPanelTimeAsync().ConfigureAwait(false);
         }
     }

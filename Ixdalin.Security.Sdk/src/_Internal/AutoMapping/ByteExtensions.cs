@@ -177,13 +177,13 @@ namespace Ixdalin.Security.Sdk._Internal.AutoMapping
 
             //we will take the bit mask representing the high-order bit,
             // and move it ("reversal") one place to the right until we get to the low-order bit.
-            for (byte bitMask = 0x80; Convert.ToInt32(bitMask) > 0; bitMask >>= 1)
+            for (byte bitMask = 0x80; bitMask > 0; bitMask >>= 1)
             {
                 // take one step to the right to prepare for both the old and new value.
                 newValue >>= 1;
 
                 //turn on the bit  (with a bitwise or operation) if the high bit is on
-                if ((byte) (b & bitMask) != 0x00) newValue |= 0x80;
+                if ((b & bitMask) != 0x00) newValue |= 0x80;
             }
 
             return newValue;

@@ -1576,8 +1576,8 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             {
                 CommandBytes = new byte[]
                 {
-                    (byte) 0x01, (byte) 0x04, (byte) 0x60,
-                    (byte) 0x01,
+                    0x01, 0x04, 0x60,
+                    0x01,
                     (byte) (userNumber/256),
                     (byte) (userNumber%256)
                 }

@@ -63,7 +63,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             var arrayBytes = versionBytes as byte[] ?? versionBytes.ToArray();
             if (arrayBytes.Length != 4)
                 throw new ArgumentException("<{_sessionId}> Version should be 4 bytes", nameof(versionBytes));
-            return new IxdalinVersion((int) arrayBytes[0], (int) arrayBytes[1], arrayBytes[3]*256 + arrayBytes[2]);
+            return new IxdalinVersion(arrayBytes[0], arrayBytes[1], arrayBytes[3]*256 + arrayBytes[2]);
         }
 
         /// <summary>

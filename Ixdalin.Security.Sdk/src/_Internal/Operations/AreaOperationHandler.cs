@@ -38,7 +38,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
             }
             var command = _commandFactory.MakeAreaArmCommand(operation.AreaCommand, operation.AreaNumberList);
             Log.Info($"<{command.SessionId}> Handle AreaOperation with ReplyQueue [{replyQueue.QueueNumber}]");
-            (command as ITrackableCommand).TrackingId = operation.TrackingId;
+            command.TrackingId = operation.TrackingId;
             command.ReplyQueue = replyQueue;
             await _requestQueue.SendAsync(command, _cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
             var result = await command.ReplyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
