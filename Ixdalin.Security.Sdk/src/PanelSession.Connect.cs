@@ -30,8 +30,7 @@ namespace Ixdalin.Security.Sdk
             {
                 // Levels 1 to 15 are read one at a time, each awaited before the next request is
                 // sent.
-                var authorityLevelTask = MakeAuthorityLevelAsync(number).ConfigureAwait(false);
-                var authorityLevel = await authorityLevelTask;
+                var authorityLevel = await MakeAuthorityLevelAsync(number).ConfigureAwait(false);
                 authorityLevels.Add(authorityLevel);
             }
 
@@ -67,11 +66,9 @@ namespace Ixdalin.Security.Sdk
             {
                 LevelNumber = levelNumber
             };
-            var retrieveAuthorityLevelMapFunctionHandlerTask = _functionHandlerFactory.CreateNewRetrieveAuthorityLevelMapFunctionHandler().HandleAsync(retrieveAuthorityLevelMapFunction).ConfigureAwait(false);
+            var reply = await _functionHandlerFactory.CreateNewRetrieveAuthorityLevelMapFunctionHandler().HandleAsync(retrieveAuthorityLevelMapFunction).ConfigureAwait(false);
 
-            var authorityLevel = (await retrieveAuthorityLevelMapFunctionHandlerTask).AuthorityLevel;
-
-            return authorityLevel;
+            return reply.AuthorityLevel;
         }
 
         public async Task<SessionConnected> ConnectAsync(List<RequestedEvent> requestedEvents, CancellationToken cancellationToken)
@@ -83,9 +80,7 @@ namespace Ixdalin.Security.Sdk
             //The moment the session is created, drive the transport to connect
             Log.Info($"<{_sessionId}> - Connecting transport {SessionInfo}");
 
-            var connectTask = ConnectTransportAsync().ConfigureAwait(false);
-
-            var transportResult = await connectTask;
+            var transportResult = await ConnectTransportAsync().ConfigureAwait(false);
 
             // Cancellation is only checked between steps, so a step already running finishes
             // before the token is honoured.
@@ -197,8 +192,7 @@ namespace Ixdalin.Security.Sdk
             _messageBus.Publish(new ConnectionProgressEvent(_sessionId, ConnectionPhases.ConnectionComplete, 100, ActionResults.Success));
 
             //register for events
-            var startEventsAsyncTask = StartEventsAsync(requestedEvents).ConfigureAwait(false);
-            await startEventsAsyncTask;
+            await StartEventsAsync(requestedEvents).ConfigureAwait(false);
 
             cancellationToken.ThrowIfCancellationRequested();
 
@@ -213,9 +207,7 @@ namespace Ixdalin.Security.Sdk
 
         public async Task<ActionResults> ConnectTransportAsync()
         {
-            var connectTask = _transport.ConnectAsync(_cancellationTokenFactory).ConfigureAwait(false);
-
-            return await connectTask;
+            return await _transport.ConnectAsync(_cancellationTokenFactory).ConfigureAwait(false);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace Ixdalin.Security.Sdk
         {
             PanelTypeFeaturesFactory factory = new PanelTypeFeaturesFactory();
             PanelTypeFeatures panelTypeFeatures = factory.GetFeatures(productId);
-            Features features = new Features
+            return new Features
             {
                 NumberOfAreas = panelTypeFeatures.NumberOfAreas,
                 NumberOfCameras = panelTypeFeatures.NumberOfCameras,
@@ -55,7 +55,6 @@ namespace Ixdalin.Security.Sdk
                 SupportsUserManagement = automationProtocolVersion >= new IxdalinVersion(5, 82, 0),
                 AutomationProtocolVersion = automationProtocolVersion
             };
-            return features;
         }
 
         private int CalculateMetadataRetrievalFactor(RequestedEvent request)

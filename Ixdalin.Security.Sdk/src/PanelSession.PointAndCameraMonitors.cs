@@ -212,7 +212,6 @@ namespace Ixdalin.Security.Sdk
 
         private async Task CheckCameraMetadata(int transactionNumber = 0)
         {
-            PanelSession instance = this;
             // Camera states are refreshed first, so the tracker's configured camera numbers are
             // current when they are used for the text check and the address fetch that follow.
             await this.UpdateCamerasAsync($"cam{transactionNumber++}", "CheckCameraMetadata")
@@ -227,15 +226,15 @@ namespace Ixdalin.Security.Sdk
                 EntityTextTypes.Camera
             )
             {
-                CachedEntityTextList = instance.SessionInfo.ProfileMetadata.CameraText,
-                ConfiguredItems = instance._tracker.GetConfiguredCameraNumbers(),
-                CrcsSupported = instance._features.SupportsCameraTextCrcs,
+                CachedEntityTextList = SessionInfo.ProfileMetadata.CameraText,
+                ConfiguredItems = _tracker.GetConfiguredCameraNumbers(),
+                CrcsSupported = _features.SupportsCameraTextCrcs,
                 Language = Languages.Primary
             };
-            await instance.UpdateEntityTextAsync(textUpdateFunction).ConfigureAwait(false);
+            await UpdateEntityTextAsync(textUpdateFunction).ConfigureAwait(false);
 
             Log.Info($"<{this._sessionId}> - Starting camera address retrieval");
-            await instance.FetchChangedCameraAddresses()
+            await FetchChangedCameraAddresses()
                           .ConfigureAwait(false);
 
             Log.Info($"CheckCameraMetadata finished");
@@ -245,22 +244,21 @@ namespace Ixdalin.Security.Sdk
             string transactionId,
             string sourceOfUpdateRequest)
         {
-            PanelSession instance = this;
 
             var function = new RetrieveCameraStatesFunction { TransactionId = transactionId };
 
-            var handler = instance._functionHandlerFactory
+            var handler = _functionHandlerFactory
                                   .CreateNewRetrieveCameraStatesFunctionHandler();
 
             Log.Info(
-                $"[{transactionId}]: <{instance._sessionId}> - Executing RetrieveCameraStatesFunction"
+                $"[{transactionId}]: <{_sessionId}> - Executing RetrieveCameraStatesFunction"
             );
             CameraStatesReply camerasReply = await handler.HandleAsync(function)
                                                           .ConfigureAwait(false);
 
             // If cancellation is requested while the panel call is in progress, the reply is
             // dropped, and no failure or change events are published for it.
-            if (instance._cancellationToken.IsCancellationRequested)
+            if (_cancellationToken.IsCancellationRequested)
             {
                 return;
             }
@@ -271,13 +269,13 @@ namespace Ixdalin.Security.Sdk
             {
                 Log
                     .Error(
-                        $"[{transactionId}]: <{instance._sessionId}> - UpdateCameras failed: {camerasReply.Command.ActionResult}"
+                        $"[{transactionId}]: <{_sessionId}> - UpdateCameras failed: {camerasReply.Command.ActionResult}"
                     );
 
-                instance._messageBus.Publish(
+                _messageBus.Publish(
                     new OperationFailedEvent(
                         "UpdateCameras",
-                        instance._sessionId,
+                        _sessionId,
                         camerasReply.Command.ActionResult.GetValueOrDefault(),
                         camerasReply.ToString(),
                         ""
@@ -289,12 +287,12 @@ namespace Ixdalin.Security.Sdk
 
             Log
                 .Info(
-                    $"[{transactionId}]: <{instance._sessionId}> - Retrieved Cameras {string.Join(", ", camerasReply.ConfiguredCameras)}"
+                    $"[{transactionId}]: <{_sessionId}> - Retrieved Cameras {string.Join(", ", camerasReply.ConfiguredCameras)}"
                 );
 
             // The tracker compares the reply with its previous state, so only cameras that were
             // added or removed produce events. When there are no changes, nothing is published.
-            CameraStatesChanges changedCameras = instance._tracker
+            CameraStatesChanges changedCameras = _tracker
                .DetermineChangedCameraStates(camerasReply.ConfiguredCameras);
 
             // Events in each set are published concurrently, in no particular order. All
@@ -304,8 +302,8 @@ namespace Ixdalin.Security.Sdk
                 changedCameras.NewCameraNumbers,
                 number =>
                 {
-                    instance._messageBus.Publish(
-                        new CameraAddedEvent(instance._sessionId, number)
+                    _messageBus.Publish(
+                        new CameraAddedEvent(_sessionId, number)
                     );
                 }
             );
@@ -313,8 +311,8 @@ namespace Ixdalin.Security.Sdk
                 changedCameras.RemovedCameraNumbers,
                 number =>
                 {
-                    instance._messageBus.Publish(
-                        new CameraRemovedEvent(instance._sessionId, number)
+                    _messageBus.Publish(
+                        new CameraRemovedEvent(_sessionId, number)
                     );
                 }
             );

@@ -164,8 +164,7 @@ namespace Ixdalin.Security.Sdk._Internal.AutoMapping
         /// </summary>
         private static int GetShiftValue(int bitNumber)
         {
-            var shiftValue = bitNumber + ((bitNumber - 4) * -2);
-            return shiftValue;
+            return bitNumber + ((bitNumber - 4) * -2);
         }
 
         /// <summary>

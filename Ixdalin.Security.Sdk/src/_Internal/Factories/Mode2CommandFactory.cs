@@ -1095,7 +1095,6 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             command.DecodeReply += () =>
                                        {
                                            var doorStates = new List<DoorState>();
-                                           DoorState doorState;
                                            if (command.ActionResult != ActionResults.Success) throw new SdKException(string.Format("<{0}> {1}: Null ActionResult", _sessionId, command.CommandDescription));
 
                                            // Records are 2 bytes, door number then mode. An odd
@@ -1105,8 +1104,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                                            {
                                                var doorNumber = command.ReplyData[i * 2];
                                                var doorMode = command.ReplyData[i * 2 + 1].ToDoorMode();
-                                               doorState = new DoorState(doorNumber, doorMode);
-                                               doorStates.Add(doorState);
+                                               doorStates.Add(new DoorState(doorNumber, doorMode));
                                            }
 
                                            return Task.FromResult<object>(doorStates);
@@ -1408,9 +1406,8 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                 }
             };
 
-            ICommand command1 = command;
-            command1.DecodeReply += () => Task.FromResult<object>(new CommandReply(command));
-            return command1;
+            command.DecodeReply += () => Task.FromResult<object>(new CommandReply(command));
+            return command;
         }
         #endregion _0560_SetUserInfo
 
@@ -1561,8 +1558,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             {
                 var n1 = CharToNibble(value[charIndex++]) << 4;
                 var n2 = CharToNibble(value[charIndex++]);
-                var newByte = n1 + n2;
-                bytes[i] = (byte)newByte;
+                bytes[i] = (byte)(n1 + n2);
             }
 
             return bytes;
@@ -2210,8 +2206,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             {
                 var n1 = CharToNibble(newValue[charIndex++]) << 4;
                 var n2 = CharToNibble(newValue[charIndex++]);
-                var newByte = n1 + n2;
-                bytes[i] = (byte)newByte;
+                bytes[i] = (byte)(n1 + n2);
             }
 
             return bytes;

@@ -45,10 +45,9 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             await _requestQueue.SendAsync(command, _cancellationToken).ConfigureAwait(false);
             // This takes the next item on this handler's reply queue as the answer. It relies on
             // only one request being outstanding on the queue.
-            var reply = await _replyQueue.ReceiveAsync(_cancellationToken).ConfigureAwait(false);
             // From here on, the session id and decoding come from the reply command, not the
             // request.
-            command = reply;
+            command = await _replyQueue.ReceiveAsync(_cancellationToken).ConfigureAwait(false);
             // This becomes null if the reply does not decode to an EntityTextReply, and the next
             // lines would then throw.
             var entityTextReply = (await command.DecodeReply().ConfigureAwait(false)) as EntityTextReply;

@@ -61,8 +61,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             Log.Info($"<{command.SessionId}> Building results");
             // The direct cast throws if the decoded reply is not a DateTime, including when it is
             // null.
-            var results = (DateTime)await command.DecodeReply().ConfigureAwait(false);
-            return results;
+            return (DateTime)await command.DecodeReply().ConfigureAwait(false);
         }
     }
 }

@@ -40,10 +40,9 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             Log.Info($@"<{command.SessionId}> Waiting for response");
             // Each wait asks the factory for a token, so the send and the receive may be cancelled
             // independently.
-            var result = await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
             // From here on the received command is used, so its session id and result reflect what
             // came back.
-            command = result;
+            command = await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
             var reply = new PanelCharacteristicsBytesReply(command);
             Log.Info($@"<{command.SessionId}> Building results");
             // Decoding is attempted only on success; otherwise the caller gets the undecoded reply

@@ -39,9 +39,8 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             Log.Info($@"<{command.SessionId}> Sending to Request queue");
             await _requestQueue.SendAsync(command, _cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
             Log.Info($@"<{command.SessionId}> Waiting for response");
-            var result = await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
             // Later logging and decoding use the received command, not the one that was sent.
-            command = result;
+            command = await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
             Log.Info($@"<{command.SessionId}> Building results: {command.ActionResult}");
             // A null or failed result yields an undecoded reply wrapping the command; on success a
             // decoded reply of another type becomes null through the "as" cast.

@@ -47,10 +47,9 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             Log.Info($"[{commandGetConfiguredAreas.CommandDescription}]: <{commandGetConfiguredAreas.SessionId}> Sending to Request queue");
             await _requestQueue.SendAsync(commandGetConfiguredAreas, _cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
 
-            var confItems = await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
             // The received command replaces the sent one, so ActionResult and DecodeReply below
             // come from the panel's answer.
-            commandGetConfiguredAreas = confItems;
+            commandGetConfiguredAreas = await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
             // The reply is built from the first command's result, so it still goes back to the
             // caller when that command fails or no areas are configured; NewAreaStates is filled
             // only on full success.

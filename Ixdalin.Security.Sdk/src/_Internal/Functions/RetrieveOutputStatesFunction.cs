@@ -46,10 +46,8 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             await _requestQueue.SendAsync(configuredOutputsCommand, _cancellationTokenFactory.GetCancellationToken())
                 .ConfigureAwait(false);
 
-            var commandFromReplyQueue =
+            var replyFromFirstRequest =
                 await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
-
-            var replyFromFirstRequest = commandFromReplyQueue;
 
 
             // Built from the first reply so a failed first round still returns its status to the
@@ -82,10 +80,8 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
                 _requestQueue.SendAsync(commandForConfiguredOutputs, _cancellationTokenFactory.GetCancellationToken())
                     .ConfigureAwait(false);
             Log.Info($"[{commandForConfiguredOutputs.TransactionId}]: Waiting for response");
-            commandFromReplyQueue =
+            var replyFromOutputStates =
                 await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
-
-            var replyFromOutputStates = commandFromReplyQueue;
 
             Log.Info($"[{commandForConfiguredOutputs.TransactionId}]: Building results");
             var result = new OutputStateReply(replyFromOutputStates);
@@ -94,10 +90,8 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
 
             if (replyFromOutputStates.ActionResult == ActionResults.Success)
             {
-                var configuredInputsDecoded =
-                    await replyFromOutputStates.DecodeReply().ConfigureAwait(false);
                 // A decoded value that is not a List<OutputState> becomes null here.
-                result.NewOutputStates = configuredInputsDecoded as List<OutputState>;
+                result.NewOutputStates = await replyFromOutputStates.DecodeReply().ConfigureAwait(false) as List<OutputState>;
 
                 //if convert fails, update the status
                 if (result.NewOutputStates == null)

@@ -85,8 +85,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
                 return retVal;
             }
 
-            var obj = await listFaultedPointsCommand.DecodeReply().ConfigureAwait(false);
-            List<int> faultedPoints = obj as List<int>;
+            List<int> faultedPoints = await listFaultedPointsCommand.DecodeReply().ConfigureAwait(false) as List<int>;
             Log.Info($"[{listFaultedPointsCommand.TransactionId}]: <{configuredPointsCommand.SessionId}> Found faulted points: {string.Join(",", faultedPoints)}");
 
             ICommand listBypassedPointsCommand = _commandFactory.MakeListBypassedPointsCommand();
@@ -102,8 +101,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
                 return retVal;
             }
 
-            var list = await listBypassedPointsCommand.DecodeReply().ConfigureAwait(false) as List<int>;
-            List<int> bypassedPoints = list;
+            List<int> bypassedPoints = await listBypassedPointsCommand.DecodeReply().ConfigureAwait(false) as List<int>;
             Log.Info($"[{listBypassedPointsCommand.TransactionId}]: <{configuredPointsCommand.SessionId}> Found bypassed points: {string.Join(",", bypassedPoints)}");
 
             // Faulted and bypassed numbers outside the configured list are dropped.

@@ -74,11 +74,9 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
 
                 await _requestQueue.SendAsync(command, _cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
 
-                var commandReply = await queue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
-
                 // The reply replaces the command, so the final reply is built from the last panel
                 // reply rather than the first request.
-                command = commandReply;
+                command = await queue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
 
                 // A failed request returns its own reply without any names, discarding batches
                 // already gathered.
@@ -87,8 +85,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
                     return new UserNamesReply(command);
                 }
 
-                var res = await command.DecodeReply().ConfigureAwait(false);
-                var userNamesList = res as List<UserSummary>;
+                var userNamesList = await command.DecodeReply().ConfigureAwait(false) as List<UserSummary>;
 
                 Log.Info($"<{command.SessionId}> Received {userNamesList.Count} user names");
 
@@ -106,13 +103,11 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
                 userNumber = userNamesList.Last().UserNumber + 1;
             }
 
-            UserNamesReply reply = new UserNamesReply(command)
+            return new UserNamesReply(command)
             {
 
                 UserSummaries = userSummaries,
             };
-
-            return reply;
         }
         
         #endregion Public Methods

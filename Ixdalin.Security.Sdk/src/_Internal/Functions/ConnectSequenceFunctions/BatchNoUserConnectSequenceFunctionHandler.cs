@@ -69,7 +69,6 @@ namespace Ixdalin.Security.Sdk._Internal.Functions.ConnectSequenceFunctions
             // time are never requested.
             if (actionResult.Value != ActionResults.Success)
             {
-                actionResult = connectReply.Command.ActionResult;
                 throw new ConnectionFailedException(actionResult.Value, "Failed to login to application protocol");
             }
 
@@ -132,8 +131,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions.ConnectSequenceFunctions
             }
 
             // Only the final command is decoded, since it holds the bytes of all five batches.
-            var configuredItems = await batchCommand.DecodeReply().ConfigureAwait(false);
-            return configuredItems as List<BitArray>;
+            return await batchCommand.DecodeReply().ConfigureAwait(false) as List<BitArray>;
         }
     }
 }

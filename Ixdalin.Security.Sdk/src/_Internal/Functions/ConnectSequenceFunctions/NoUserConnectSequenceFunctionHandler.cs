@@ -57,8 +57,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions.ConnectSequenceFunctions
             connectCommand = await replyQueue.ReceiveAsync(token).ConfigureAwait(false);
 
             Log.Info("Decoding connect reply");
-            var connectReply = await connectCommand.DecodeReply().ConfigureAwait(false);
-            var connectCommandReply = connectReply as CommandReply;
+            var connectCommandReply = await connectCommand.DecodeReply().ConfigureAwait(false) as CommandReply;
 
             // A missing reply or one without an ActionResult cannot be told apart from a refusal,
             // so it gets the generic SDK error.
@@ -94,10 +93,8 @@ namespace Ixdalin.Security.Sdk._Internal.Functions.ConnectSequenceFunctions
             getPanelTimeCommand.ReplyQueue = replyQueue;
             await _requestQueue.SendAsync(getPanelTimeCommand, token).ConfigureAwait(false);
             var getPanelTimeCommandReply = await replyQueue.ReceiveAsync(token);
-            var getPanelTimeCommandReplyTask = getPanelTimeCommandReply.DecodeReply();
-            var getPanelTimeCommandReplyDateTime = await getPanelTimeCommandReplyTask.ConfigureAwait(false);
             // The unboxing throws if the decoded reply is null or not a DateTime.
-            connectedInfo.PanelTimeAtLogin = (DateTime) getPanelTimeCommandReplyDateTime;
+            connectedInfo.PanelTimeAtLogin = (DateTime) await getPanelTimeCommandReply.DecodeReply().ConfigureAwait(false);
 
             return connectedInfo;
         }
@@ -111,14 +108,11 @@ namespace Ixdalin.Security.Sdk._Internal.Functions.ConnectSequenceFunctions
             configuredItemCommand.ReplyQueue = replyQueue;
             await _requestQueue.SendAsync(configuredItemCommand, token).ConfigureAwait(false);
 
-            var reply = await replyQueue.ReceiveAsync(token).ConfigureAwait(false);
-
             // The error below is described with this reply object, not with the command built by
             // the caller.
-            configuredItemCommand = reply;
-            var configuredItemObject = await configuredItemCommand.DecodeReply().ConfigureAwait(false);
+            configuredItemCommand = await replyQueue.ReceiveAsync(token).ConfigureAwait(false);
 
-            var configuredItemsReply = configuredItemObject as ConfiguredItemsReply;
+            var configuredItemsReply = await configuredItemCommand.DecodeReply().ConfigureAwait(false) as ConfiguredItemsReply;
 
             // The short-circuit check keeps a reply of another type from dereferencing Command.
             if (configuredItemsReply == null || configuredItemsReply.Command.ActionResult == null)
