@@ -12,6 +12,7 @@ using Ixdalin.Core.Enumerations;
 using Ixdalin.Security.Sdk._Internal.AutoMapping;
 using Ixdalin.Security.Sdk._Internal.Commands;
 using Ixdalin.Security.Sdk._Internal.Commands.Replies;
+using Ixdalin.Security.Sdk._Internal.Enumerations;
 using Ixdalin.Security.Sdk._Internal.Dtos;
 using Ixdalin.Security.Sdk._Internal.Interfaces;
 using Ixdalin.Security.Sdk._Internal.Operations;
@@ -99,7 +100,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             var passwordChars = password.ToCharArray();
 
             command.CommandBytes = new byte[password.Length + 5];
-            command.CommandBytes[0] = 0x01;
+            command.CommandBytes[0] = (byte)CommandTypes.Standard;
             command.CommandBytes[1] = (byte)(command.CommandBytes.Length - 2);
             command.CommandBytes[2] = 0x06;
             command.CommandBytes[3] = (byte)userType;
@@ -380,9 +381,9 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                                            result.SdiDeviceFailure = (eventLogFlags & 0x01) == 0x01;
 
                                            result.ReceiverCommunicationFailure = (phoneFlags & 0x80) == 0x80;
-                                           // Bit 0x20 maps to PowerStates value 1, and a clear bit
-                                           // maps to 0.
-                                           result.PanelAcState = (PowerStates)((phoneFlags & 0x20) == 0x20 ? 1 : 0);
+                                           // Bit 0x20 maps to PowerStates.Failed, and a clear bit
+                                           // maps to PowerStates.Normal.
+                                           result.PanelAcState = (phoneFlags & 0x20) == 0x20 ? PowerStates.Failed : PowerStates.Normal;
                                            var phoneBatteryOverThreshold = (phoneFlags & 0x08) == 0x08;
                                            var phoneBatteryMissing = (phoneFlags & 0x10) == 0x10;
                                            result.PanelBatteryState = BatteryStates.Ok;
@@ -497,7 +498,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                 CommandBytes = new byte[configurationBytes.Length + 4]
             };
 
-            command.CommandBytes[0] = 0x01;
+            command.CommandBytes[0] = (byte)CommandTypes.Standard;
             command.CommandBytes[1] = (byte)(command.CommandBytes.Length - 2);
             command.CommandBytes[2] = 0x5F;
             command.CommandBytes[3] = commandFormat;
@@ -718,7 +719,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             };
 
             var ndx = 0;
-            command.CommandBytes[ndx++] = 0x01;
+            command.CommandBytes[ndx++] = (byte)CommandTypes.Standard;
             command.CommandBytes[ndx++] = (byte)(command.CommandBytes.Length - 2);
             command.CommandBytes[ndx++] = 0x26;
             if (Features.ReportsAlarms) command.CommandBytes[ndx++] = 0x01;
@@ -810,7 +811,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
 
             var areaBytes = areaNumbers.ToByteArray();
             command.CommandBytes = new byte[4 + areaBytes.Length];
-            command.CommandBytes[0] = 0x01;
+            command.CommandBytes[0] = (byte)CommandTypes.Standard;
             command.CommandBytes[1] = (byte)(command.CommandBytes.Length - 2);
             command.CommandBytes[2] = 0x27;
             command.CommandBytes[3] = (byte)areaCommand;
@@ -832,7 +833,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
 
             var areaBytes = areaNumbers.ToByteArray();
             command.CommandBytes = new byte[4 + areaBytes.Length];
-            command.CommandBytes[0] = 0x01;
+            command.CommandBytes[0] = (byte)CommandTypes.Standard;
             command.CommandBytes[1] = (byte)(command.CommandBytes.Length - 2);
             command.CommandBytes[2] = 0x2A;
             command.CommandBytes[3] = (byte)watchModeState;
@@ -852,7 +853,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             };
 
             var ndx = 0;
-            command.CommandBytes[ndx++] = 0x01;
+            command.CommandBytes[ndx++] = (byte)CommandTypes.Standard;
             command.CommandBytes[ndx++] = (byte)(command.CommandBytes.Length - 2);
             command.CommandBytes[ndx++] = 0x19;
             foreach (var areaNumber in areaNumberList)
@@ -875,11 +876,11 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             };
 
             var ndx = 0;
-            command.CommandBytes[ndx++] = 0x01;
+            command.CommandBytes[ndx++] = (byte)CommandTypes.Standard;
             command.CommandBytes[ndx++] = (byte)(command.CommandBytes.Length - 2);
             command.CommandBytes[ndx++] = 0x1B;
             // Any non-zero report value is sent as 0x01.
-            command.CommandBytes[ndx] = diagnosticReport == 0 ? (byte)0 : (byte)0x01;
+            command.CommandBytes[ndx] = diagnosticReport == DiagnosticReports.TestReport ? (byte)0 : (byte)0x01;
 
             command.DecodeReply += () => Task.FromResult<object>(new CommandReply(command));
             return command;
@@ -895,7 +896,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             };
 
             var ndx = 0;
-            command.CommandBytes[ndx++] = 0x01;
+            command.CommandBytes[ndx++] = (byte)CommandTypes.Standard;
             command.CommandBytes[ndx++] = (byte)(command.CommandBytes.Length - 2);
             command.CommandBytes[ndx++] = 0x18;
             foreach (var areaNumber in areaNumberList)
@@ -918,7 +919,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             };
 
             var ndx = 0;
-            command.CommandBytes[ndx++] = 0x01;
+            command.CommandBytes[ndx++] = (byte)CommandTypes.Standard;
             command.CommandBytes[ndx++] = (byte)(command.CommandBytes.Length - 2);
             command.CommandBytes[ndx++] = 0x1A;
             foreach (var areaNumber in areaNumberList)
@@ -1083,7 +1084,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                 CommandBytes = new byte[doorNumbers.Count + 3]
             };
 
-            command.CommandBytes[0] = 0x01;
+            command.CommandBytes[0] = (byte)CommandTypes.Standard;
             command.CommandBytes[1] = (byte)(command.CommandBytes.Length - 2);
             command.CommandBytes[2] = 0x2C;
             for (int i = 3; i < command.CommandBytes.Length; i++)
@@ -1338,7 +1339,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             };
 
             var ndx = 0;
-            command.CommandBytes[ndx++] = 0x01;
+            command.CommandBytes[ndx++] = (byte)CommandTypes.Standard;
             command.CommandBytes[ndx++] = (byte)(length - 2);
             command.CommandBytes[ndx++] = 0x41;
             command.CommandBytes[ndx++] = (byte)(user.UserNumber / 256);
@@ -1426,7 +1427,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             };
 
             var ndx = 0;
-            command.CommandBytes[ndx++] = 0x01;
+            command.CommandBytes[ndx++] = (byte)CommandTypes.Standard;
             command.CommandBytes[ndx++] = (byte)(length - 2);
             command.CommandBytes[ndx++] = 0x43;
             command.CommandBytes[ndx++] = (byte)(user.UserNumber / 256);
@@ -1963,7 +1964,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                 CommandBytes = new byte[pointNumbers.Count * 2 + 3]
             };
 
-            command.CommandBytes[0] = 0x01;
+            command.CommandBytes[0] = (byte)CommandTypes.Standard;
             command.CommandBytes[1] = (byte)(command.CommandBytes.Length - 2);
             command.CommandBytes[2] = 0x3A;
             var ndx = 3;
@@ -1992,7 +1993,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                 CommandBytes = new byte[pointNumbers.Count * 2 + 3]
             };
 
-            command.CommandBytes[0] = 0x01;
+            command.CommandBytes[0] = (byte)CommandTypes.Standard;
             command.CommandBytes[1] = (byte)(command.CommandBytes.Length - 2);
             command.CommandBytes[2] = 0x3B;
             var ndx = 3;
@@ -2016,7 +2017,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             var commandCount = (byte)(5 - startAt);
             var commands = GetBatchCommands(_batchConfigureItemCommands, startAt).ToArray();
             var length = commands.Length + 1;
-            command.CommandBytes = new[] { (byte)0x03, (byte)(length / 256), (byte)(length % 256), commandCount }
+            command.CommandBytes = new[] { (byte)CommandTypes.Batch, (byte)(length / 256), (byte)(length % 256), commandCount }
             .Concat(commands)
             .ToArray();
 
@@ -2031,7 +2032,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
                                                    // decoding stops there, and any bitmaps already read
                                                    // are returned.
                                                    var type = replyBlock[1];
-                                                   if (type == 0xFD)
+                                                   if (type == (byte)ResponseTypes.Nak)
                                                    {
                                                        //The panel responded with a problem and did not return a configured items bit array.
                                                        command.ActionResult = (ActionResults) replyBlock[2];
@@ -2074,7 +2075,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
 
             // The reply will not have the protocol identifier so we need to put this back in 
             // when splitting up the replies from a successful batch reply.
-            var singleCommandProtocolIdentifier = new byte[] { 0x01 };
+            var singleCommandProtocolIdentifier = new byte[] { (byte)CommandTypes.Standard };
 
             command.DecodeReply += () =>
             {
@@ -2129,7 +2130,7 @@ namespace Ixdalin.Security.Sdk._Internal.Factories
             // Each command's leading 0x01 is dropped. The length is the number of body bytes plus
             // the count byte. Two 3-byte commands give 03 00 05 02 followed by the two bodies.
             var intermediateLength = bytes.Count() + 1;
-            return new byte[] { 0x03, (byte)(intermediateLength / 256), (byte)(intermediateLength % 256), (byte)commands.Count }.Concat(bytes).ToArray();
+            return new byte[] { (byte)CommandTypes.Batch, (byte)(intermediateLength / 256), (byte)(intermediateLength % 256), (byte)commands.Count }.Concat(bytes).ToArray();
         }
 
         internal static IxdalinVersion GetVersionFromBytes(IEnumerable<byte> versionBytes)

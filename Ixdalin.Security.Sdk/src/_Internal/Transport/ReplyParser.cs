@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Ixdalin.Security.Sdk._Internal.Commands;
 
 namespace Ixdalin.Security.Sdk._Internal.Transport
 {
@@ -16,7 +17,7 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
             var index = 0;
             while (index < receivedBytes.Length)
             {
-                var frameLength = receivedBytes[index] == 0x01
+                var frameLength = receivedBytes[index] == (byte)CommandTypes.Standard
                     ? 2 + (index + 1 < receivedBytes.Length ? receivedBytes[index + 1] : 0)
                     : 3 + (index + 2 < receivedBytes.Length ? receivedBytes[index + 1] * 256 + receivedBytes[index + 2] : 0);
                 replies.Add(receivedBytes.Skip(index).Take(frameLength).ToArray());

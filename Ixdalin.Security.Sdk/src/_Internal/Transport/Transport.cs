@@ -153,7 +153,7 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
                         // consumes a command from the in-process queue, so it does not change the
                         // outstanding count. One read may also carry an event with replies.
                         var messages = ReplyParser.Parse(receivedBytes);
-                        if (receivedBytes[0] == 0x2 && messages.Count == 1) // PanelInitiatedEvent
+                        if (receivedBytes[0] == (byte)CommandTypes.Event && messages.Count == 1) // PanelInitiatedEvent
                         {
                             ElapsedWaitingLog.Info($"<{_sessionId}> ^ PIE ^ {sw.ElapsedMilliseconds}");
                             Log.Info("PIE received: " + receivedBytes.ToFormattedString());
@@ -175,7 +175,7 @@ namespace Ixdalin.Security.Sdk._Internal.Transport
 
                             foreach (var message in messages)
                             {
-                                if (message[0] == 0x2) // PanelInitiatedEvent read with replies
+                                if (message[0] == (byte)CommandTypes.Event) // PanelInitiatedEvent read with replies
                                 {
                                     _eventGroupProcessor.ProcessPanelInitiatedEventGroupsAsync(_panelInitiatedEventParser.ParsePanelInitiatedMessage(message));
                                     continue;
