@@ -16,7 +16,7 @@ namespace Ixdalin.Security.Sdk
 {
     internal partial class PanelSession : IPanelSession
     {
-        #region SetTimeAsync
+        #region SetPanelTimeAsync
 
         public async Task SetPanelTimeAsync()
         {
@@ -51,7 +51,7 @@ namespace Ixdalin.Security.Sdk
 
         #endregion
 
-        #region GetTimeAsync
+        #region GetPanelTimeAsync
 
         /// <summary>
         /// Unlike the other members, this one has no try/catch, so handler exceptions reach the

@@ -148,8 +148,8 @@ namespace Ixdalin.Security.Sdk
 
         private async void CheckForCameraMetadataCommand(RefreshCameraMetadataCommand command)
         {
-            // Passes -1 to CheckCameraMetadata. As in the other refresh handlers, the unwrapped
-            // task is awaited and its failure logged.
+            // Passes -1 to CheckCameraMetadata. As in RefreshUsers, the unwrapped task is awaited
+            // and its failure logged.
             try
             {
                 await Task.Factory

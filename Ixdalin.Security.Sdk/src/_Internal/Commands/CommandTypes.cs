@@ -1,7 +1,7 @@
 namespace Ixdalin.Security.Sdk._Internal.Commands {
     /// <summary>
-    /// The 9-series API SDK identifies three command types - Standard, Event, and Batch.  This enum
-    /// is internally used by the API SDK to label a command as standard, event, or batch.
+    /// The 9-series API SDK identifies four command types - Standard, Event, Batch and Extended.  This enum
+    /// is internally used by the API SDK to label a command as standard, event, batch or extended.
     /// </summary>
     internal enum CommandTypes {
         /// <summary>
@@ -15,12 +15,12 @@ namespace Ixdalin.Security.Sdk._Internal.Commands {
         Event = 0x02,
 
         /// <summary>
-        /// Identifies the command as batch.  Sent only by the panel.
+        /// Identifies the command as batch.  Sent by the client; the panel replies with the same type.
         /// </summary>
         Batch = 0x03,
 
         /// <summary>
-        /// Identifies the command as extended.  Sent only by the panel.
+        /// Identifies the command as extended.  Sent by the client; the panel replies with the same type.
         /// </summary>
         Extended = 0x04,
     }

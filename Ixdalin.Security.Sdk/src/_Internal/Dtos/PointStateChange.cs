@@ -33,7 +33,7 @@ namespace Ixdalin.Security.Sdk._Internal.Dtos
         public PointStatuses NewPointStatus { get; set; }
 
         /// <summary>
-        /// Prints each change as old to new, for example "FaultState: Ok -&gt; Faulted".
+        /// Prints each change as old to new, for example "FaultState: Normal -&gt; Faulted".
         /// </summary>
         public override string ToString()
         {

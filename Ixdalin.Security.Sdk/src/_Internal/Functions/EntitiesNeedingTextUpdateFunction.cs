@@ -33,8 +33,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
         public Languages Language { get; set; }
 
         /// <summary>
-        ///     Dependant upon the EntityTextType this will either be the list of zone indexes
-        ///     or the list of areas indexes which are configured
+        ///     The configured numbers of the entities of type EntityTextType
         /// </summary>
         public List<int> ConfiguredItems { get; set; }
 

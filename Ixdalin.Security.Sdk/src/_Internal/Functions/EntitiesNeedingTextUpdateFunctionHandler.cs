@@ -14,8 +14,8 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
 {
     /// <summary>
     /// Works out which configured entities need their text fetched again. If checksums are
-    /// unsupported, the list is empty or the checksum request fails, every configured item is
-    /// returned.
+    /// unsupported, no items are configured or the checksum request throws, every configured item
+    /// is returned; a checksum reply that is not Success gives an empty list.
     /// </summary>
     internal class EntitiesNeedingTextUpdateFunctionHandler :
         IFunctionHandler<EntitiesNeedingTextUpdateFunction, List<int>>

@@ -9,8 +9,8 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
 {
     /// <summary>
     /// Serves the same function and reply types as PanelCharacteristicsBytesFunctionsHandler but
-    /// sends the identity-with-feature-bits command, so whichever is registered decides which
-    /// command runs.
+    /// sends the identity-with-feature-bits command, so the FunctionHandlerFactory method the caller
+    /// uses decides which command runs.
     /// </summary>
     internal class PanelIdentityFunctionWithFeatureBitsHandler : IFunctionHandler<PanelCharacteristicsBytesFunction, PanelCharacteristicsBytesReply>
     {

@@ -5,8 +5,8 @@ using Ixdalin.Security.Sdk._Internal.Interfaces;
 namespace Ixdalin.Security.Sdk._Internal.Functions
 {
     /// <summary>
-    /// Input for counting points per area; both lists may be left null, as nothing here initialises
-    /// them.
+    /// Input for counting points per area; nothing here initialises the two lists, so the caller
+    /// sets both.
     /// </summary>
     internal class PointsInAreaFunction : IFunction<PointsInAreasReply>
     {

@@ -61,7 +61,7 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
                 List<int> items = configuredItemsReply.ConfiguredItems;
                 Log.Info($"[{function.TransactionId}]: <{commandGetConfiguredAreas.SessionId}> Found configured areas: {string.Join(",", items)}");
                 // With no configured areas, no state or ready-to-arm requests are sent and the
-                // reply keeps no area list.
+                // reply keeps its empty area list.
                 if (items.Any())
                 {
                     var commandGetAreaStates = _commandFactory.MakeAreaStatesCommand(items);

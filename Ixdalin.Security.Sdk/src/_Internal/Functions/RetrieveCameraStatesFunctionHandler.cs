@@ -53,8 +53,8 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
             command = await replyQueue.ReceiveAsync(_cancellationTokenFactory.GetCancellationToken()).ConfigureAwait(false);
 
             var result = new CameraStatesReply(command);
-            // On a failed reply the result is returned without decoding, and ConfiguredCameras is
-            // left unset.
+            // On a failed reply the result is returned without decoding, and ConfiguredCameras
+            // stays empty.
             if (command.ActionResult != ActionResults.Success)
             {
                 return result;

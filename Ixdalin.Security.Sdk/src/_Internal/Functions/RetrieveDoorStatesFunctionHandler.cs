@@ -66,8 +66,8 @@ namespace Ixdalin.Security.Sdk._Internal.Functions
 
                 Log.Info($"[{function.TransactionId}]: <{doorConfigCommand.SessionId}> Found configured doors: {string.Join(",", configuredDoors)}");
 
-                // With no configured doors the second request is never sent and NewDoorStates is
-                // left unset.
+                // With no configured doors the second request is never sent and NewDoorStates
+                // stays the empty list the reply starts with.
                 if (configuredDoors.Any())
                 {
                     var doorCommand = _commandFactory.MakeDoorStatesCommand(configuredDoors);

@@ -6,7 +6,7 @@ namespace Ixdalin.Security.Sdk._Internal.Operations
     public class CycleSubscriptionsOperation
     {
         /// <summary>
-        /// SessionId for the SubscribionTask to cancel
+        /// The session whose subscriptions are cycled, named in the log and in the removal events
         /// </summary>
         public int SessionId { get; set; }
     }

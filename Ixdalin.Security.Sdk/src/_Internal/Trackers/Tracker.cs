@@ -1000,7 +1000,7 @@ namespace Ixdalin.Security.Sdk._Internal.Trackers
                     }
                     catch (Exception e)
                     {
-                        //there is no thing (level) so a new one must be created
+                        // Any exception while checking this level makes it count as new.
                         Log.Info($"<{_sessionId}> - AuthorityLevel: {newAuthorityLevel}", e);
                         Log.Info($"AuthLEVEL Exception {e.InnerException}");
                         alChangeset.NewAuthorityLevels.Add(newAuthorityLevel);

@@ -15,12 +15,12 @@ namespace Ixdalin.Security.Sdk._Internal.Commands.Replies
         }
 
         /// <summary>
-        /// The complete BitArray of areas configured on the panel
+        /// The complete BitArray of bypassed points on the panel
         /// </summary>
         public BitArray NewBypassedPoints { get; set; }
 
         /// <summary>
-        /// The bit array of areas where the bit representing the point's number is set because it changed.
+        /// The bit array of points where the bit representing the point's number is set because it changed.
         /// </summary>
         public BitArray ChangedBypassedPoints { get; set; }
 

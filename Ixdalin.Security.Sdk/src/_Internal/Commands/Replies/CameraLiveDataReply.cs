@@ -5,7 +5,7 @@ using Ixdalin.Security.Sdk.Enumerations;
 namespace Ixdalin.Security.Sdk._Internal.Commands.Replies
 {
     /// <summary>
-    /// The results of executing a <see cref="DeviceTypes.Camera"/> <see cref="CommandType"/> command
+    /// The results of a camera live data command
     /// </summary>
     internal class CameraLiveDataReply : IPanelReply
     {

@@ -11,12 +11,12 @@ namespace Ixdalin.Security.Sdk._Internal.Commands.Replies
         }
 
         /// <summary>
-        /// The complete BitArray of areas configured on the panel
+        /// The complete BitArray of faulted points on the panel
         /// </summary>
         public BitArray NewFaultedPoints { get; set; }
 
         /// <summary>
-        /// The bit array of areas where the bit representing the point's number is set because it changed.
+        /// The bit array of points where the bit representing the point's number is set because it changed.
         /// </summary>
         public BitArray ChangedFaultedPoints { get; set; }
 

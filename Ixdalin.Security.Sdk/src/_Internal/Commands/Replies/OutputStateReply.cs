@@ -20,7 +20,7 @@ namespace Ixdalin.Security.Sdk._Internal.Commands.Replies
         public List<OutputState> NewOutputStates { get; set; }
 
         /// <summary>
-        /// Gets or sets the list of Newly Updated configured <see cref="OutputState"/> 
+        /// Gets or sets the numbers of the configured outputs.
         /// </summary>
         public List<int> NewConfiguredOutputs { get; set; }
 

@@ -14,7 +14,8 @@ using ServiceStack.Logging;
 namespace Ixdalin.Security.Sdk._Internal.Functions.ConnectSequenceFunctions
 {
     /// <summary>
-    /// Created by the container rather than referenced directly, so usage analysis sees no caller.
+    /// Reads the configured items one command at a time; FunctionHandlerFactory makes it when the
+    /// panel does not support batch commands.
     /// </summary>
     [SuppressMessage("ReSharper", "UnusedMember.Global")]
     internal class NoUserConnectSequenceFunctionHandler : IFunctionHandler<ConnectSequenceFunction, ConnectedInfo>
